@@ -1,5 +1,7 @@
 using System;
+using Salary.Common.Context;
 using Salary.Rule;
+using Salary.Rule.Common;
 
 namespace Salary.Example
 {
@@ -8,8 +10,57 @@ namespace Salary.Example
 	{
 		public static int Main(string[] args)
 		{
-			Console.WriteLine("Rule types: " + string.Join(", ", Enum.GetNames(typeof(RuleTypeEnum))));
+			Context context = Host.Open("admin");
+			RuleManagementJob(context);
 			return 0;
+		}
+
+		static void Print(string title, RuleData[] rules)
+		{
+			Console.WriteLine(title);
+			foreach (RuleData r in rules)
+				Console.WriteLine("  {0} {1} ({2}) agent={3} months={4}", r.RuleName, r.RuleDesc, r.RuleTypeDesc, r.RuleAgentName, r.RuleRunMonth);
+		}
+
+		/// <summary>
+		/// Rule management: save two rules (one the agent of the other), load, change, delete.
+		/// </summary>
+		public static void RuleManagementJob(Context context)
+		{
+			Console.WriteLine("== Rule management");
+			RuleData basic = new RuleData();
+			basic.RuleName = "基本工资";
+			basic.RuleDesc = "按标准表计算";
+			basic.RuleType = (int)RuleTypeEnum.Parameter;
+			RuleData proxy = new RuleData();
+			proxy.RuleName = "月度计算";
+			proxy.RuleType = (int)RuleTypeEnum.Agent;
+			proxy.RuleAgent = basic;
+			proxy.RuleRunTimeMode = RuleData.RuleRunTimeModeEnum.Period;
+			proxy.SetRunMonth("1,x,7,13");
+			try
+			{
+				RuleDataAccess.AddRule(basic, context);
+			}
+			catch (ArgumentException e)
+			{
+				Console.WriteLine("  without a transaction: " + e.Message);
+			}
+			context.BeginTransaction();
+			RuleDataAccess.AddRule(basic, context);
+			RuleDataAccess.AddRule(proxy, context);
+			context.Commit();
+			Print("saved:", RuleDataAccess.RuleDatas(context));
+
+			RuleData loaded = RuleDataAccess.GetRuleDataByID(proxy.ID, context);
+			Console.WriteLine("loaded by id: {0}, agent {1}", loaded.RuleName, loaded.RuleAgentName);
+
+			context.BeginTransaction();
+			basic.RuleDesc = "按标准表计算（修改）";
+			RuleDataAccess.UpdateRule(basic, context);
+			RuleDataAccess.DeleteRule(proxy, context);
+			context.Commit();
+			Print("after update and delete:", RuleDataAccess.RuleDatas(context));
 		}
 	}
 }

@@ -261,11 +261,11 @@ namespace Salary.Rule
 					case(int)RuleTypeEnum.Agent: return "代理";
 					case(int)RuleTypeEnum.Code: return "代码";
 					case(int)RuleTypeEnum.Formula: return "公式";
-					case(int)RuleTypeEnum.Table:  return "参数表";
-					case(int)RuleTypeEnum.Queue: return "队列";
+					case(int)RuleTypeEnum.Parameter:  return "参数表";
+					case(int)RuleTypeEnum.Line: return "队列";
                     case(int)RuleTypeEnum.Query: return "查询引入";
-                    case(int)RuleTypeEnum.Resource: return "扩展属性引用";
-                    case (int)RuleTypeEnum.Parameter: return "复合参数";
+                    case(int)RuleTypeEnum.ExtProperty: return "扩展属性引用";
+                    case (int)RuleTypeEnum.Complex: return "复合参数";
 					default: return "";
 				}
 
@@ -356,14 +356,14 @@ namespace Salary.Rule
         /// <summary>
         /// 执行计算方法的员工集
         /// </summary>
-        private EtypeSeleCtion _es;
+        private EtypeSelection _es;
 
-        public EtypeSeleCtion ES
+        public EtypeSelection ES
         {
             get
             {
                 if (_es == null)
-                    _es = new EtypeSeleCtion(this, "*0");
+                    _es = new EtypeSelection(this, "*0");
 
                 return _es;
             }

@@ -1,0 +1,122 @@
+using System;
+using System.Collections;
+using System.Data;
+
+namespace Salary.Common.Etype
+{
+	/// <summary>
+	/// 带有人员类别选择的对象。选择保存在 TableName 表中，以 KeyFieldName = KeyValue 区分。
+	/// </summary>
+	public interface IEtypeObject
+	{
+		EtypeSelection ES { get; set; }
+		object KeyValue { get; }
+		string KeyFieldName { get; }
+		string TableName { get; }
+	}
+
+	/// <summary>
+	/// 人员类别集合。全部类别的集合不列出类别。
+	/// </summary>
+	[Serializable]
+	public class EtypeCollection
+	{
+		private bool _All;
+		private ArrayList _IDs = new ArrayList();
+
+		public EtypeCollection(int[] ids)
+		{
+			_IDs.AddRange(ids);
+		}
+
+		private EtypeCollection()
+		{
+			_All = true;
+		}
+
+		public static EtypeCollection All
+		{
+			get { return new EtypeCollection(); }
+		}
+
+		public bool IsAll
+		{
+			get { return _All; }
+		}
+
+		public int Count
+		{
+			get { return _IDs.Count; }
+		}
+
+		public int[] IDs
+		{
+			get { return (int[])_IDs.ToArray(typeof(int)); }
+		}
+
+		/// <summary>
+		/// 两个集合共有的类别
+		/// </summary>
+		public EtypeCollection And(EtypeCollection other)
+		{
+			if (other._All) return this;
+			if (_All) return other;
+			ArrayList ids = new ArrayList();
+			foreach (int id in _IDs)
+				if (other._IDs.Contains(id)) ids.Add(id);
+			return new EtypeCollection((int[])ids.ToArray(typeof(int)));
+		}
+	}
+
+	/// <summary>
+	/// 对象的人员类别选择："*0" 为全部类别，否则为逗号分隔的类别编号。
+	/// </summary>
+	[Serializable]
+	public class EtypeSelection
+	{
+		private string _Selection;
+
+		public EtypeSelection(IEtypeObject obj, string selection)
+		{
+			_Selection = selection;
+		}
+
+		/// <summary>
+		/// 从数据库读出对象的选择并交给对象；没有记录时为全部类别。
+		/// </summary>
+		public EtypeSelection(IEtypeObject obj, Salary.Common.Context.Context context)
+		{
+			_Selection = "*0";
+			if (obj == null) return;
+			object sel = context.GetCommand(String.Format("select etype_selection from {0} where {1}=@p0",
+				obj.TableName, obj.KeyFieldName), obj.KeyValue.ToString()).ExecuteScalar();
+			if (sel != null && !(sel is DBNull))
+				_Selection = sel.ToString();
+			obj.ES = this;
+		}
+
+		public string Selection
+		{
+			get { return _Selection; }
+		}
+
+		public EtypeCollection AllEtypes
+		{
+			get
+			{
+				if (_Selection == "*0") return EtypeCollection.All;
+				ArrayList ids = new ArrayList();
+				foreach (string s in _Selection.Split(','))
+					if (Fetch.Common.PowerTools.IsInteger(s)) ids.Add(int.Parse(s));
+				return new EtypeCollection((int[])ids.ToArray(typeof(int)));
+			}
+		}
+
+		public void SaveToDB(IEtypeObject obj, Salary.Common.Context.Context context)
+		{
+			string key = obj.KeyValue.ToString();
+			context.GetCommand(String.Format("delete from {0} where {1}=@p0", obj.TableName, obj.KeyFieldName), key).ExecuteNonQuery();
+			context.GetCommand(String.Format("insert into {0}({1},etype_selection) values(@p0,@p1)", obj.TableName, obj.KeyFieldName), key, _Selection).ExecuteNonQuery();
+		}
+	}
+}

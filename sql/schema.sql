@@ -1,0 +1,25 @@
+-- Tables that the salary system's SQL reads and writes. Plain SQL for SQL Server and the stand-in.
+
+create table [Rule] (
+	rule_id varchar(36) not null primary key,
+	rule_name varchar(100),
+	rule_desc varchar(500),
+	rule_type int,
+	rule_agent varchar(36),
+	rule_modi_date datetime,
+	rule_run_mode int,
+	rule_run_year int,
+	rule_run_month varchar(50),
+	rule_purview_type int
+);
+
+create table RuleEtype (
+	rule_id varchar(36) not null,
+	etype_selection varchar(500)
+);
+
+create table RulePurview (
+	rule_id varchar(36) not null,
+	scope_id int not null,
+	execute_purview int
+);
