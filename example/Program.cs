@@ -12,6 +12,7 @@ namespace Salary.Example
 		{
 			Context context = Host.Open("admin");
 			RuleManagementJob(context);
+			KeywordJob(context);
 			return 0;
 		}
 
@@ -61,6 +62,24 @@ namespace Salary.Example
 			RuleDataAccess.DeleteRule(proxy, context);
 			context.Commit();
 			Print("after update and delete:", RuleDataAccess.RuleDatas(context));
+		}
+
+		/// <summary>
+		/// Keywords: define two, link one to the rules, list, delete.
+		/// </summary>
+		public static void KeywordJob(Context context)
+		{
+			Console.WriteLine("== Keywords");
+			Keyword tax = new Keyword(0, "个税", "个人所得税");
+			Keyword bonus = new Keyword(0, "奖金", "");
+			KeywordDataAccess.SaveToDb(tax, context);
+			KeywordDataAccess.SaveToDb(bonus, context);
+			foreach (RuleData rule in RuleDataAccess.RuleDatas(context))
+				KeywordDataAccess.AddRelatRule(tax, rule, context);
+			foreach (Keyword k in KeywordDataAccess.LoadFromDb(context))
+				Console.WriteLine("  {0} {1} {2}: {3} rule(s)", k.ID, k.Key, k.KeyDesc, KeywordDataAccess.RelateRules(k, context).Count);
+			Console.WriteLine("  delete of a keyword that does not exist: " + KeywordDataAccess.Delete(new Keyword(99, "无", ""), context));
+			Console.WriteLine("  delete 奖金: " + KeywordDataAccess.Delete(bonus, context) + ", left: " + KeywordDataAccess.LoadFromDb(context).Count);
 		}
 	}
 }

@@ -23,3 +23,14 @@ create table RulePurview (
 	scope_id int not null,
 	execute_purview int
 );
+
+create table Keyword (
+	key_id int not null primary key,
+	[key] varchar(100),
+	key_desc varchar(500)
+);
+
+create table RuleKeyword (
+	rule_id varchar(36) not null,
+	key_id int not null
+);

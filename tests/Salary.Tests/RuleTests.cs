@@ -36,5 +36,26 @@ namespace Salary.Tests
 			Assert.Null(RuleDataAccess.GetRuleDataByID(proxy.ID, context));
 			Assert.Single(RuleDataAccess.RuleDatas(context));
 		}
+
+		[Fact]
+		public void KeywordsAreNumberedAndLinkedToRules()
+		{
+			Context context = Host.Open("admin");
+			RuleData rule = new RuleData();
+			rule.RuleName = "基本工资";
+			context.BeginTransaction();
+			RuleDataAccess.AddRule(rule, context);
+			context.Commit();
+			Keyword tax = new Keyword(0, "个税", "");
+			Keyword bonus = new Keyword(0, "奖金", "");
+			Assert.True(KeywordDataAccess.SaveToDb(tax, context));
+			Assert.True(KeywordDataAccess.SaveToDb(bonus, context));
+			Assert.Equal(2, bonus.ID);
+			KeywordDataAccess.AddRelatRule(bonus, rule, context);
+			Assert.Equal("奖金", KeywordDataAccess.RelateKeywords(rule, context)[0].Key);
+			Assert.Equal(rule.RuleName, ((RuleData)KeywordDataAccess.RelateRules(bonus, context)[0]).RuleName);
+			Assert.True(KeywordDataAccess.Delete(tax, context));
+			Assert.Single(KeywordDataAccess.LoadFromDb(context));
+		}
 	}
 }
