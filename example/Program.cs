@@ -13,6 +13,7 @@ namespace Salary.Example
 			Context context = Host.Open("admin");
 			RuleManagementJob(context);
 			KeywordJob(context);
+			FileJob(context);
 			return 0;
 		}
 
@@ -80,6 +81,40 @@ namespace Salary.Example
 				Console.WriteLine("  {0} {1} {2}: {3} rule(s)", k.ID, k.Key, k.KeyDesc, KeywordDataAccess.RelateRules(k, context).Count);
 			Console.WriteLine("  delete of a keyword that does not exist: " + KeywordDataAccess.Delete(new Keyword(99, "无", ""), context));
 			Console.WriteLine("  delete 奖金: " + KeywordDataAccess.Delete(bonus, context) + ", left: " + KeywordDataAccess.LoadFromDb(context).Count);
+		}
+
+		/// <summary>
+		/// Files: store two documents, search, change one, delete one.
+		/// </summary>
+		public static void FileJob(Context context)
+		{
+			Console.WriteLine("== Files");
+			File notice = new File();
+			notice.FileName = "调资通知";
+			notice.FileNum = "2026-01";
+			notice.FileDept = "人事部";
+			notice.FileDate = "2026-01-15";
+			notice.KeyWord = "调资";
+			File rule = new File();
+			rule.FileName = "奖金办法";
+			rule.FileNum = "2026-02";
+			rule.FileDept = "财务部";
+			rule.FileDate = "2026-02-01";
+			context.BeginTransaction();
+			FileDataAccess.AddFile(notice, context);
+			FileDataAccess.AddFile(rule, context);
+			context.Commit();
+			foreach (File f in FileDataAccess.FileDatas(context))
+				Console.WriteLine("  {0} {1} {2} {3}", f.FileNum, f.FileName, f.FileDept, f.FileDate);
+			Console.WriteLine("  search 调资: " + FileDataAccess.FileDatas("调资", context).Length + " found");
+			Console.WriteLine("  unknown id: " + (FileDataAccess.GetFileDataByID(Guid.NewGuid(), context) == null ? "not found" : "found"));
+			context.BeginTransaction();
+			rule.FileAccepter = "全体员工";
+			FileDataAccess.UpdateFile(rule, context);
+			FileDataAccess.DeleteFile(notice, context);
+			context.Commit();
+			foreach (File f in FileDataAccess.FileDatas(context))
+				Console.WriteLine("  left: {0} {1} to {2}", f.FileNum, f.FileName, f.FileAccepter);
 		}
 	}
 }

@@ -34,3 +34,14 @@ create table RuleKeyword (
 	rule_id varchar(36) not null,
 	key_id int not null
 );
+
+create table [File] (
+	file_id varchar(36) not null primary key,
+	file_name varchar(200),
+	file_num varchar(50),
+	file_department varchar(100),
+	file_accepter varchar(100),
+	file_date datetime,
+	keyword varchar(200),
+	file_dir varchar(500)
+);

@@ -57,5 +57,30 @@ namespace Salary.Tests
 			Assert.True(KeywordDataAccess.Delete(tax, context));
 			Assert.Single(KeywordDataAccess.LoadFromDb(context));
 		}
+
+		[Fact]
+		public void FilesAreStoredSearchedAndDeleted()
+		{
+			Context context = Host.Open("admin");
+			File notice = new File();
+			notice.FileName = "调资通知";
+			notice.FileDate = "2026-01-15";
+			File other = new File();
+			other.FileName = "奖金办法";
+			other.KeyWord = "调资";
+			other.FileDate = "2026-02-01";
+			context.BeginTransaction();
+			FileDataAccess.AddFile(notice, context);
+			FileDataAccess.AddFile(other, context);
+			context.Commit();
+			Assert.Equal(2, FileDataAccess.FileDatas("调资", context).Length);
+			Assert.Equal("调资通知", FileDataAccess.GetFileDataByID(notice.ID, context).FileName);
+
+			context.BeginTransaction();
+			FileDataAccess.DeleteFile(notice, context);
+			context.Commit();
+			Assert.Null(FileDataAccess.GetFileDataByID(notice.ID, context));
+			Assert.Single(FileDataAccess.FileDatas(context));
+		}
 	}
 }
