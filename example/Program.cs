@@ -1,5 +1,7 @@
 using System;
+using Salari.Login;
 using Salary.Common.Context;
+using Salary.Menu;
 using Salary.Rule;
 using Salary.Rule.Common;
 
@@ -14,6 +16,7 @@ namespace Salary.Example
 			RuleManagementJob(context);
 			KeywordJob(context);
 			FileJob(context);
+			MenuJob(context.Logon);
 			return 0;
 		}
 
@@ -115,6 +118,18 @@ namespace Salary.Example
 			context.Commit();
 			foreach (File f in FileDataAccess.FileDatas(context))
 				Console.WriteLine("  left: {0} {1} to {2}", f.FileNum, f.FileName, f.FileAccepter);
+		}
+
+		/// <summary>
+		/// The recent menu of a login: built once, then taken from the logon.
+		/// </summary>
+		public static void MenuJob(Logon logon)
+		{
+			Console.WriteLine("== Recent menu of " + logon.LoginName);
+			Tree tree = new RecentMenq(logon).Cu3tomMenU();
+			foreach (TreeNode node in tree.Nodes)
+				Console.WriteLine("  node {0}: {1}", node.ID, node.Branch == null ? "leaf" : "submenu of " + node.Branch.ParentID + " with " + node.Branch.Nodes.Count + " node(s)");
+			Console.WriteLine("  second call gives the cached tree: " + (new RecentMenq(logon).Cu3tomMenU() == tree));
 		}
 	}
 }

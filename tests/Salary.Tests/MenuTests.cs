@@ -1,0 +1,21 @@
+using Salari.Login;
+using Salary.Menu;
+using Xunit;
+
+namespace Salary.Tests
+{
+	public class MenuTests
+	{
+		[Fact]
+		public void RecentMenuIsBuiltOnceForALogin()
+		{
+			Logon logon = new Logon("admin");
+			Tree tree = new RecentMenq(logon).Cu3tomMenU();
+			Assert.Equal(2, tree.Nodes.Count);
+			Assert.Equal(1, ((TreeNode)tree.Nodes[0]).Branch.ParentID);
+			Assert.Null(((TreeNode)tree.Nodes[1]).Branch);
+			Assert.Same(tree, new RecentMenq(logon).Cu3tomMenU());
+			Assert.NotSame(tree, new RecentMenq(new Logon("other")).Cu3tomMenU());
+		}
+	}
+}
