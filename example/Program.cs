@@ -2,6 +2,10 @@ using System;
 using Salari.Login;
 using Salary.Common.Context;
 using Salary.Menu;
+using Salary.Common.Expression;
+using Salary.Common.Time;
+using Salary.Rule.Formula;
+using Salary.Rule.Line;
 using Salary.Rule;
 using Salary.Rule.Common;
 
@@ -17,6 +21,7 @@ namespace Salary.Example
 			KeywordJob(context);
 			FileJob(context);
 			MenuJob(context.Logon);
+			RuleDefinitionJob(context);
 			return 0;
 		}
 
@@ -130,6 +135,90 @@ namespace Salary.Example
 			foreach (TreeNode node in tree.Nodes)
 				Console.WriteLine("  node {0}: {1}", node.ID, node.Branch == null ? "leaf" : "submenu of " + node.Branch.ParentID + " with " + node.Branch.Nodes.Count + " node(s)");
 			Console.WriteLine("  second call gives the cached tree: " + (new RecentMenq(logon).Cu3tomMenU() == tree));
+		}
+	
+		static RuleData NewRule(string name, RuleTypeEnum type, RuleData agent, Context context)
+		{
+			RuleData rule = new RuleData();
+			rule.RuleName = name;
+			rule.RuleType = (int)type;
+			rule.RuleAgent = agent;
+			RuleDataAccess.AddRule(rule, context);
+			return rule;
+		}
+
+		static void SetDates(ITime version, Context context)
+		{
+			version.Bgn_Date = new DateTime(2026, 1, 1);
+			version.End_Date = TimeController.MaxDate();
+			version.Implement_Date = TimeController.CurrentDate(context);
+			version.Disable_Date = TimeController.MaxDate();
+		}
+
+		/// <summary>
+		/// Rule definitions: a formula rule with two steps, a line rule that runs two rules in turn,
+		/// and a proxy rule whose items are the rules that name it as their agent.
+		/// </summary>
+		public static void RuleDefinitionJob(Context context)
+		{
+			Console.WriteLine("== Rule definitions");
+			context.BeginTransaction();
+			RuleData proxy = NewRule("月末计算", RuleTypeEnum.Agent, null, context);
+			RuleData formulaRule = NewRule("岗位工资", RuleTypeEnum.Formula, proxy, context);
+			RuleData lineRule = NewRule("顺序计算", RuleTypeEnum.Line, proxy, context);
+			FormulaRule formula = new FormulaRule(formulaRule);
+			formula.Name = "岗位工资2026";
+			formula.Field.FieldName = "post_pay";
+			formula.Condition = new Expression("etype_id=1");
+			SetDates(formula, context);
+			string[,] steps = { { "post_level=1", "3000", "一级" }, { "post_level=2", "2000", "二级" } };
+			for (int i = 0; i < steps.GetLength(0); i++)
+			{
+				FormulaItem item = new FormulaItem(formula);
+				item.Condition = new Expression(steps[i, 0]);
+				item.Exp = new Expression(steps[i, 1]);
+				item.Description = steps[i, 2];
+				formula.Items.Add(item);
+			}
+			formula.SaveAsNew(context);
+			LineRule line = new LineRule();
+			line.Name = "先岗位后合计";
+			line.Rule = lineRule;
+			SetDates(line, context);
+			line.Items.Add(formulaRule);
+			line.Items.Add(proxy);
+			line.SaveAsNew(context);
+			context.Commit();
+
+			TimeScope month = new TimeScope(new DateTime(2026, 3, 1), context);
+			foreach (FormulaRule f in FormulaDataAccess.SearchByRule(formulaRule, month, context))
+			{
+				FormulaDataAccess.LoadDetail(f, context);
+				Console.WriteLine("  formula {0} sets {1} where {2}:", f.Display, f.Field.FieldName, f.Condition.Exp);
+				foreach (FormulaItem item in f.Items)
+					Console.WriteLine("    {0}: {1} when {2}", item.Description, item.Exp.Exp, item.Condition.Exp);
+			}
+			Console.WriteLine("  formulas in 2025-12: " + FormulaDataAccess.SearchByRule(formulaRule, new TimeScope(new DateTime(2025, 12, 1), context), context).Length);
+			LineRule loaded = LineRuleDataAccess.SearchByID(line.ID, context);
+			LineRuleDataAccess.LoadDetail(loaded, context);
+			Console.Write("  line {0} runs:", loaded.Name);
+			foreach (RuleData r in loaded.Items)
+				Console.Write(" " + r.RuleName);
+			Console.WriteLine();
+			ProxyRule proxyRule = new ProxyRule(proxy.ID);
+			proxyRule.LoadDetail(context);
+			Console.Write("  proxy {0} has:", proxy.RuleName);
+			foreach (RuleData r in proxyRule.Items)
+				Console.Write(" " + r.RuleName);
+			Console.WriteLine();
+			try
+			{
+				line.Rule = formulaRule;
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("  a formula rule given to a line: " + e.Message);
+			}
 		}
 	}
 }

@@ -45,3 +45,42 @@ create table [File] (
 	keyword varchar(200),
 	file_dir varchar(500)
 );
+
+create table Formula (
+	formula_id varchar(36) not null primary key,
+	rule_id varchar(36) not null,
+	formula_name varchar(100),
+	condition varchar(2000),
+	target_field varchar(100),
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime
+);
+
+create table FormulaItem (
+	formula_id varchar(36) not null,
+	formula_sort int not null,
+	formula_expression varchar(2000),
+	named_expression int,
+	formula_condition varchar(2000),
+	named_condition int,
+	formula_item_description varchar(200)
+);
+
+create table LineRule (
+	line_id varchar(36) not null primary key,
+	rule_id varchar(36) not null,
+	line_name varchar(100),
+	condition varchar(2000),
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime
+);
+
+create table LineItem (
+	line_id varchar(36) not null,
+	line_sort int not null,
+	line_rule_id varchar(36) not null
+);

@@ -9,10 +9,12 @@ namespace Salary.Common.Time
 	public class TimeScope
 	{
 		private DateTime _FromDate;
+		private DateTime _VersionDate;
 
 		public TimeScope(DateTime date, Salary.Common.Context.Context context)
 		{
 			_FromDate = new DateTime(date.Year, date.Month, 1);
+			_VersionDate = TimeController.CurrentDate(context);
 		}
 
 		public DateTime FromDate
@@ -23,6 +25,22 @@ namespace Salary.Common.Time
 		public DateTime ToDate
 		{
 			get { return _FromDate.AddMonths(1).AddDays(-1); }
+		}
+
+		/// <summary>
+		/// 表中在本时间范围内有效的记录的条件
+		/// </summary>
+		public string TableTimeString(string table, Salary.Common.Context.Context context)
+		{
+			return string.Format("{0}.bgn_date<={1} and {0}.end_date>={2}", table, context.db.DBString(ToDate), context.db.DBString(FromDate));
+		}
+
+		/// <summary>
+		/// 表中当前版本的记录的条件
+		/// </summary>
+		public string TableVersionString(string table, Salary.Common.Context.Context context)
+		{
+			return string.Format("{0}.implement_date<={1} and {0}.disable_date>{1}", table, context.db.DBString(_VersionDate));
 		}
 	}
 }

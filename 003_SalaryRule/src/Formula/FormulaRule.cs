@@ -58,7 +58,7 @@ namespace Salary.Rule.Formula
 				if(_RuleID == System.Guid.Empty && _Rule == null)
 				{
 					_Rule = new RuleData(Guid.Empty);
-					_Rule.RuleType=(int)RULE_TYPE.FORMULA;
+					_Rule.RuleType=(int)RuleTypeEnum.Formula;
 				}
 				return _Rule ;
 			}
@@ -67,7 +67,7 @@ namespace Salary.Rule.Formula
 				// Only FORMULA rules are accepted, and RuleID is kept in step with the assigned
 				// rule. A null value clears _Rule but leaves RuleID as it was.
 				if(value != null)
-					if((RULE_TYPE)value.RuleType == RULE_TYPE.FORMULA)
+					if((RuleTypeEnum)value.RuleType == RuleTypeEnum.Formula)
 						_RuleID = value.ID;
 					else
 						throw new Exception("错误的计算方法类型");

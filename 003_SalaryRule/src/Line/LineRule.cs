@@ -96,7 +96,7 @@ namespace Salary.Rule.Line
 				if(_RuleID == System.Guid.Empty && _Rule == null)
 				{
 					_Rule = new RuleData(Guid.Empty);
-					_Rule.RuleType=(int)RULE_TYPE.LINE;
+					_Rule.RuleType=(int)RuleTypeEnum.Line;
 				}
 				return _Rule ;
 			}
@@ -105,7 +105,7 @@ namespace Salary.Rule.Line
 			set
 			{
 				if(value != null)
-					if((RULE_TYPE)value.RuleType == RULE_TYPE.LINE)
+					if((RuleTypeEnum)value.RuleType == RuleTypeEnum.Line)
 						_RuleID = value.ID;
 					else
 						throw new Exception("错误的计算方法类型");

@@ -73,7 +73,7 @@ namespace Salary.Rule.Parameter
                 if (_RuleID == Guid.Empty && _Rule == null)
                 {
                     _Rule = new RuleData(Guid.Empty);
-                    _Rule.RuleType = RuleTypeCollection.ParamCondition;
+                    _Rule.RuleType = (int)RuleTypeEnum.Parameter;
                 }
                 return _Rule;
             }
@@ -81,7 +81,7 @@ namespace Salary.Rule.Parameter
             {
                 // Only ParamCondition rules are accepted; null is stored without touching RuleID.
                 if (value != null)
-                    if (value.RuleType == RuleTypeCollection.ParamCondition)
+                    if (value.RuleType == (int)RuleTypeEnum.Parameter)
                         _RuleID = value.ID;
                     else
                         throw new Exception("错误的计算方法类型");
@@ -199,7 +199,7 @@ namespace Salary.Rule.Parameter
             Divs = new Expression[0];
             Vals = new DataField[0];
             RuleData rule = new RuleData(Guid.Empty);
-            rule.RuleType = RuleTypeCollection.ParamCondition;
+            rule.RuleType = (int)RuleTypeEnum.Parameter;
             Rule = rule;
             Param = new Parameter();
         }

@@ -134,7 +134,7 @@ namespace Salary.Rule.Parameter
         /// Returns the instance that disables latest, with ties broken by the latest end date, or
         /// null when the parameter has none.
         /// </summary>
-        public static ParameterInstance SearchFirstByParameter(Salary.Rule.Common.Parameter parameter, Context context)
+        public static ParameterInstance SearchFirstByParameter(Salary.Rule.Parameter.Parameter parameter, Context context)
         {
             ParameterInstance instance = new ParameterInstance();
             // The sort order decides which row is "first": disable_date descending, then end_date
@@ -161,7 +161,7 @@ namespace Salary.Rule.Parameter
         /// Returns every instance of the parameter, latest disable date first; an empty array,
         /// never null, when none exist.
         /// </summary>
-        public static ParameterInstance[] SearchByParameter(Salary.Rule.Common.Parameter parameter, Context context)
+        public static ParameterInstance[] SearchByParameter(Salary.Rule.Parameter.Parameter parameter, Context context)
         {
             context.ExecuteReader("Select * from ParameterInstance where parameter_id=" + parameter.ID
                 + " order by disable_date desc,end_date desc");
@@ -184,7 +184,7 @@ namespace Salary.Rule.Parameter
         /// Same as the overload above, narrowed by the scope's validity-date and version-date
         /// conditions for the ParameterInstance table.
         /// </summary>
-        public static ParameterInstance[] SearchByParameter(Salary.Rule.Common.Parameter parameter,TimeScope scope, Context context)
+        public static ParameterInstance[] SearchByParameter(Salary.Rule.Parameter.Parameter parameter,TimeScope scope, Context context)
         {
             context.ExecuteReader("Select * from ParameterInstance where parameter_id=" + parameter.ID
                 + " and " + scope.TableTimeString("ParameterInstance",context)

@@ -48,7 +48,7 @@ namespace Salary.Rule.Query
 				if(_RuleID == Guid.Empty && _Rule ==null)
 				{
 					_Rule = new RuleData(Guid.Empty);
-					_Rule.RuleType = RuleDataType.Query;
+					_Rule.RuleType = (int)RuleTypeEnum.Query;
 				}
 					return _Rule;
 			}
@@ -57,7 +57,7 @@ namespace Salary.Rule.Query
 				// Only Query-type rules are accepted. Setting null clears the object but keeps the
 				// old RuleID.
 				if(value != null)
-					if(value.RuleType != RuleDataType.Query)
+					if(value.RuleType != (int)RuleTypeEnum.Query)
 						throw new Exception("错误的计算方法类型");
 					else
 						_RuleID = value.ID; //赋ID的值

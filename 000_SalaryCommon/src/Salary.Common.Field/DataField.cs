@@ -1,0 +1,46 @@
+using System;
+
+namespace Salary.Common.Field
+{
+	/// <summary>
+	/// 数据字段
+	/// </summary>
+	[Serializable]
+	public class DataField
+	{
+		private string _FieldName = "";
+
+		public DataField()
+		{
+		}
+
+		/// <summary>
+		/// 字段名
+		/// </summary>
+		public string FieldName
+		{
+			get { return _FieldName; }
+			set { _FieldName = value; }
+		}
+	}
+}
+
+namespace Salary.Common.Field
+{
+	/// <summary>
+	/// 数据字段集合
+	/// </summary>
+	[Serializable]
+	public class DataFieldCollection : System.Collections.CollectionBase
+	{
+		public DataField this[int index]
+		{
+			get { return (DataField)List[index]; }
+		}
+
+		public int Add(DataField field)
+		{
+			return List.Add(field);
+		}
+	}
+}
