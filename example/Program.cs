@@ -6,6 +6,9 @@ using Salary.Common.Expression;
 using Salary.Common.Time;
 using Salary.Rule.Formula;
 using Salary.Rule.Line;
+using Salary.Rule.Code;
+using Salary.Rule.Query;
+using Salary.Common.Field;
 using Salary.Rule;
 using Salary.Rule.Common;
 
@@ -211,6 +214,29 @@ namespace Salary.Example
 			foreach (RuleData r in proxyRule.Items)
 				Console.Write(" " + r.RuleName);
 			Console.WriteLine();
+			context.BeginTransaction();
+			CodeRule code = new CodeRule();
+			code.Name = "个税";
+			code.Rule = NewRule("个人所得税", RuleTypeEnum.Code, null, context);
+			code.ClassName = "Salary.CodeRule.Tax";
+			code.ParametersString = "threshold=5000&rate=0.03";
+			code.ReadFields.Add(new DataField("gross_pay", ""));
+			code.WriteFields.Add(new DataField("tax", ""));
+			SetDates(code, context);
+			code.SaveAsNew(context);
+			QueryRule query = new QueryRule();
+			query.Name = "基本工资修改";
+			query.Rule = NewRule("调整基本工资", RuleTypeEnum.Query, null, context);
+			query.Items = new QueryRuleItemCollection("ID", "1", "emp_id|base_pay");
+			SetDates(query, context);
+			query.SaveAsNew(context);
+			context.Commit();
+			CodeRule loadedCode = CodeRuleDataAccess.SearchByID(code.ID, context);
+			CodeRuleDataAccess.LoadDetail(loadedCode, context);
+			Console.WriteLine("  code {0}: {1} reads {2}, writes {3}, {4}", loadedCode.Name, loadedCode.ClassName, loadedCode.ReadFields[0].FieldName, loadedCode.WriteFields[0].FieldName, loadedCode.ParametersString);
+			QueryRule loadedQuery = QueryRuleDataAccess.SearchByID(query.ID, context);
+			for (int i = 0; i < loadedQuery.Items.Count; i++)
+				Console.WriteLine("  query column {0}: {1} {2}{3}", i, loadedQuery.Items[i].Field.FieldName, loadedQuery.Items[i].DataType.ShortName, loadedQuery.Items[i].IsKey ? " key" : "");
 			try
 			{
 				line.Rule = formulaRule;

@@ -84,3 +84,47 @@ create table LineItem (
 	line_sort int not null,
 	line_rule_id varchar(36) not null
 );
+
+create table CodeRule (
+	code_id varchar(36) not null primary key,
+	rule_id varchar(36) not null,
+	code_desc varchar(200),
+	condition varchar(2000),
+	code_class varchar(200),
+	code_dll varchar(200),
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime,
+	code_parameters varchar(2000)
+);
+
+create table CodeField (
+	code_id varchar(36) not null,
+	field_name varchar(100) not null,
+	read_write char(1) not null
+);
+
+create table CodeRefRule (
+	code_id varchar(36) not null,
+	rule_id varchar(36) not null
+);
+
+create table QueryRule (
+	query_rule_id varchar(36) not null primary key,
+	rule_id varchar(36) not null,
+	query_id int,
+	query_rule_name varchar(100),
+	condition varchar(2000),
+	query_datatype varchar(100),
+	query_key varchar(100),
+	query_fields varchar(2000),
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime
+);
+
+create table QueryItem (
+	query_id int not null
+);

@@ -7,6 +7,9 @@ using Salary.Rule;
 using Salary.Rule.Common;
 using Salary.Rule.Formula;
 using Salary.Rule.Line;
+using Salary.Rule.Code;
+using Salary.Rule.Query;
+using Salary.Common.Field;
 using Xunit;
 
 namespace Salary.Tests
@@ -87,6 +90,49 @@ namespace Salary.Tests
 			proxyRule.LoadDetail(context);
 			Assert.Equal("顺序计算", proxyRule[0].RuleName);
 			Assert.Throws<Exception>(() => line.Rule = first);
+		}
+	
+		[Fact]
+		public void CodeRuleKeepsItsFieldsAndParametersAcrossUpdates()
+		{
+			Context context = Host.Open("admin");
+			context.BeginTransaction();
+			CodeRule code = new CodeRule();
+			code.Rule = NewRule("个人所得税", RuleTypeEnum.Code, null, context);
+			code.ParametersString = "threshold=5000&bad&rate=0.03";
+			code.ReadFields.Add(new DataField("gross_pay", ""));
+			code.WriteFields.Add(new DataField("tax", ""));
+			SetDates(code, new DateTime(2026, 1, 1), TimeController.MaxDate());
+			code.SaveAsNew(context);
+			code.ReadFields.Add(new DataField("deduction", ""));
+			code.SaveAsOld(context);
+			context.Commit();
+			CodeRule loaded = CodeRuleDataAccess.SearchByID(code.ID, context);
+			CodeRuleDataAccess.LoadDetail(loaded, context);
+			Assert.Equal("threshold=5000&rate=0.03", loaded.ParametersString);
+			Assert.Equal(2, loaded.ReadFields.Count);
+			Assert.Equal("tax", loaded.WriteFields[0].FieldName);
+			Assert.Throws<ArgumentException>(() => code.SaveAsNew(context));
+		}
+
+		[Fact]
+		public void QueryRuleColumnsRoundTripAndDeleteRemovesIt()
+		{
+			Context context = Host.Open("admin");
+			context.BeginTransaction();
+			QueryRule query = new QueryRule();
+			query.Rule = NewRule("调整基本工资", RuleTypeEnum.Query, null, context);
+			query.Items = new QueryRuleItemCollection("IDS", "1", "emp_id|base_pay");
+			SetDates(query, new DateTime(2026, 1, 1), TimeController.MaxDate());
+			query.SaveAsNew(context);
+			context.Commit();
+			QueryRule loaded = QueryRuleDataAccess.SearchByID(query.ID, context);
+			Assert.Equal(3, loaded.Items.Count);
+			Assert.True(loaded.Items[0].IsKey);
+			Assert.False(loaded.Items[1].IsKey);
+			Assert.Equal(SupportedType.Decimal, loaded.Items[1].DataType);
+			QueryRuleDataAccess.Delete(loaded, context);
+			Assert.Null(QueryRuleDataAccess.SearchByID(query.ID, context));
 		}
 	}
 }

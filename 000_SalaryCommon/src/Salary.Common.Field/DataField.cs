@@ -9,9 +9,19 @@ namespace Salary.Common.Field
 	public class DataField
 	{
 		private string _FieldName = "";
+		private string _TableName = "";
 
 		public DataField()
 		{
+		}
+
+		/// <summary>
+		/// 表名为空时由字段名决定所在的表
+		/// </summary>
+		public DataField(string fieldName, string tableName)
+		{
+			_FieldName = fieldName;
+			_TableName = tableName;
 		}
 
 		/// <summary>

@@ -7,7 +7,6 @@ using Salary.Common.Field;
 using Salary.Common.Expression;
 using Salary.Common.Context;
 using Salary.Common.Time;
-using Salary.DataAccess.Time;
 
 namespace Salary.Rule.Query
 {
@@ -261,9 +260,9 @@ namespace Salary.Rule.Query
 		public static bool Delete(QueryRule Query,Context context)
 		{
             IDbCommand comm = context.GetCommand(); 
-			// Rows are deleted by Query_id using the rule's string ID, and the QueryItem rows go
-			// in a second statement. Nothing here wraps the two deletes in a single transaction.
-			comm.CommandText = "Delete from QueryRule where Query_id="
+			// The QueryItem rows go in a second statement. Nothing here wraps the two deletes in a
+			// single transaction.
+			comm.CommandText = "Delete from QueryRule where Query_rule_id="
 				+ context.db.DBString(Query.ID);
 			comm.ExecuteNonQuery();
 			
