@@ -8,6 +8,8 @@ using Salary.Rule.Formula;
 using Salary.Rule.Line;
 using Salary.Rule.Code;
 using Salary.Rule.Query;
+using Salary.Rule.ExtProperty;
+using Salary.DataConfig.Field;
 using Salary.Common.Field;
 using Salary.Rule;
 using Salary.Rule.Common;
@@ -230,6 +232,22 @@ namespace Salary.Example
 			query.Items = new QueryRuleItemCollection("ID", "1", "emp_id|base_pay");
 			SetDates(query, context);
 			query.SaveAsNew(context);
+			context.GetCommand("insert into ExtTable(table_name,phy_table_name,key_field) values(@p0,@p1,@p2)", "学历", "EmpDegree", "degree_level").ExecuteNonQuery();
+			ExtPropertyRule ext = new ExtPropertyRule();
+			ext.Name = "最高学历";
+			ext.Rule = NewRule("学历津贴", RuleTypeEnum.ExtProperty, null, context);
+			ext.ExtProperty.TableName = "学历";
+			ext.AccessMode = (int)AccessModeEnum.Max;
+			ext.Filter = new Expression("degree_level>0");
+			foreach (string name in new string[] { "degree_level", "degree_pay" })
+			{
+				SetItem item = new SetItem();
+				item.Field = new DataField(name, "");
+				item.Exp = new Expression("edu_" + name);
+				ext.ValueSettings.Add(item);
+			}
+			SetDates(ext, context);
+			ext.SaveAsNew(context);
 			context.Commit();
 			CodeRule loadedCode = CodeRuleDataAccess.SearchByID(code.ID, context);
 			CodeRuleDataAccess.LoadDetail(loadedCode, context);
@@ -237,6 +255,9 @@ namespace Salary.Example
 			QueryRule loadedQuery = QueryRuleDataAccess.SearchByID(query.ID, context);
 			for (int i = 0; i < loadedQuery.Items.Count; i++)
 				Console.WriteLine("  query column {0}: {1} {2}{3}", i, loadedQuery.Items[i].Field.FieldName, loadedQuery.Items[i].DataType.ShortName, loadedQuery.Items[i].IsKey ? " key" : "");
+			ExtPropertyRule loadedExt = ExtPropertyDataAccess.SearchByID(ext.ID, context);
+			Console.WriteLine("  extended property {0} from {1}, {2} of {3}: {4}={5}, {6}={7}", loadedExt.Name, loadedExt.ExtProperty.TableName, (AccessModeEnum)loadedExt.AccessMode, loadedExt.ExtProperty.KeyField,
+				loadedExt.ValueSettings[0].Field.FieldName, loadedExt.ValueSettings[0].Exp.Exp, loadedExt.ValueSettings[1].Field.FieldName, loadedExt.ValueSettings[1].Exp.Exp);
 			try
 			{
 				line.Rule = formulaRule;

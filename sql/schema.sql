@@ -128,3 +128,35 @@ create table QueryRule (
 create table QueryItem (
 	query_id int not null
 );
+
+create table FieldDictionary (
+	field_name varchar(100) not null,
+	table_name varchar(100) not null
+);
+
+create table ExtTable (
+	table_name varchar(100) not null primary key,
+	phy_table_name varchar(100) not null,
+	key_field varchar(100) not null
+);
+
+create table ExtPropertyRule (
+	ext_id varchar(36) not null primary key,
+	rule_id varchar(36) not null,
+	ext_name varchar(100),
+	condition varchar(2000),
+	ext_table varchar(100),
+	access_mode int,
+	access_filter varchar(2000),
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime
+);
+
+create table ExtPropertyRuleSetItem (
+	ext_id varchar(36) not null,
+	ext_datafield varchar(100),
+	ext_expression varchar(2000),
+	item_index int
+);

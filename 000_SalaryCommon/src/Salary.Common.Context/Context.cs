@@ -67,7 +67,7 @@ namespace Salary.Common.Context
 		/// <summary>
 		/// 命令文本中的 @p0、@p1 ... 依次取 values 的值。
 		/// </summary>
-		internal IDbCommand GetCommand(string sql, params object[] values)
+		public IDbCommand GetCommand(string sql, params object[] values)
 		{
 			IDbCommand cmd = GetCommand();
 			cmd.CommandText = sql;

@@ -49,6 +49,11 @@ namespace Salary.Common.Etype
 			get { return _IDs.Count; }
 		}
 
+		public EtypeData this[int index]
+		{
+			get { return new EtypeData((int)_IDs[index]); }
+		}
+
 		public int[] IDs
 		{
 			get { return (int[])_IDs.ToArray(typeof(int)); }
@@ -117,6 +122,25 @@ namespace Salary.Common.Etype
 			string key = obj.KeyValue.ToString();
 			context.GetCommand(String.Format("delete from {0} where {1}=@p0", obj.TableName, obj.KeyFieldName), key).ExecuteNonQuery();
 			context.GetCommand(String.Format("insert into {0}({1},etype_selection) values(@p0,@p1)", obj.TableName, obj.KeyFieldName), key, _Selection).ExecuteNonQuery();
+		}
+	}
+
+	/// <summary>
+	/// 一个人员类别
+	/// </summary>
+	[Serializable]
+	public class EtypeData
+	{
+		private int _ID;
+
+		public EtypeData(int id)
+		{
+			_ID = id;
+		}
+
+		public int ID
+		{
+			get { return _ID; }
 		}
 	}
 }

@@ -17,6 +17,13 @@ namespace Salary.Common.Time
 			_VersionDate = TimeController.CurrentDate(context);
 		}
 
+		/// <summary>
+		/// 当前日期所在的月
+		/// </summary>
+		public TimeScope(Salary.Common.Context.Context context) : this(TimeController.CurrentDate(context), context)
+		{
+		}
+
 		public DateTime FromDate
 		{
 			get { return _FromDate; }

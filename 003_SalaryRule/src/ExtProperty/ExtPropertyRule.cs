@@ -120,7 +120,7 @@ namespace Salary.Rule.ExtProperty
                 if (_RuleID == Guid.Empty && _Rule == null)
                 {
                     _Rule = new RuleData(Guid.Empty);
-                    _Rule.RuleType = RuleTypeEnum.ExtProperty; 
+                    _Rule.RuleType = (int)RuleTypeEnum.ExtProperty; 
                 }
                 return _Rule;
             }
@@ -129,7 +129,7 @@ namespace Salary.Rule.ExtProperty
                 // Only ExtProperty rules are accepted, and they also update RuleID. Null clears
                 // _Rule but keeps the old RuleID.
                 if (value != null)
-                    if (value.RuleType == RuleTypeEnum.ExtProperty)
+                    if (value.RuleType == (int)RuleTypeEnum.ExtProperty)
                         this._RuleID = value.ID;
                     else
                         throw new Exception("错误的计算方法类型");
