@@ -12,7 +12,7 @@ namespace Salary.Example
 {
 	/// <summary>
 	/// Does what the host program does before it calls the salary system: opens the database (here
-	/// the SQL Server stand-in), creates its tables and makes the Context of a login.
+	/// the SQL Server stand-in), creates its tables, reads the data dictionary and makes the Context of a login.
 	/// </summary>
 	public class Host
 	{
@@ -24,17 +24,18 @@ namespace Salary.Example
 			foreach (string statement in schema.Split(';'))
 				if (statement.Trim() != "")
 					context.ExecuteNonQuery(statement);
+			Salary.Common.Field.DataTable.LoadDictionary(context);
 			return context;
 		}
 
 		/// <summary>
 		/// The runtime of a login: its purview scope, with every employee type.
 		/// </summary>
-		public static RuntimeInfo Runtime(int etypeCount)
+		public static RuntimeInfo Runtime(Context context, int etypeCount)
 		{
 			int[] etypes = new int[etypeCount];
 			for (int i = 0; i < etypeCount; i++) etypes[i] = i + 1;
-			return new RuntimeInfo(new Scope(1, "全公司"), new EtypeCollection(etypes));
+			return new RuntimeInfo(new Scope(1, "全公司"), new EtypeCollection(etypes), new Salary.Common.Time.TimeScope(context));
 		}
 	}
 }

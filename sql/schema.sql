@@ -131,7 +131,8 @@ create table QueryItem (
 
 create table FieldDictionary (
 	field_name varchar(100) not null,
-	table_name varchar(100) not null
+	table_name varchar(100) not null,
+	field_type char(1)
 );
 
 create table ExtTable (
@@ -160,3 +161,149 @@ create table ExtPropertyRuleSetItem (
 	ext_expression varchar(2000),
 	item_index int
 );
+
+create table ParamDiv (
+	param_div_id int not null primary key,
+	param_div_name varchar(100),
+	param_div_type char(1),
+	param_div_expression varchar(2000),
+	param_div_input_param_datatype char(1)
+);
+
+create table ParamDivScale (
+	param_div_id int not null,
+	scale_sort int not null,
+	scale_C varchar(100),
+	scale_N int,
+	scale_disp varchar(100),
+	param_expression_value1 int,
+	param_expression_value2 int
+);
+
+create table Parameter (
+	param_id int not null primary key,
+	param_name varchar(100),
+	param_dim1 int,
+	param_dim2 int,
+	param_dim3 int,
+	param_dim4 int,
+	param_value varchar(2000),
+	param_category varchar(100)
+);
+
+create table ParameterInstance (
+	instance_id int not null primary key,
+	parameter_id int not null,
+	instance_name varchar(100),
+	instance_memo varchar(500),
+	instance_table varchar(100),
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime
+);
+
+create table ParamRule (
+	paramrule_id varchar(36) not null primary key,
+	param_id int,
+	call_type int,
+	rule_id varchar(36) not null,
+	condition varchar(2000),
+	param_div_count int,
+	param_div1 varchar(2000),
+	param_div2 varchar(2000),
+	param_div3 varchar(2000),
+	param_div4 varchar(2000),
+	param_val_count int,
+	param_val varchar(2000),
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime
+);
+
+create table ComplexRule (
+	complex_id varchar(36) not null primary key,
+	complex_name varchar(100),
+	call_type int,
+	rule_id varchar(36) not null,
+	condition varchar(2000),
+	where_clause varchar(2000),
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime
+);
+
+create table ComplexRuleParameterTable (
+	complex_id varchar(36) not null,
+	item_index int not null,
+	param_id int,
+	param_alias varchar(100),
+	relation_condition varchar(2000)
+);
+
+create table ComplexRuleSetItem (
+	complex_id varchar(36) not null,
+	set_target varchar(100),
+	set_expression varchar(2000),
+	item_index int
+);
+
+-- The data that the rules compute: employees, departments and sections. The Fix tables hold one
+-- row per object, EmployeeUnFix, DepartmentUnFix and Section hold dated versions.
+create table EmployeeFix (
+	emp_id int not null primary key,
+	emp_name varchar(50),
+	etype_id int,
+	dept_id int,
+	sec_id int
+);
+
+create table EmployeeUnFix (
+	emp_id int not null,
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime,
+	post_level int,
+	post_pay decimal(18,2),
+	base_pay decimal(18,2),
+	degree_level int,
+	degree_pay decimal(18,2),
+	gross_pay decimal(18,2),
+	tax decimal(18,2)
+);
+
+create table DepartmentFix (
+	dept_id int not null primary key,
+	dept_name varchar(100),
+	super_department int
+);
+
+create table DepartmentUnFix (
+	dept_id int not null,
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime,
+	dept_bonus decimal(18,2)
+);
+
+create table Section (
+	sec_id int not null,
+	sec_name varchar(100),
+	dept_id int,
+	super_section int,
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime
+);
+
+insert into FieldDictionary(field_name,table_name,field_type) values
+	('emp_id','EmployeeFix','I'),('emp_name','EmployeeFix','S'),('etype_id','EmployeeFix','I'),('dept_id','EmployeeFix','I'),('sec_id','EmployeeFix','I'),
+	('post_level','EmployeeUnFix','I'),('post_pay','EmployeeUnFix','D'),('base_pay','EmployeeUnFix','D'),('degree_level','EmployeeUnFix','I'),
+	('degree_pay','EmployeeUnFix','D'),('gross_pay','EmployeeUnFix','D'),('tax','EmployeeUnFix','D'),
+	('dept_name','DepartmentFix','S'),('super_department','DepartmentFix','I'),('dept_bonus','DepartmentUnFix','D'),
+	('sec_name','Section','S'),('super_section','Section','I');

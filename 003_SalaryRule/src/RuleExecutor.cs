@@ -3,7 +3,6 @@ using System.Xml;
 using System.Data;
 
 
-using Salary.Rule.Basic;
 using Salary.DataAccess;
 using Salary.DataConfig;
 using Salary.Common;

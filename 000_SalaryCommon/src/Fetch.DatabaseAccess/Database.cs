@@ -62,9 +62,17 @@ namespace Fetch.DatabaseAccess
 		/// </summary>
 		public int Fill(IDbCommand command, DataSet ds)
 		{
+			return Fill(command, ds, ds.Tables.Count > 0 ? ds.Tables[0].TableName : "Table");
+		}
+
+		/// <summary>
+		/// 用命令的结果填充数据集中名为 tableName 的表，返回它的行数。
+		/// </summary>
+		public int Fill(IDbCommand command, DataSet ds, string tableName)
+		{
 			using (IDataReader reader = command.ExecuteReader())
 			{
-				DataTable table = ds.Tables.Count > 0 ? ds.Tables[0] : ds.Tables.Add();
+				DataTable table = ds.Tables.Contains(tableName) ? ds.Tables[tableName] : ds.Tables.Add(tableName);
 				table.Load(reader);
 				return table.Rows.Count;
 			}

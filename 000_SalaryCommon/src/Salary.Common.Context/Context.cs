@@ -44,8 +44,12 @@ namespace Salary.Common.Context
 			_Transaction = db.Connection.BeginTransaction();
 		}
 
+		/// <summary>
+		/// 提交当前事务；没有事务时什么也不做
+		/// </summary>
 		public void Commit()
 		{
+			if (_Transaction == null) return;
 			_Transaction.Commit();
 			_Transaction = null;
 		}
@@ -53,6 +57,7 @@ namespace Salary.Common.Context
 		public void Rollback()
 		{
 			if (_Reader != null && !_Reader.IsClosed) _Reader.Close();
+			if (_Transaction == null) return;
 			_Transaction.Rollback();
 			_Transaction = null;
 		}

@@ -60,6 +60,15 @@ namespace Salary.Common.ExecuteInfo
 			set { this["Message"] = value; }
 		}
 
+		/// <summary>
+		/// 执行用去的毫秒数
+		/// </summary>
+		public long SpentTime
+		{
+			get { return this["SpentTime"] == "" ? 0 : long.Parse(this["SpentTime"]); }
+			set { this["SpentTime"] = value.ToString(); }
+		}
+
 		protected DateTime GetDateTime(string name, string format)
 		{
 			return DateTime.ParseExact(this[name], format, DateTimeFormatInfo.InvariantInfo);

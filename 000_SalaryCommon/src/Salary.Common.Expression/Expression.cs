@@ -34,6 +34,15 @@ namespace Salary.Common.Expression
 		public string Exp
 		{
 			get { return _Exp; }
+			set { _Exp = value; }
+		}
+
+		/// <summary>
+		/// 写入 SQL 语句的文本
+		/// </summary>
+		public string ToSql(Salary.Common.Context.Context context)
+		{
+			return _Exp;
 		}
 
 		/// <summary>

@@ -10,6 +10,7 @@ namespace Salary.Common.Field
 	{
 		private string _FieldName = "";
 		private string _TableName = "";
+		private SupportedType _DataType;
 
 		public DataField()
 		{
@@ -22,6 +23,30 @@ namespace Salary.Common.Field
 		{
 			_FieldName = fieldName;
 			_TableName = tableName;
+		}
+
+		/// <summary>
+		/// 尚未指定名称、只有类型的字段
+		/// </summary>
+		public DataField(SupportedType dataType)
+		{
+			_DataType = dataType;
+		}
+
+		/// <summary>
+		/// 字段所在的表；未知时为 null
+		/// </summary>
+		public DataTable Table
+		{
+			get { return _TableName != "" ? DataTable.GetTable(_TableName) : DataTable.TableOfField(_FieldName); }
+		}
+
+		/// <summary>
+		/// 字段的类型，未指定时取数据字典中的类型
+		/// </summary>
+		public SupportedType DataType
+		{
+			get { return _DataType != null ? _DataType : DataTable.TypeOfField(_FieldName); }
 		}
 
 		/// <summary>

@@ -20,6 +20,28 @@ namespace Salary.Common.Field
 		}
 
 		/// <summary>
+		/// 列的 .NET 类型对应的类型：整数为 Int，小数为 Decimal，其余为 String
+		/// </summary>
+		public SupportedType(System.Type type)
+		{
+			if (type == typeof(int) || type == typeof(long) || type == typeof(short) || type == typeof(byte))
+				_ShortName = "I";
+			else if (type == typeof(decimal) || type == typeof(double) || type == typeof(float))
+				_ShortName = "D";
+			else
+				_ShortName = "S";
+		}
+
+		/// <summary>
+		/// 建表语句中的列类型；length 为字符串的长度，空时为 50
+		/// </summary>
+		public string CreateTableString(string length, bool nullable, Salary.Common.Context.Context context)
+		{
+			string type = _ShortName == "I" ? "int" : _ShortName == "D" ? "decimal(18,2)" : "varchar(" + (length == null || length.Trim() == "" ? "50" : length.Trim()) + ")";
+			return type + (nullable ? " null" : " not null");
+		}
+
+		/// <summary>
 		/// 简称
 		/// </summary>
 		public string ShortName

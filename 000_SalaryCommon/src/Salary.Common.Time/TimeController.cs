@@ -30,5 +30,13 @@ namespace Salary.Common.Time
 		{
 			return obj.Bgn_Date.ToString("yyyy-MM-dd") + "~" + obj.End_Date.ToString("yyyy-MM-dd");
 		}
+
+		/// <summary>
+		/// 保存版本：数据库中还没有的作为新版本插入，已有的就地修改
+		/// </summary>
+		public static bool Save(ITime obj, Context.Context context)
+		{
+			return obj.Raw(context) == null ? obj.SaveAsNew(context) : obj.SaveAsOld(context);
+		}
 	}
 }

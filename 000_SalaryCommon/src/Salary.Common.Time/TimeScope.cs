@@ -35,6 +35,22 @@ namespace Salary.Common.Time
 		}
 
 		/// <summary>
+		/// 取当前日期的版本
+		/// </summary>
+		public bool IsCurrentVersion(Salary.Common.Context.Context context)
+		{
+			return _VersionDate == TimeController.CurrentDate(context);
+		}
+
+		/// <summary>
+		/// 时间范围是一个月
+		/// </summary>
+		public bool IsSingleMonth
+		{
+			get { return _FromDate.AddMonths(1) == ToDate.AddDays(1); }
+		}
+
+		/// <summary>
 		/// 表中在本时间范围内有效的记录的条件
 		/// </summary>
 		public string TableTimeString(string table, Salary.Common.Context.Context context)

@@ -1,27 +1,81 @@
 using System;
+using Salary.Common.DataSqlHelper;
 using Salary.Common.Etype;
+using Salary.Common.Field;
+using Salary.Common.Time;
 using Salary.Purview;
 
 namespace Salary.DataAccess
 {
 	/// <summary>
-	/// 一次执行的运行范围：授权范围和可以修改的人员类别。
+	/// 一次执行的运行范围：授权范围、可以修改的人员类别、时间和附加条件。
 	/// </summary>
 	[Serializable]
 	public class RuntimeInfo : ICloneable
 	{
 		public EtypeCollection EC;
 		public Scope Scope;
+		public TimeScope Time;
+		public Salary.Common.Expression.Expression AddtionalCondition = new Salary.Common.Expression.Expression("");
 
-		public RuntimeInfo(Scope scope, EtypeCollection ec)
+		public RuntimeInfo(Scope scope, EtypeCollection ec, TimeScope time)
 		{
 			Scope = scope;
 			EC = ec;
+			Time = time;
 		}
 
-		public object Clone()
+		public RuntimeInfo Clone()
 		{
-			return MemberwiseClone();
+			return (RuntimeInfo)MemberwiseClone();
+		}
+
+		object ICloneable.Clone()
+		{
+			return Clone();
+		}
+
+		/// <summary>
+		/// 附加条件的 SQL 文本，没有条件时为空
+		/// </summary>
+		public string Clause(Salary.Common.Context.Context context)
+		{
+			string where = AddtionalCondition.Exp.Trim();
+			return where.Replace(" ", "") == "1=1" ? "" : where;
+		}
+
+		/// <summary>
+		/// 范围内 table 的记录的主键：可以修改的人员类别中满足附加条件、在本时间范围内有效的记录
+		/// </summary>
+		public string QuickIDsSQL(DataTable table, Salary.Common.Context.Context context, bool distinct)
+		{
+			TableClause tc = new TableClause();
+			tc.AddTable(table.KeyFields[0]);
+			string select = "select " + (distinct ? "distinct " : "") + table.TableName + "." + table.KeyFields[0].FieldName;
+			return select + " from " + RangeSql(tc, context);
+		}
+
+		/// <summary>
+		/// 范围内是否有人员
+		/// </summary>
+		public bool IsNotNull(Salary.Common.Context.Context context)
+		{
+			TableClause tc = new TableClause();
+			tc.AddTable(DataTable.EmployeeFix.KeyFields[0]);
+			return Convert.ToInt64(context.ExecuteScalar("select count(*) from " + RangeSql(tc, context))) > 0;
+		}
+
+		private string RangeSql(TableClause tc, Salary.Common.Context.Context context)
+		{
+			Fetch.Common.WhereBuilder where = new Fetch.Common.WhereBuilder();
+			where.AddAnd(Clause(context));
+			if (!EC.IsAll)
+				where.AddAnd("etype_id in (" + (EC.Count == 0 ? "null" : string.Join(",", EC.IDs)) + ")");
+			tc.AddTable(where.ToString());
+			where.AddAnd(tc.BuildRelationSql());
+			where.AddAnd(tc.BuildTimeSql(Time, context));
+			where.AddAnd(tc.BuildVersionSql(Time, context));
+			return tc.AttechFieldPrefix(tc.FromTableString() + where.EndString());
 		}
 	}
 }

@@ -75,6 +75,10 @@ namespace Salary.Rule.Common
 				List.Insert(index,value);
 			}
 		}
+		public int IndexOf(Object value)
+		{
+			return List.IndexOf(value);
+		}
 		public void Remove(Object obj)
 		{
 			if(!(obj is SetItem))

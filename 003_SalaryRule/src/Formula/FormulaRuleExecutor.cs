@@ -1,6 +1,5 @@
 using System;
 using Salary.Common;
-using Salary.Common.Table;
 using Salary.Common.Expression;
 using Salary.Common.Time;
 using Salary.Common.Field;

@@ -6,7 +6,6 @@ using Fetch.Common;
 
 using Salary.Common.Context;
 using Salary.Common.Expression;
-using Salary.Common.Exception;
 
 using Salary.DataAccess;
 

@@ -2,7 +2,6 @@ namespace Salary.Rule.Parameter
 {
 	using System.Data;
 	using Salary.Common.Field;
-	using Salary.Common.Code;
 	using Salary.Common.Time;
 	using Salary.DataAccess;
 	using Salary.DataConfig;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Collections;
 using Salary.Common.Field;
-using Salary.Common.SqlBuildAndRun;
 using Salary.Common.Context;
 using Salary.Common.Expression;
 using Fetch.Common;

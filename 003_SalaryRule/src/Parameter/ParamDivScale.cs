@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Fetch.Common;
 using Salary.Common.Field;
-using Salary.Common.SqlBuildAndRun;
 using Salary.Common.Context;
 
 namespace Salary.Rule.Parameter

@@ -12,7 +12,6 @@ using Salary.DataAccess;
 
 using Salary.Rule.Common;
 using Salary.Common.Field;
-using Salary.Common.Error;
 
 namespace Salary.Rule.Parameter
 {

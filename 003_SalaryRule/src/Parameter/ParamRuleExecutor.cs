@@ -5,7 +5,6 @@ using Salary.Common;
 using Salary.Common.Expression;
 using Salary.Common.Time;
 using Salary.DataAccess;
-using Salary.DataAccess.Time;
 using Salary.Common.Field;
 using Salary.Common.Context;
 using Salary.Common.DataSqlHelper;

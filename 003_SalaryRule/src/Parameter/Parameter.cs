@@ -4,7 +4,6 @@ using Salary.SystemFramework;
 using Fetch.Common;
 using Salary.Common.Context;
 using Salary.Common.Field;
-using Salary.Common.FetchStdio;
 
 namespace Salary.Rule.Parameter
 {

@@ -54,7 +54,7 @@ namespace Salary.Rule.Parameter
             // A null value column leaves Vals as the new Parameter set it.
             if (!(value is DBNull))
             {
-                parameter.Vals = new Common.Field.UnSchemedFieldCollection();
+                parameter.Vals = new Salary.Common.Field.UnSchemedFieldCollection();
                 parameter.Vals.FromString(((string)value).Trim());
             }
             if (idr.IsDBNull(7)) parameter.Category = "";

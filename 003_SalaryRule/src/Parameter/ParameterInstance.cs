@@ -435,11 +435,11 @@ namespace Salary.Rule.Parameter
                 {
                     string sqltmp = "select ";
                     string exp = _Parameter.Divs[k].MatchExpression.Exp;
-                    if (_Parameter.Divs[k].InputParamDataType == Common.Field.SupportedType.Int)
+                    if (_Parameter.Divs[k].InputParamDataType == Salary.Common.Field.SupportedType.Int)
                         exp = string.Format(exp, "ParamDivScale", NumericKey(keys[k]));
                     else
                         exp = string.Format(exp, "ParamDivScale", "'" + EscapeKey(keys[k]) + "'");
-                    if (_Parameter.Divs[k].DataType == Common.Field.SupportedType.Int)
+                    if (_Parameter.Divs[k].DataType == Salary.Common.Field.SupportedType.Int)
                         sqltmp += "scale_N ";
                     else
                         sqltmp += "scale_C ";
@@ -490,11 +490,11 @@ namespace Salary.Rule.Parameter
                     {
                         string sqltmp = "select ";
                         string exp = _Parameter.Divs[k].MatchExpression.Exp;
-                        if (_Parameter.Divs[k].InputParamDataType == Common.Field.SupportedType.Int)
+                        if (_Parameter.Divs[k].InputParamDataType == Salary.Common.Field.SupportedType.Int)
                             exp = string.Format(exp, "ParamDivScale", NumericKey(keys[k]));
                         else
                             exp = string.Format(exp, "ParamDivScale", "'" + EscapeKey(keys[k]) + "'");
-                        if (_Parameter.Divs[k].DataType == Common.Field.SupportedType.Int)
+                        if (_Parameter.Divs[k].DataType == Salary.Common.Field.SupportedType.Int)
                             sqltmp += "scale_N ";
                         else
                             sqltmp += "scale_C ";
@@ -558,11 +558,11 @@ namespace Salary.Rule.Parameter
                     {
                         string sqltmp = "select ";
                         string exp = _Parameter.Divs[k].MatchExpression.Exp;
-                        if (_Parameter.Divs[k].InputParamDataType == Common.Field.SupportedType.Int)
+                        if (_Parameter.Divs[k].InputParamDataType == Salary.Common.Field.SupportedType.Int)
                             exp = string.Format(exp, "ParamDivScale", NumericKey(keys[k]));
                         else
                             exp = string.Format(exp, "ParamDivScale", "'" + EscapeKey(keys[k]) + "'");
-                        if (_Parameter.Divs[k].DataType == Common.Field.SupportedType.Int)
+                        if (_Parameter.Divs[k].DataType == Salary.Common.Field.SupportedType.Int)
                             sqltmp += "scale_N ";
                         else
                             sqltmp += "scale_C ";

@@ -1,0 +1,116 @@
+using System;
+using System.Collections;
+
+namespace Fetch.Common
+{
+	/// <summary>
+	/// 可以在后台运行的任务
+	/// </summary>
+	public interface IBackgroundTask
+	{
+		Guid BackgroundTaskID { get; set; }
+		void Run();
+	}
+
+	/// <summary>
+	/// 后台任务的进度和结果，按任务 ID 记录。子任务把进度映射到父任务的一段范围内。
+	/// </summary>
+	public class BackgroundTaskContainer
+	{
+		private class TaskState
+		{
+			public string Message = "";
+			public int Percent;
+			public bool Finished;
+			public Exception Error;
+			public Stack Ranges = new Stack();
+		}
+
+		private static Hashtable _Tasks = Hashtable.Synchronized(new Hashtable());
+
+		private static TaskState State(Guid taskID)
+		{
+			TaskState state = (TaskState)_Tasks[taskID];
+			if (state == null)
+			{
+				state = new TaskState();
+				_Tasks[taskID] = state;
+			}
+			return state;
+		}
+
+		public static void SetMessage(Guid taskID, string message)
+		{
+			State(taskID).Message = message;
+		}
+
+		public static string GetMessage(Guid taskID)
+		{
+			return State(taskID).Message;
+		}
+
+		/// <summary>
+		/// 设置当前（子）任务的完成百分比
+		/// </summary>
+		public static void SetPercent(Guid taskID, int percent)
+		{
+			TaskState state = State(taskID);
+			int from = 0, to = 100;
+			foreach (int[] range in state.Ranges)
+			{
+				from = range[0];
+				to = range[1];
+				break;
+			}
+			state.Percent = from + (to - from) * percent / 100;
+		}
+
+		public static int GetPercent(Guid taskID)
+		{
+			return State(taskID).Percent;
+		}
+
+		/// <summary>
+		/// 进入子任务：其 0 到 100 对应当前任务的 from 到 to
+		/// </summary>
+		public static void EnterSubTask(Guid taskID, int from, int to)
+		{
+			TaskState state = State(taskID);
+			int pFrom = 0, pTo = 100;
+			foreach (int[] range in state.Ranges)
+			{
+				pFrom = range[0];
+				pTo = range[1];
+				break;
+			}
+			state.Ranges.Push(new int[] { pFrom + (pTo - pFrom) * from / 100, pFrom + (pTo - pFrom) * to / 100 });
+			state.Percent = ((int[])state.Ranges.Peek())[0];
+		}
+
+		public static void ExitSubTask(Guid taskID)
+		{
+			TaskState state = State(taskID);
+			if (state.Ranges.Count > 0)
+				state.Percent = ((int[])state.Ranges.Pop())[1];
+		}
+
+		public static void TaskFinished(Guid taskID)
+		{
+			TaskState state = State(taskID);
+			state.Finished = true;
+			state.Percent = 100;
+		}
+
+		public static void TaskException(Guid taskID, Exception e)
+		{
+			TaskState state = State(taskID);
+			state.Finished = true;
+			state.Error = e;
+		}
+
+		public static Exception GetException(Guid taskID)
+		{
+			return State(taskID).Error;
+		}
+	}
+}
