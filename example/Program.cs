@@ -9,6 +9,8 @@ using Salary.Rule.Line;
 using Salary.Rule.Code;
 using Salary.Rule.Query;
 using Salary.Rule.ExtProperty;
+using Salary.Rule.Parameter;
+using Salary.Rule.Complex;
 using Salary.DataConfig.Field;
 using Salary.Common.Field;
 using Salary.Rule;
@@ -27,6 +29,7 @@ namespace Salary.Example
 			FileJob(context);
 			MenuJob(context.Logon);
 			RuleDefinitionJob(context);
+			RuleExecutionJob(context);
 			return 0;
 		}
 
@@ -171,6 +174,7 @@ namespace Salary.Example
 			RuleData proxy = NewRule("月末计算", RuleTypeEnum.Agent, null, context);
 			RuleData formulaRule = NewRule("岗位工资", RuleTypeEnum.Formula, proxy, context);
 			RuleData lineRule = NewRule("顺序计算", RuleTypeEnum.Line, proxy, context);
+			RuleData taxRule = NewRule("个人所得税", RuleTypeEnum.Code, null, context);
 			FormulaRule formula = new FormulaRule(formulaRule);
 			formula.Name = "岗位工资2026";
 			formula.Field.FieldName = "post_pay";
@@ -191,7 +195,7 @@ namespace Salary.Example
 			line.Rule = lineRule;
 			SetDates(line, context);
 			line.Items.Add(formulaRule);
-			line.Items.Add(proxy);
+			line.Items.Add(taxRule);
 			line.SaveAsNew(context);
 			context.Commit();
 
@@ -217,9 +221,9 @@ namespace Salary.Example
 				Console.Write(" " + r.RuleName);
 			Console.WriteLine();
 			context.BeginTransaction();
-			CodeRule code = new CodeRule();
+			Salary.Rule.Code.CodeRule code = new Salary.Rule.Code.CodeRule();
 			code.Name = "个税";
-			code.Rule = NewRule("个人所得税", RuleTypeEnum.Code, null, context);
+			code.Rule = taxRule;
 			code.ClassName = "Salary.CodeRule.Tax";
 			code.ParametersString = "threshold=5000&rate=0.03";
 			code.ReadFields.Add(new DataField("gross_pay", ""));
@@ -232,13 +236,13 @@ namespace Salary.Example
 			query.Items = new QueryRuleItemCollection("ID", "1", "emp_id|base_pay");
 			SetDates(query, context);
 			query.SaveAsNew(context);
-			context.GetCommand("insert into ExtTable(table_name,phy_table_name,key_field) values(@p0,@p1,@p2)", "学历", "EmpDegree", "degree_level").ExecuteNonQuery();
+			context.GetCommand("insert into ExtTable(table_name,phy_table_name,key_field) values(@p0,@p1,@p2)", "学历", "EmpDegree", "edu_degree_level").ExecuteNonQuery();
 			ExtPropertyRule ext = new ExtPropertyRule();
 			ext.Name = "最高学历";
 			ext.Rule = NewRule("学历津贴", RuleTypeEnum.ExtProperty, null, context);
 			ext.ExtProperty.TableName = "学历";
 			ext.AccessMode = (int)AccessModeEnum.Max;
-			ext.Filter = new Expression("degree_level>0");
+			ext.Filter = new Expression("edu_degree_level>0");
 			foreach (string name in new string[] { "degree_level", "degree_pay" })
 			{
 				SetItem item = new SetItem();
@@ -249,7 +253,7 @@ namespace Salary.Example
 			SetDates(ext, context);
 			ext.SaveAsNew(context);
 			context.Commit();
-			CodeRule loadedCode = CodeRuleDataAccess.SearchByID(code.ID, context);
+			Salary.Rule.Code.CodeRule loadedCode = CodeRuleDataAccess.SearchByID(code.ID, context);
 			CodeRuleDataAccess.LoadDetail(loadedCode, context);
 			Console.WriteLine("  code {0}: {1} reads {2}, writes {3}, {4}", loadedCode.Name, loadedCode.ClassName, loadedCode.ReadFields[0].FieldName, loadedCode.WriteFields[0].FieldName, loadedCode.ParametersString);
 			QueryRule loadedQuery = QueryRuleDataAccess.SearchByID(query.ID, context);
@@ -265,6 +269,127 @@ namespace Salary.Example
 			catch (Exception e)
 			{
 				Console.WriteLine("  a formula rule given to a line: " + e.Message);
+			}
+		}
+
+		static RuleData Find(string name, Context context)
+		{
+			foreach (RuleData rule in RuleDataAccess.RuleDatas(context))
+				if (rule.RuleName == name) return rule;
+			return null;
+		}
+
+		/// <summary>
+		/// Runs a rule as the host runs it: for a month, in the runtime of the login, with execute
+		/// purview granted to its scope.
+		/// </summary>
+		public static long Run(string name, DateTime month, Context context)
+		{
+			RuleData rule = Find(name, context);
+			context.GetCommand("insert into RulePurview(rule_id,scope_id,execute_purview) values(@p0,1,1)", rule.ID.ToString()).ExecuteNonQuery();
+			return new RuleExecutor(rule, month, Host.Runtime(context, 2), context, (System.Xml.XmlElement)null).Execute();
+		}
+
+		/// <summary>
+		/// The salary data of March 2026: three employees, the second one of type 1, the third of type 2,
+		/// and the degrees that they hold.
+		/// </summary>
+		public static void InsertEmployees(Context context)
+		{
+			string dates = "'2026-01-01','9999-12-31','2026-01-01','9999-12-31'";
+			context.ExecuteNonQuery("insert into EmployeeFix(emp_id,emp_name,etype_id,dept_id,sec_id) values(1,'张三',1,10,100),(2,'李四',1,10,100),(3,'王五',2,20,200)");
+			context.ExecuteNonQuery("insert into EmployeeUnFix(emp_id,bgn_date,end_date,implement_date,disable_date,post_level,gross_pay) values(1," + dates + ",1,8000),(2," + dates + ",2,4000),(3," + dates + ",1,6000)");
+			context.ExecuteNonQuery("create table EmpDegree(emp_id int,edu_degree_level int,edu_degree_pay decimal(18,2),implement_date datetime,disable_date datetime)");
+			context.ExecuteNonQuery("insert into EmpDegree values(1,3,300,'2026-01-01','9999-12-31'),(1,4,500,'2026-01-01','9999-12-31'),(2,2,200,'2026-01-01','9999-12-31')");
+		}
+
+		public static string Employees(Context context)
+		{
+			string text = "";
+			using (System.Data.IDataReader dr = context.GetCommand("select f.emp_name,u.post_pay,u.base_pay,u.degree_level,u.degree_pay,u.gross_pay,u.tax from EmployeeFix f, EmployeeUnFix u where f.emp_id=u.emp_id order by f.emp_id").ExecuteReader())
+				while (dr.Read())
+					text += string.Format("    {0}: post_pay={1} base_pay={2} degree={3}/{4} gross_pay={5} tax={6}\n", dr[0], dr[1], dr[2], dr[3], dr[4], dr[5], dr[6]);
+			return text;
+		}
+
+		/// <summary>
+		/// The parameter-table rule 基本工资标准 (base_pay by post_level from a standard table) and the
+		/// complex rule 应发工资 (gross_pay from the paid items and the same table, for type 1).
+		/// </summary>
+		public static void DefineTableRules(Context context)
+		{
+			context.BeginTransaction();
+			ParamDiv level = new ParamDiv();
+			level.Name = "岗位级别";
+			level.DataType = SupportedType.Int;
+			for (int i = 1; i <= 2; i++)
+			{
+				ParamDivScale scale = new ParamDivScale(SupportedType.Int);
+				scale.Value = i.ToString();
+				scale.Disp = i + "级";
+				level.AddScale(scale);
+			}
+			level.SaveDiv(context);
+			Parameter table = new Parameter();
+			table.Name = "基本工资标准";
+			table.SetDiv(1, level);
+			table.SetVal(1, "基本工资", SupportedType.Decimal, "");
+			table.Save(context);
+			ParameterInstance instance = new ParameterInstance();
+			instance._Parameter = table;
+			instance.Name = "2026";
+			SetDates(instance, context);
+			Fetch.Common.Matrix matrix = table.BlankMatrix();
+			matrix[1, 2] = "5000";
+			matrix[2, 2] = "4000";
+			instance.SetMatrix(matrix, context);
+			ParamRule basePay = new ParamRule();
+			basePay.Rule = NewRule("基本工资标准", RuleTypeEnum.Parameter, null, context);
+			basePay.Param = table;
+			basePay.Divs[0] = new Expression("post_level");
+			basePay.Vals[0] = new DataField("base_pay", "");
+			SetDates(basePay, context);
+			basePay.SaveAsNew(context);
+			ComplexRule gross = new ComplexRule(NewRule("应发工资", RuleTypeEnum.Complex, null, context));
+			gross.Name = "应发工资";
+			gross.WhereClause = new Expression("etype_id=1");
+			ComplexRuleParameterTable standard = new ComplexRuleParameterTable();
+			standard.Table = table;
+			standard.Alias = "std";
+			standard.Relation = new Expression("std.div_1=post_level");
+			gross.Tables.Add(standard);
+			SetItem sum = new SetItem();
+			sum.Field = new DataField("gross_pay", "");
+			sum.Exp = new Expression("post_pay+base_pay+degree_pay+std.val_1/10");
+			gross.ValueSettings.Add(sum);
+			SetDates(gross, context);
+			gross.SaveAsNew(context);
+			context.Commit();
+		}
+
+		/// <summary>
+		/// Rule execution: each rule type runs through RuleExecutor on the employees of March 2026, and
+		/// the rows are printed after the run.
+		/// </summary>
+		public static void RuleExecutionJob(Context context)
+		{
+			Console.WriteLine("== Rule execution");
+			InsertEmployees(context);
+			DefineTableRules(context);
+			DateTime march = new DateTime(2026, 3, 1);
+			foreach (string name in new string[] { "月末计算", "学历津贴", "基本工资标准", "应发工资", "调整基本工资" })
+			{
+				Console.WriteLine("  {0}: {1} row(s)", name, Run(name, march, context));
+				Console.Write(Employees(context));
+			}
+			Console.WriteLine("  月末计算 in 2025-12 (no formula version then): {0} row(s)", Run("岗位工资", new DateTime(2025, 12, 1), context));
+			try
+			{
+				new RuleExecutor(Find("个人所得税", context), march, Host.Runtime(context, 2), context, (System.Xml.XmlElement)null).Execute();
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("  个人所得税 without purview: " + e.InnerException.Message);
 			}
 		}
 	}

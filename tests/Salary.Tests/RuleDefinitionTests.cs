@@ -97,7 +97,7 @@ namespace Salary.Tests
 		{
 			Context context = Host.Open("admin");
 			context.BeginTransaction();
-			CodeRule code = new CodeRule();
+			Salary.Rule.Code.CodeRule code = new Salary.Rule.Code.CodeRule();
 			code.Rule = NewRule("个人所得税", RuleTypeEnum.Code, null, context);
 			code.ParametersString = "threshold=5000&bad&rate=0.03";
 			code.ReadFields.Add(new DataField("gross_pay", ""));
@@ -107,7 +107,7 @@ namespace Salary.Tests
 			code.ReadFields.Add(new DataField("deduction", ""));
 			code.SaveAsOld(context);
 			context.Commit();
-			CodeRule loaded = CodeRuleDataAccess.SearchByID(code.ID, context);
+			Salary.Rule.Code.CodeRule loaded = CodeRuleDataAccess.SearchByID(code.ID, context);
 			CodeRuleDataAccess.LoadDetail(loaded, context);
 			Assert.Equal("threshold=5000&rate=0.03", loaded.ParametersString);
 			Assert.Equal(2, loaded.ReadFields.Count);

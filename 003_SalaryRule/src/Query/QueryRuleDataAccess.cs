@@ -166,8 +166,8 @@ namespace Salary.Rule.Query
 							+ "bgn_date,end_date,implement_date,disable_date"
 							+ " from QueryRule"
 							+ " where rule_id=" + context.db.DBString(rule.ID)
-							+ " and " + scope.TableTimeString("ParamRule",context)
-							+ " and " + scope.TableVersionString("ParamRule",context)
+							+ " and " + scope.TableTimeString("QueryRule",context)
+							+ " and " + scope.TableVersionString("QueryRule",context)
 							+ " order by disable_date desc,end_date desc";
 			IDataReader idr = cmd.ExecuteReader();
 			ArrayList al = new ArrayList();
