@@ -139,7 +139,13 @@ namespace Salary.Stubs
 			public override bool NextResult() { return _Reader.NextResult(); }
 			public override bool Read() { return _Reader.Read(); }
 			public override void Close() { _Reader.Close(); }
-			public override DataTable GetSchemaTable() { return _Reader.GetSchemaTable(); }
+			public override DataTable GetSchemaTable()
+			{
+				DataTable schema = _Reader.GetSchemaTable();
+				for (int i = 0; i < schema.Rows.Count; i++)
+					schema.Rows[i]["DataType"] = GetFieldType(i);
+				return schema;
+			}
 		}
 	}
 }

@@ -1,0 +1,151 @@
+using System;
+using System.Xml;
+using Salary.Common.Context;
+using Salary.Common.Expression;
+using Salary.Common.Time;
+using Salary.Example;
+using Salary.Rule;
+using Salary.Rule.Common;
+using Salary.Rule.Formula;
+using Xunit;
+
+namespace Salary.Tests
+{
+	public class RuleExecutionTests
+	{
+		// The rules of the example's definition job and its employees of March 2026.
+		static Context Prepared()
+		{
+			Context context = Host.Open("admin");
+			Program.RuleDefinitionJob(context);
+			Program.InsertEmployees(context);
+			return context;
+		}
+
+		static readonly DateTime March = new DateTime(2026, 3, 1);
+
+		static object[] Column(Context context, string field)
+		{
+			System.Data.DataSet ds = new System.Data.DataSet();
+			context.db.Fill(context.GetCommand("select " + field + " from EmployeeUnFix order by emp_id"), ds);
+			object[] values = new object[ds.Tables[0].Rows.Count];
+			for (int i = 0; i < values.Length; i++) values[i] = ds.Tables[0].Rows[i][0];
+			return values;
+		}
+
+		[Fact]
+		public void FormulaRuleSetsEachStepOnTheRowsOfItsConditionAndEmployeeType()
+		{
+			Context context = Prepared();
+			Assert.Equal(2, Program.Run("岗位工资", March, context));
+			Assert.Equal(new object[] { 3000m, 2000m, DBNull.Value }, Column(context, "post_pay"));
+		}
+
+		[Fact]
+		public void CodeRuleRunsTheAddInWithItsParameters()
+		{
+			Context context = Prepared();
+			Assert.Equal(3, Program.Run("个人所得税", March, context));
+			Assert.Equal(new object[] { 90m, 0m, 30m }, Column(context, "tax"));
+		}
+
+		[Fact]
+		public void LineRuleRunsItsRulesInTurn()
+		{
+			Context context = Prepared();
+			Assert.Equal(5, Program.Run("顺序计算", March, context));
+			Assert.Equal(new object[] { 3000m, 2000m, DBNull.Value }, Column(context, "post_pay"));
+			Assert.Equal(new object[] { 90m, 0m, 30m }, Column(context, "tax"));
+		}
+
+		[Fact]
+		public void ProxyRuleAddsUpWhatItsRulesChanged()
+		{
+			Context context = Prepared();
+			Assert.Equal(7, Program.Run("月末计算", March, context));
+		}
+
+		[Fact]
+		public void ExtPropertyRuleTakesTheRowWithTheHighestKeyAndClearsTheOthers()
+		{
+			Context context = Prepared();
+			context.ExecuteNonQuery("update EmployeeUnFix set degree_level=9, degree_pay=900 where emp_id=3");
+			Program.Run("学历津贴", March, context);
+			Assert.Equal(new object[] { 4, 2, 0 }, Column(context, "degree_level"));
+			Assert.Equal(new object[] { 500m, 200m, 0m }, Column(context, "degree_pay"));
+		}
+
+		[Fact]
+		public void ParameterRuleLooksUpTheStandardTable()
+		{
+			Context context = Prepared();
+			Program.DefineTableRules(context);
+			Assert.Equal(3, Program.Run("基本工资标准", March, context));
+			Assert.Equal(new object[] { 5000m, 4000m, 5000m }, Column(context, "base_pay"));
+		}
+
+		[Fact]
+		public void ComplexRuleJoinsTheStandardTableForItsEmployeeType()
+		{
+			Context context = Prepared();
+			Program.DefineTableRules(context);
+			Program.Run("月末计算", March, context);
+			Program.Run("学历津贴", March, context);
+			Program.Run("基本工资标准", March, context);
+			Assert.Equal(2, Program.Run("应发工资", March, context));
+			Assert.Equal(new object[] { 9000m, 6600m, 6000m }, Column(context, "gross_pay"));
+		}
+
+		[Fact]
+		public void QueryRuleWithoutQueryTextChangesNothing()
+		{
+			Context context = Prepared();
+			Assert.Equal(0, Program.Run("调整基本工资", March, context));
+		}
+
+		[Fact]
+		public void RunStopsWithoutPurviewOrOutsideItsMonthsAndRecordsWhy()
+		{
+			Context context = Prepared();
+			RuleData tax = RuleDataAccess.RuleDatas(context)[0];
+			foreach (RuleData r in RuleDataAccess.RuleDatas(context))
+				if (r.RuleName == "个人所得税") tax = r;
+			XmlElement log = new XmlDocument().CreateElement("Log");
+			Exception e = Assert.Throws<Exception>(() => new RuleExecutor(tax, March, Host.Runtime(context, 2), context, log).Execute());
+			Assert.Contains("缺少权限", e.InnerException.Message);
+			Assert.Equal("无权限", ((XmlElement)log.FirstChild).GetAttribute("State"));
+
+			Assert.Equal(0, Program.Run("岗位工资", new DateTime(2025, 12, 1), context));
+			tax.RuleRunTimeMode = RuleData.RuleRunTimeModeEnum.Period;
+			tax.SetRunMonth("1,7");
+			log = new XmlDocument().CreateElement("Log");
+			context.GetCommand("insert into RulePurview(rule_id,scope_id,execute_purview) values(@p0,1,1)", tax.ID.ToString()).ExecuteNonQuery();
+			Assert.Equal(0, new RuleExecutor(tax, March, Host.Runtime(context, 2), context, log).Execute());
+			Assert.Equal("时间不符", ((XmlElement)log.FirstChild).GetAttribute("State"));
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, DBNull.Value }, Column(context, "tax"));
+		}
+
+		[Fact]
+		public void FailedStepRollsBackTheStepsBeforeItAndOverlappingVersionsStopTheRun()
+		{
+			Context context = Prepared();
+			RuleData rule = null;
+			foreach (RuleData r in RuleDataAccess.RuleDatas(context))
+				if (r.RuleName == "岗位工资") rule = r;
+			context.BeginTransaction();
+			FormulaRule formula = FormulaDataAccess.SearchByRule(rule, new TimeScope(March, context), context)[0];
+			FormulaDataAccess.LoadDetail(formula, context);
+			formula.Items[1].Exp = new Expression("no_such_field");
+			formula.SaveAsOld(context);
+			context.Commit();
+			Exception e = Assert.Throws<Exception>(() => Program.Run("岗位工资", March, context));
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, DBNull.Value }, Column(context, "post_pay"));
+
+			context.BeginTransaction();
+			formula.SaveAsNew(context);
+			context.Commit();
+			e = Assert.Throws<Exception>(() => Program.Run("岗位工资", March, context));
+			Assert.IsType<TimeOverlapException>(e.InnerException);
+		}
+	}
+}
