@@ -13,6 +13,7 @@ using Salary.Rule.Parameter;
 using Salary.Rule.Complex;
 using Salary.DataConfig.Field;
 using Salary.Common.Field;
+using Salary.DataAccess;
 using Salary.Rule;
 using Salary.Rule.Common;
 
@@ -382,7 +383,26 @@ namespace Salary.Example
 				Console.WriteLine("  {0}: {1} row(s)", name, Run(name, march, context));
 				Console.Write(Employees(context));
 			}
-			Console.WriteLine("  月末计算 in 2025-12 (no formula version then): {0} row(s)", Run("岗位工资", new DateTime(2025, 12, 1), context));
+			Console.WriteLine("  岗位工资 in 2025-12 (no formula version then): {0} row(s)", Run("岗位工资", new DateTime(2025, 12, 1), context));
+
+			// Inside a data modification that holds its own Update, with the execution records in XML.
+			System.Xml.XmlElement log = new System.Xml.XmlDocument().CreateElement("Log");
+			Update update = new Update(context, Salary.Common.Etype.EtypeCollection.All);
+			update.BeginUpdate();
+			long changed = new RuleExecutor(update, Find("月末计算", context), march, Host.Runtime(context, 2), log).Execute();
+			update.EndUpdate();
+			Console.WriteLine("  月末计算 within an Update: {0} row(s), records:", changed);
+			foreach (System.Xml.XmlElement record in log.SelectNodes("//Rule"))
+			{
+				new RuleExeInfoTranslator(record).Translate(context);
+				Console.WriteLine("    " + record.GetAttribute("TranslatedMessage"));
+			}
+
+			// As a background task: Run reports the end to the task container instead of throwing.
+			RuleExecutor task = new RuleExecutor(Find("应发工资", context), march, Host.Runtime(context, 2), context, (System.Xml.XmlElement)null);
+			task.BackgroundTaskID = Guid.NewGuid();
+			task.Run();
+			Console.WriteLine("  应发工资 as a background task: {0}%, {1}", Fetch.Common.BackgroundTaskContainer.GetPercent(task.BackgroundTaskID), Fetch.Common.BackgroundTaskContainer.GetMessage(task.BackgroundTaskID));
 			try
 			{
 				new RuleExecutor(Find("个人所得税", context), march, Host.Runtime(context, 2), context, (System.Xml.XmlElement)null).Execute();

@@ -114,6 +114,8 @@ namespace Salary.Tests
 			Exception e = Assert.Throws<Exception>(() => new RuleExecutor(tax, March, Host.Runtime(context, 2), context, log).Execute());
 			Assert.Contains("缺少权限", e.InnerException.Message);
 			Assert.Equal("无权限", ((XmlElement)log.FirstChild).GetAttribute("State"));
+			new RuleExeInfoTranslator((XmlElement)log.FirstChild).Translate(context);
+			Assert.Equal("执行计算方法：个人所得税，" + e.InnerException.Message, ((XmlElement)log.FirstChild).GetAttribute("TranslatedMessage"));
 
 			Assert.Equal(0, Program.Run("岗位工资", new DateTime(2025, 12, 1), context));
 			tax.RuleRunTimeMode = RuleData.RuleRunTimeModeEnum.Period;

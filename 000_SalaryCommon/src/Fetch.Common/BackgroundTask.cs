@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Collections;
 
 namespace Fetch.Common
@@ -39,11 +40,13 @@ namespace Fetch.Common
 			return state;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void SetMessage(Guid taskID, string message)
 		{
 			State(taskID).Message = message;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static string GetMessage(Guid taskID)
 		{
 			return State(taskID).Message;
@@ -52,6 +55,7 @@ namespace Fetch.Common
 		/// <summary>
 		/// 设置当前（子）任务的完成百分比
 		/// </summary>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void SetPercent(Guid taskID, int percent)
 		{
 			TaskState state = State(taskID);
@@ -65,6 +69,7 @@ namespace Fetch.Common
 			state.Percent = from + (to - from) * percent / 100;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static int GetPercent(Guid taskID)
 		{
 			return State(taskID).Percent;
@@ -73,6 +78,7 @@ namespace Fetch.Common
 		/// <summary>
 		/// 进入子任务：其 0 到 100 对应当前任务的 from 到 to
 		/// </summary>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void EnterSubTask(Guid taskID, int from, int to)
 		{
 			TaskState state = State(taskID);
@@ -87,6 +93,7 @@ namespace Fetch.Common
 			state.Percent = ((int[])state.Ranges.Peek())[0];
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void ExitSubTask(Guid taskID)
 		{
 			TaskState state = State(taskID);
@@ -94,6 +101,7 @@ namespace Fetch.Common
 				state.Percent = ((int[])state.Ranges.Pop())[1];
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void TaskFinished(Guid taskID)
 		{
 			TaskState state = State(taskID);
@@ -101,6 +109,7 @@ namespace Fetch.Common
 			state.Percent = 100;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void TaskException(Guid taskID, Exception e)
 		{
 			TaskState state = State(taskID);
@@ -108,6 +117,7 @@ namespace Fetch.Common
 			state.Error = e;
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static Exception GetException(Guid taskID)
 		{
 			return State(taskID).Error;
