@@ -11,6 +11,8 @@ using Salary.Rule.Query;
 using Salary.Rule.ExtProperty;
 using Salary.Rule.Parameter;
 using Salary.Rule.Complex;
+using Salary.DataModi;
+using Salary.DataModi.Batch;
 using Salary.DataConfig.Field;
 using Salary.Common.Field;
 using Salary.DataAccess;
@@ -31,6 +33,8 @@ namespace Salary.Example
 			MenuJob(context.Logon);
 			RuleDefinitionJob(context);
 			RuleExecutionJob(context);
+			BatchJob(context);
+			CreateObjectInfoJob(context);
 			return 0;
 		}
 
@@ -300,6 +304,8 @@ namespace Salary.Example
 			string dates = "'2026-01-01','9999-12-31','2026-01-01','9999-12-31'";
 			context.ExecuteNonQuery("insert into EmployeeFix(emp_id,emp_name,etype_id,dept_id,sec_id) values(1,'张三',1,10,100),(2,'李四',1,10,100),(3,'王五',2,20,200)");
 			context.ExecuteNonQuery("insert into EmployeeUnFix(emp_id,bgn_date,end_date,implement_date,disable_date,post_level,gross_pay) values(1," + dates + ",1,8000),(2," + dates + ",2,4000),(3," + dates + ",1,6000)");
+			context.ExecuteNonQuery("insert into DepartmentFix(dept_id,dept_name,super_department) values(10,'人事部',0),(20,'财务部',0)");
+			context.ExecuteNonQuery("insert into Section(sec_id,sec_name,dept_id,super_section,bgn_date,end_date,implement_date,disable_date) values(100,'薪资科',10,0," + dates + "),(200,'核算科',20,0," + dates + ")");
 			context.ExecuteNonQuery("create table EmpDegree(emp_id int,edu_degree_level int,edu_degree_pay decimal(18,2),implement_date datetime,disable_date datetime)");
 			context.ExecuteNonQuery("insert into EmpDegree values(1,3,300,'2026-01-01','9999-12-31'),(1,4,500,'2026-01-01','9999-12-31'),(2,2,200,'2026-01-01','9999-12-31')");
 		}
@@ -410,6 +416,58 @@ namespace Salary.Example
 			catch (Exception e)
 			{
 				Console.WriteLine("  个人所得税 without purview: " + e.InnerException.Message);
+			}
+		}
+
+		/// <summary>
+		/// Batch modification: define a batch of two items for the employees of post level 1, save,
+		/// list, load, run it in March 2026, delete it.
+		/// </summary>
+		public static void BatchJob(Context context)
+		{
+			Console.WriteLine("== Batch modification");
+			Batch batch = new Batch();
+			batch.Name = "一级岗位调资";
+			batch.Where = new Expression("post_level=1");
+			string[,] items = { { "post_pay", "post_pay*1.1" }, { "base_pay", "base_pay+100" } };
+			for (int i = 0; i < items.GetLength(0); i++)
+			{
+				BatchItem item = new BatchItem(batch);
+				item.ItemField = new DataField(items[i, 0], "");
+				item.ItemExpression = new Expression(items[i, 1]);
+				batch.ModiItems.Add(item);
+			}
+			context.BeginTransaction();
+			batch.SaveAsNew(context);
+			context.Commit();
+			foreach (Batch b in BatchDataAccess.GetAllBatch(context))
+				Console.WriteLine("  saved: " + b.Name);
+			Console.WriteLine("  a batch that does not exist: " + (BatchDataAccess.SearchByID(Guid.NewGuid(), context) == null ? "not found" : "found"));
+			Batch loaded = BatchDataAccess.SearchByID(batch.ID, context);
+			Console.Write("  before:\n" + Employees(context));
+			BatchExecutor executor = new BatchExecutor(loaded, Host.Runtime(context, 2), context);
+			executor.Run();
+			Console.Write("  {0} where {1}: {2} row(s)\n{3}", loaded.Name, loaded.Where.Exp, executor.Affected, Employees(context));
+			context.BeginTransaction();
+			loaded.Delete(context);
+			context.Commit();
+			Console.WriteLine("  after delete: {0} batch(es)", BatchDataAccess.GetAllBatch(context).Count);
+		}
+
+		/// <summary>
+		/// Records of created objects: an employee and a section, translated to their names.
+		/// </summary>
+		public static void CreateObjectInfoJob(Context context)
+		{
+			Console.WriteLine("== Created-object records");
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.LoadXml("<CreateObject Type=\"人员\" Target=\"2026-03\" Affected=\"2\"><CreateObjectItem Type=\"人员\" ID1=\"1\" ID2=\"0\" Date=\"2026-03\"/><CreateObjectItem Type=\"部门\" ID1=\"20\" ID2=\"200\" Date=\"2026-03\"/></CreateObject>");
+			new CreateObjectInfoTranslator(doc.DocumentElement).Translate(context);
+			Console.WriteLine("  " + doc.DocumentElement.GetAttribute("TranslatedMessage"));
+			foreach (System.Xml.XmlElement item in doc.DocumentElement.ChildNodes)
+			{
+				new CreateObjectItemTranslator(item).Translate(context);
+				Console.WriteLine("    " + item.GetAttribute("TranslatedMessage"));
 			}
 		}
 	}

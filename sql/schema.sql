@@ -307,3 +307,27 @@ insert into FieldDictionary(field_name,table_name,field_type) values
 	('degree_pay','EmployeeUnFix','D'),('gross_pay','EmployeeUnFix','D'),('tax','EmployeeUnFix','D'),
 	('dept_name','DepartmentFix','S'),('super_department','DepartmentFix','I'),('dept_bonus','DepartmentUnFix','D'),
 	('sec_name','Section','S'),('super_section','Section','I');
+
+create table FieldPurview (
+	scope_id int not null,
+	field_name varchar(100) not null,
+	purview char(1)
+);
+
+create table Batch (
+	id varchar(36) not null primary key,
+	name varchar(100),
+	batch_where varchar(2000)
+);
+
+create table BatchItems (
+	batch_id varchar(36) not null,
+	batch_items_fld varchar(100),
+	batch_items_expression varchar(2000),
+	batch_items_sort int
+);
+
+create table BatchEtype (
+	batch_id varchar(36) not null,
+	etype_selection varchar(500)
+);

@@ -5,8 +5,6 @@ using Salary.Common;
 using Salary.Common.Field;
 using Salary.Common.DataSqlHelper;
 using Salary.DataAccess;
-using Salary.DataConfig.Standard;
-using Salary.Common.Output;
 using Salary.Common.Context;
 using Salary.Purview;
 

@@ -70,6 +70,14 @@ namespace Salary.Common.DataSqlHelper
 		}
 
 		/// <summary>
+		/// 时间范围内的 from 列表：表的时间条件由 BuildTimeSql、BuildVersionSql 给出
+		/// </summary>
+		public string FromTableString(TimeScope scope, Salary.Common.Context.Context context)
+		{
+			return FromTableString();
+		}
+
+		/// <summary>
 		/// 同类的表以主键关联，部门和科室表以 EmployeeFix 的 dept_id、sec_id 关联
 		/// </summary>
 		public string BuildRelationSql()

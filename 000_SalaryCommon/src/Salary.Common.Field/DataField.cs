@@ -8,6 +8,16 @@ namespace Salary.Common.Field
 	[Serializable]
 	public class DataField
 	{
+		public static readonly DataField EmpID = new DataField("emp_id", "EmployeeFix");
+		public static readonly DataField EmpName = new DataField("emp_name", "EmployeeFix");
+		public static readonly DataField EtypeID = new DataField("etype_id", "EmployeeFix");
+		public static readonly DataField DeptID = new DataField("dept_id", "DepartmentFix");
+		public static readonly DataField DeptName = new DataField("dept_name", "DepartmentFix");
+		public static readonly DataField SuperDepartment = new DataField("super_department", "DepartmentFix");
+		public static readonly DataField SecID = new DataField("sec_id", "Section");
+		public static readonly DataField SecName = new DataField("sec_name", "Section");
+		public static readonly DataField SuperSection = new DataField("super_section", "Section");
+
 		private string _FieldName = "";
 		private string _TableName = "";
 		private SupportedType _DataType;
@@ -62,6 +72,28 @@ namespace Salary.Common.Field
 
 namespace Salary.Common.Field
 {
+	/// <summary>
+	/// 按名称取数据字典中的字段
+	/// </summary>
+	public class DataFieldManager
+	{
+		private Salary.Common.Context.Context _Context;
+
+		public DataFieldManager(Salary.Common.Context.Context context)
+		{
+			_Context = context;
+		}
+
+		/// <summary>
+		/// 字段及其所在的表；数据字典中没有的字段不带表名
+		/// </summary>
+		public DataField GetFieldByName(string name)
+		{
+			object table = _Context.GetCommand("select table_name from FieldDictionary where field_name=@p0", name).ExecuteScalar();
+			return new DataField(name, table == null ? "" : table.ToString().Trim());
+		}
+	}
+
 	/// <summary>
 	/// 数据字段集合
 	/// </summary>

@@ -17,7 +17,8 @@ namespace Salary.Common.Field
 		DepartmentFix = 3,
 		DepartmentUnFix = 4,
 		Department = 4,
-		Section = 5
+		Section = 5,
+		ityEmployee = 2
 	}
 
 	/// <summary>

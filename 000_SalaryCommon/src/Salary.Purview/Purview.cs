@@ -115,5 +115,67 @@ namespace Salary.Purview
 				return new Purview[] { new ObjectPurview(obj).GetPurviewByName(purviewName) };
 			return new Purview[0];
 		}
+
+		/// <summary>
+		/// 范围可否读取字段：FieldPurview 表中范围对字段的权限为 r 或 w
+		/// </summary>
+		public static bool CanRead(Scope scope, Salary.Common.Field.DataField field, Salary.Common.Etype.EtypeCollection ec, Context context)
+		{
+			object right = context.GetCommand("select purview from FieldPurview where scope_id=@p0 and field_name=@p1", scope.ID, field.FieldName).ExecuteScalar();
+			string purview = right == null ? "" : right.ToString().Trim();
+			return purview == "r" || purview == "w";
+		}
+
+		/// <summary>
+		/// 范围不能修改的字段：FieldPurview 表中范围对字段的权限不是 w
+		/// </summary>
+		public static FieldPurview[] CanWrite(Scope scope, Salary.Common.Field.DataFieldCollection fields, Salary.Common.Etype.EtypeCollection ec, Context context)
+		{
+			System.Collections.ArrayList lack = new System.Collections.ArrayList();
+			foreach (Salary.Common.Field.DataField field in fields)
+			{
+				object right = context.GetCommand("select purview from FieldPurview where scope_id=@p0 and field_name=@p1", scope.ID, field.FieldName).ExecuteScalar();
+				if (right == null || right is DBNull || right.ToString().Trim() != "w")
+					lack.Add(new FieldPurview(field, 'w'));
+			}
+			return (FieldPurview[])lack.ToArray(typeof(FieldPurview));
+		}
+
+		/// <summary>
+		/// 所缺权限的说明，每个字段一行
+		/// </summary>
+		public static string[] FieldPurviewString(FieldPurview[] lack, char purview)
+		{
+			string[] messages = new string[lack.Length];
+			for (int i = 0; i < lack.Length; i++)
+				messages[i] = "没有" + (purview == 'w' ? "修改" : "读取") + "字段" + lack[i].Field.FieldName + "的权限";
+			return messages;
+		}
+	}
+
+	/// <summary>
+	/// 对一个字段的权限：r 读取，w 修改
+	/// </summary>
+	[Serializable]
+	public class FieldPurview
+	{
+		private Salary.Common.Field.DataField _Field;
+		private char _Purview;
+
+		public FieldPurview(Salary.Common.Field.DataField field, char purview)
+		{
+			_Field = field;
+			_Purview = purview;
+		}
+
+		public Salary.Common.Field.DataField Field
+		{
+			get { return _Field; }
+		}
+
+		public char Purview
+		{
+			get { return _Purview; }
+		}
 	}
 }

@@ -9,9 +9,7 @@ namespace Salary.DataModi.Batch
 {
 	using System;
 	using System.Collections;
-	using Salary.Common.DataFlag;
 	using Salary.Common.Expression;
-	using Salary.Common.Transaction;
 	using Salary.Common.Context;
 	using Salary.Common.Etype;
 

@@ -6,7 +6,6 @@ namespace Salary.DataModi.Batch
 {
 	using System;
 	using Salary.Common.Expression;
-	using Salary.Common.Data;
 	using System.Collections;
 
 	/// <summary>

@@ -9,14 +9,9 @@ namespace Salary.DataModi.Batch {
 	using System;
 	using System.Data;
 	using System.Text;
-	using System.Data.OleDb;
 
-	using Salary.Common.DataFlag;
 	using Salary.Common.Field;
-	using Salary.Common.Target;
 	using Salary.Common.Expression;
-	using Salary.Common.Transaction;
-	using Salary.Common.CommandText;
 	using Salary.Common.Context;
 	using Salary.Common.Etype;
 	public class BatchDataAccess {

@@ -5,15 +5,9 @@
 namespace Salary.DataModi.Batch
 {
     using System;
-    using System.Data.OleDb;
 
-    using Salary.Common.DataFlag;
     using Salary.Common.Field;
-    using Salary.Common.Target;
     using Salary.Common.Expression;
-    using Salary.Common.Transaction;
-    using Salary.Common.Exception;
-    using Salary.Common.CommandText;
     using Salary.Common.Context;
 
     /// <summary>

@@ -1,0 +1,76 @@
+using System;
+using System.Xml;
+using Salary.Common.Context;
+using Salary.Common.Etype;
+using Salary.Common.Expression;
+using Salary.Common.Field;
+using Salary.DataModi;
+using Salary.DataModi.Batch;
+using Salary.Example;
+using Xunit;
+
+namespace Salary.Tests
+{
+	public class DataModiTests
+	{
+		static object[] Column(Context context, string field)
+		{
+			System.Data.DataSet ds = new System.Data.DataSet();
+			context.db.Fill(context.GetCommand("select " + field + " from EmployeeUnFix order by emp_id"), ds);
+			object[] values = new object[ds.Tables[0].Rows.Count];
+			for (int i = 0; i < values.Length; i++) values[i] = ds.Tables[0].Rows[i][0];
+			return values;
+		}
+
+		[Fact]
+		public void BatchIsSavedLoadedAndRunOnTheRowsOfItsConditionAndEmployeeTypes()
+		{
+			Context context = Host.Open("admin");
+			Program.InsertEmployees(context);
+			Batch batch = new Batch();
+			batch.Name = "调资";
+			batch.Where = new Expression("post_level=1");
+			foreach (string field in new[] { "post_pay", "base_pay" })
+			{
+				BatchItem item = new BatchItem(batch);
+				item.ItemField = new DataField(field, "");
+				item.ItemExpression = new Expression("gross_pay/" + (field == "post_pay" ? 2 : 4));
+				batch.ModiItems.Add(item);
+			}
+			batch.ES = new EtypeSelection(batch, "2");
+			context.BeginTransaction();
+			batch.SaveAsNew(context);
+			context.Commit();
+
+			Assert.Null(BatchDataAccess.SearchByID(Guid.NewGuid(), context));
+			Batch loaded = BatchDataAccess.SearchByID(batch.ID, context);
+			Assert.Equal(new[] { "post_pay", "base_pay" }, new[] { loaded.ModiItems[0].ItemField.FieldName, loaded.ModiItems[1].ItemField.FieldName });
+			BatchExecutor executor = new BatchExecutor(loaded, Host.Runtime(context, 2), context);
+			executor.Run();
+			Assert.Equal(1, executor.Affected);
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 3000m }, Column(context, "post_pay"));
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 1500m }, Column(context, "base_pay"));
+
+			context.BeginTransaction();
+			loaded.Delete(context);
+			context.Commit();
+			Assert.Empty(BatchDataAccess.GetAllBatch(context));
+		}
+
+		[Fact]
+		public void CreatedObjectRecordsAreTranslatedToTheNamesOfTheirMonth()
+		{
+			Context context = Host.Open("admin");
+			Program.InsertEmployees(context);
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<CreateObject><CreateObjectItem Type=\"人员\" ID1=\"2\" ID2=\"0\" Date=\"2026-03\"/><CreateObjectItem Type=\"部门\" ID1=\"10\" ID2=\"100\" Date=\"2026-03\"/><CreateObjectItem Type=\"部门\" ID1=\"10\" ID2=\"100\" Date=\"2025-03\"/></CreateObject>");
+			string[] captions = new string[3];
+			for (int i = 0; i < 3; i++)
+			{
+				new CreateObjectItemTranslator((XmlElement)doc.DocumentElement.ChildNodes[i]).Translate(context);
+				captions[i] = ((XmlElement)doc.DocumentElement.ChildNodes[i]).GetAttribute("TranslatedMessage");
+			}
+			Assert.Equal(new[] { "李四 人事部", "人事部 薪资科", "" }, captions);
+		}
+	}
+}
