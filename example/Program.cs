@@ -13,6 +13,7 @@ using Salary.Rule.Parameter;
 using Salary.Rule.Complex;
 using Salary.DataModi;
 using Salary.DataModi.Batch;
+using Salary.DataModi.ExtPropertyBatchModi;
 using Salary.DataConfig.Field;
 using Salary.Common.Field;
 using Salary.DataAccess;
@@ -35,6 +36,7 @@ namespace Salary.Example
 			RuleExecutionJob(context);
 			BatchJob(context);
 			CreateObjectInfoJob(context);
+			ExtPropertyBatchJob(context);
 			return 0;
 		}
 
@@ -306,8 +308,9 @@ namespace Salary.Example
 			context.ExecuteNonQuery("insert into EmployeeUnFix(emp_id,bgn_date,end_date,implement_date,disable_date,post_level,gross_pay) values(1," + dates + ",1,8000),(2," + dates + ",2,4000),(3," + dates + ",1,6000)");
 			context.ExecuteNonQuery("insert into DepartmentFix(dept_id,dept_name,super_department) values(10,'人事部',0),(20,'财务部',0)");
 			context.ExecuteNonQuery("insert into Section(sec_id,sec_name,dept_id,super_section,bgn_date,end_date,implement_date,disable_date) values(100,'薪资科',10,0," + dates + "),(200,'核算科',20,0," + dates + ")");
-			context.ExecuteNonQuery("create table EmpDegree(emp_id int,edu_degree_level int,edu_degree_pay decimal(18,2),implement_date datetime,disable_date datetime)");
-			context.ExecuteNonQuery("insert into EmpDegree values(1,3,300,'2026-01-01','9999-12-31'),(1,4,500,'2026-01-01','9999-12-31'),(2,2,200,'2026-01-01','9999-12-31')");
+			context.ExecuteNonQuery("create table EmpDegree(emp_id int,sort_index int,edu_degree_level int,edu_degree_pay decimal(18,2),implement_date datetime,disable_date datetime)");
+			context.ExecuteNonQuery("insert into EmpDegree values(1,1,3,300,'2026-01-01','9999-12-31'),(1,2,4,500,'2026-01-01','9999-12-31'),(2,1,2,200,'2026-01-01','9999-12-31')");
+			context.ExecuteNonQuery("insert into FieldDictionary(field_name,table_name,field_type,field_desc) values('edu_degree_level','EmpDegree','I','学历等级'),('edu_degree_pay','EmpDegree','D','学历津贴')");
 		}
 
 		public static string Employees(Context context)
@@ -469,6 +472,43 @@ namespace Salary.Example
 				new CreateObjectItemTranslator(item).Translate(context);
 				Console.WriteLine("    " + item.GetAttribute("TranslatedMessage"));
 			}
+		}
+
+		public static string Degrees(Context context)
+		{
+			string text = "";
+			using (System.Data.IDataReader dr = context.GetCommand("select emp_id,sort_index,edu_degree_level,edu_degree_pay from EmpDegree order by emp_id,sort_index").ExecuteReader())
+				while (dr.Read())
+					text += string.Format("    emp {0} #{1}: level {2}, pay {3}\n", dr[0], dr[1], dr[2], dr[3]);
+			return text;
+		}
+
+		/// <summary>
+		/// Extended-property batch modification: every employee gets a degree of level 2 where he has
+		/// none, its pay by post level; saved to its file, loaded back and run on the degrees of the
+		/// employees.
+		/// </summary>
+		public static void ExtPropertyBatchJob(Context context)
+		{
+			Console.WriteLine("== Extended-property batch modification");
+			context.GetCommand("insert into ExtTable(table_name,phy_table_name,key_field) select @p0,@p1,@p2 where not exists(select * from ExtTable where table_name=@p0)", "学历", "EmpDegree", "edu_degree_level").ExecuteNonQuery();
+			ExtTable degree = new ExtTable("学历", context);
+			ExtPropBatchModi modi = new ExtPropBatchModi(degree, "补录学历", context);
+			modi.Description = "没有二级学历的补录";
+			modi.SetCommonItem("学历等级", "2");
+			modi.SetFormulaItem("post_level=1", "学历津贴", "300");
+			modi.SetFormulaItem("post_level=2", "学历津贴", "200");
+			modi.Save(context);
+			ExtPropBatchModi loaded = new ExtPropBatchModi(degree, "补录学历", context);
+			Console.WriteLine("  {0} ({1}): {2} default item(s)", loaded.item_name, loaded.Description, loaded.CommonItems.Length);
+			foreach (DSExtBatchModi.FormulaRow formula in loaded.Formulas)
+				Console.WriteLine("    when {0}: {1}={2}", formula.condition, formula.GetFormulaItemRows()[0].col_name, formula.GetFormulaItemRows()[0].col_value);
+			Console.Write("  before:\n" + Degrees(context));
+			Console.WriteLine("  executed: " + loaded.Execute(Host.Runtime(context, 2), context));
+			Console.Write(Degrees(context));
+			ExtPropBatchModi partial = new ExtPropBatchModi(degree, "只有等级", context);
+			partial.SetCommonItem("学历等级", "1");
+			Console.WriteLine("  without a value for every field: {0} {1}", partial.Execute(Host.Runtime(context, 2), context), string.Join(",", partial.ErrorMessage));
 		}
 	}
 }

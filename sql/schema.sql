@@ -132,7 +132,8 @@ create table QueryItem (
 create table FieldDictionary (
 	field_name varchar(100) not null,
 	table_name varchar(100) not null,
-	field_type char(1)
+	field_type char(1),
+	field_desc varchar(100)
 );
 
 create table ExtTable (

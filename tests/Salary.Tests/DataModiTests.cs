@@ -6,6 +6,8 @@ using Salary.Common.Expression;
 using Salary.Common.Field;
 using Salary.DataModi;
 using Salary.DataModi.Batch;
+using Salary.DataModi.ExtPropertyBatchModi;
+using Salary.DataConfig.Field;
 using Salary.Example;
 using Xunit;
 
@@ -71,6 +73,41 @@ namespace Salary.Tests
 				captions[i] = ((XmlElement)doc.DocumentElement.ChildNodes[i]).GetAttribute("TranslatedMessage");
 			}
 			Assert.Equal(new[] { "李四 人事部", "人事部 薪资科", "" }, captions);
+		}
+
+		[Fact]
+		public void ExtPropertyBatchIsSavedLoadedAndSupplementsOrOverwritesTheDegrees()
+		{
+			Context context = Host.Open("admin");
+			Program.InsertEmployees(context);
+			context.ExecuteNonQuery("insert into ExtTable(table_name,phy_table_name,key_field) values('学历','EmpDegree','edu_degree_level')");
+			ExtTable degree = new ExtTable("学历", context);
+			ExtPropBatchModi modi = new ExtPropBatchModi(degree, "测试补录", context);
+			modi.SetCommonItem("学历等级", "2");
+			modi.SetCommonItem("不存在的列", "2");
+			Assert.False(modi.Execute(Host.Runtime(context, 2), context));
+			modi.SetFormulaItem("post_level=1", "学历津贴", "300");
+			modi.SetFormulaItem("post_level=2", "学历津贴", "250");
+			modi.Save(context);
+
+			ExtPropBatchModi loaded = new ExtPropBatchModi(degree, "测试补录", context);
+			Assert.Single(loaded.CommonItems);
+			Assert.Equal(2, loaded.Formulas.Length);
+			Assert.True(loaded.Execute(Host.Runtime(context, 2), context));
+			Assert.Equal("1:3:300,1:4:500,1:2:300,2:2:200,3:2:300", Rows(context));
+			loaded.SupplementMode = false;
+			loaded.Execute(Host.Runtime(context, 2), context);
+			Assert.Equal("1:3:300,1:4:500,1:2:300,2:2:250,3:2:300", Rows(context));
+		}
+
+		static string Rows(Context context)
+		{
+			System.Data.DataSet ds = new System.Data.DataSet();
+			context.db.Fill(context.GetCommand("select emp_id,edu_degree_level,edu_degree_pay from EmpDegree order by emp_id,sort_index"), ds);
+			string[] rows = new string[ds.Tables[0].Rows.Count];
+			for (int i = 0; i < rows.Length; i++)
+				rows[i] = string.Join(":", ds.Tables[0].Rows[i].ItemArray);
+			return string.Join(",", rows);
 		}
 	}
 }

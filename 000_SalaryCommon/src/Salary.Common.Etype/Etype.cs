@@ -86,6 +86,15 @@ namespace Salary.Common.Etype
 			_Selection = selection;
 		}
 
+		public EtypeSelection(string selection) : this(null, selection)
+		{
+		}
+
+		public override string ToString()
+		{
+			return _Selection;
+		}
+
 		/// <summary>
 		/// 从数据库读出对象的选择并交给对象；没有记录时为全部类别。
 		/// </summary>

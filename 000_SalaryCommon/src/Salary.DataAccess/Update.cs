@@ -14,7 +14,12 @@ namespace Salary.DataAccess
 		CodeRule = 1,
 		ParamRule = 2,
 		FormulaRule = 3,
-		QueryRule = 5
+		QueryRule = 5,
+		Low = 6,
+		Import = 7,
+		DataImporter = 7,
+		DataModiForm = 8,
+		FormNormalExecutor = 8
 	}
 
 	/// <summary>
@@ -24,7 +29,6 @@ namespace Salary.DataAccess
 	{
 		string CallerDescription { get; }
 		ICommandCallerStyle CallerStyle { get; }
-		string CallerID { get; }
 		XmlElement ExeInfoContainer { get; }
 	}
 

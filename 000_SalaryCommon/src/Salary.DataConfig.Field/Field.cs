@@ -23,8 +23,45 @@ namespace Salary.DataConfig.Field
 	[Serializable]
 	public class Field : Salary.Common.Field.DataField
 	{
+		private string _Desc = "";
+
 		public Field(string fieldName, string tableName) : base(fieldName, tableName)
 		{
+		}
+
+		public Field(string fieldName, string tableName, string desc) : base(fieldName, tableName)
+		{
+			_Desc = desc;
+		}
+
+		/// <summary>
+		/// 字段名
+		/// </summary>
+		public string Name
+		{
+			get { return FieldName; }
+		}
+
+		/// <summary>
+		/// 字段的显示名称
+		/// </summary>
+		public string Desc
+		{
+			get { return _Desc; }
+		}
+	}
+
+	[Serializable]
+	public class FieldCollection : System.Collections.CollectionBase
+	{
+		public Field this[int index]
+		{
+			get { return (Field)List[index]; }
+		}
+
+		public int Add(Field field)
+		{
+			return List.Add(field);
 		}
 	}
 
@@ -53,6 +90,7 @@ namespace Salary.DataConfig.Field
 		private string _TableName = "";
 		private string _PhyTableName = "";
 		private string _KeyField = "";
+		private FieldCollection _Fields = new FieldCollection();
 
 		public ExtTable()
 		{
@@ -69,6 +107,18 @@ namespace Salary.DataConfig.Field
 				_KeyField = idr.GetString(1);
 			}
 			idr.Close();
+			idr = context.GetCommand("select field_name,field_desc from FieldDictionary where table_name=@p0", _PhyTableName).ExecuteReader();
+			while (idr.Read())
+				_Fields.Add(new Field(idr.GetString(0), _PhyTableName, idr.IsDBNull(1) ? idr.GetString(0) : idr.GetString(1)));
+			idr.Close();
+		}
+
+		/// <summary>
+		/// 数据字典中登记在物理表下的字段
+		/// </summary>
+		public FieldCollection Fields
+		{
+			get { return _Fields; }
 		}
 
 		public string TableName

@@ -42,14 +42,14 @@ namespace Salary.SystemFramework
 		}
 
 		/// <summary>
-		/// 查找登录者的资源文件，没有时找公共资源文件，都没有时为 null。
+		/// 查找登录者的资源文件，没有时找公共资源文件，都没有时为空字符串。
 		/// </summary>
 		public static string FindResourceFile(string login, string name)
 		{
 			string file = Path.Combine(AppRoot, "Resource", login, name);
 			if (File.Exists(file)) return file;
 			file = Path.Combine(AppRoot, "Resource", name);
-			return File.Exists(file) ? file : null;
+			return File.Exists(file) ? file : "";
 		}
 	}
 

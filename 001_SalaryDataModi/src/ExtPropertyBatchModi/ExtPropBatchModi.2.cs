@@ -13,7 +13,6 @@ using Salary.Common.DataSqlHelper;
 using Salary.Common.Expression;
 using Salary.Common.Etype;
 using Salary.Common.Time;
-using Salary.Common.Exception;
 using Salary.DataAccess;
 using Salary.DataConfig.Field;
 
