@@ -82,7 +82,8 @@ namespace Salary.Tests
 			Program.InsertEmployees(context);
 			context.ExecuteNonQuery("insert into ExtTable(table_name,phy_table_name,key_field) values('学历','EmpDegree','edu_degree_level')");
 			ExtTable degree = new ExtTable("学历", context);
-			ExtPropBatchModi modi = new ExtPropBatchModi(degree, "测试补录", context);
+			string name = "补录" + Guid.NewGuid();
+			ExtPropBatchModi modi = new ExtPropBatchModi(degree, name, context);
 			modi.SetCommonItem("学历等级", "2");
 			modi.SetCommonItem("不存在的列", "2");
 			Assert.False(modi.Execute(Host.Runtime(context, 2), context));
@@ -90,7 +91,7 @@ namespace Salary.Tests
 			modi.SetFormulaItem("post_level=2", "学历津贴", "250");
 			modi.Save(context);
 
-			ExtPropBatchModi loaded = new ExtPropBatchModi(degree, "测试补录", context);
+			ExtPropBatchModi loaded = new ExtPropBatchModi(degree, name, context);
 			Assert.Single(loaded.CommonItems);
 			Assert.Equal(2, loaded.Formulas.Length);
 			Assert.True(loaded.Execute(Host.Runtime(context, 2), context));
