@@ -39,3 +39,35 @@ namespace Fetch.Common
 		}
 	}
 }
+
+namespace Fetch.Common
+{
+	/// <summary>
+	/// 以 System.Data.DataTable 的行和列为矩阵，从 1 开始编号
+	/// </summary>
+	public class DataTableToIMatrix : IMatrix
+	{
+		private System.Data.DataTable _Table;
+
+		public DataTableToIMatrix(System.Data.DataTable table)
+		{
+			_Table = table;
+		}
+
+		public int RowCount
+		{
+			get { return _Table.Rows.Count; }
+		}
+
+		public int ColCount
+		{
+			get { return _Table.Columns.Count; }
+		}
+
+		public object this[int row, int col]
+		{
+			get { return _Table.Rows[row - 1][col - 1]; }
+			set { _Table.Rows[row - 1][col - 1] = value; }
+		}
+	}
+}

@@ -29,14 +29,21 @@ namespace Salary.Common.Etype
 			_IDs.AddRange(ids);
 		}
 
-		private EtypeCollection()
+		/// <summary>
+		/// 空集合
+		/// </summary>
+		public EtypeCollection()
 		{
-			_All = true;
 		}
 
 		public static EtypeCollection All
 		{
-			get { return new EtypeCollection(); }
+			get
+			{
+				EtypeCollection all = new EtypeCollection();
+				all._All = true;
+				return all;
+			}
 		}
 
 		public bool IsAll
@@ -57,6 +64,18 @@ namespace Salary.Common.Etype
 		public int[] IDs
 		{
 			get { return (int[])_IDs.ToArray(typeof(int)); }
+		}
+
+		/// <summary>
+		/// 两个集合的全部类别
+		/// </summary>
+		public EtypeCollection Or(EtypeCollection other)
+		{
+			if (_All || other._All) return All;
+			ArrayList ids = new ArrayList(_IDs);
+			foreach (int id in other._IDs)
+				if (!ids.Contains(id)) ids.Add(id);
+			return new EtypeCollection((int[])ids.ToArray(typeof(int)));
 		}
 
 		/// <summary>

@@ -5,20 +5,20 @@ using System.Data;
 namespace Salary.Common.Field
 {
 	/// <summary>
-	/// 数据表的类别。Employee、Department 是按时间分版本的表（UnFix）的别名。
+	/// 数据表所属的对象：人员、部门或科室。固定信息表和变动信息表属于同一对象，其余名称是别名。
 	/// </summary>
 	public enum DataTableCategoryEnum
 	{
 		None = 0,
 		Unknown = 0,
+		Employee = 1,
 		EmployeeFix = 1,
-		EmployeeUnFix = 2,
-		Employee = 2,
-		DepartmentFix = 3,
-		DepartmentUnFix = 4,
-		Department = 4,
-		Section = 5,
-		ityEmployee = 2
+		EmployeeUnFix = 1,
+		ityEmployee = 1,
+		Department = 2,
+		DepartmentFix = 2,
+		DepartmentUnFix = 2,
+		Section = 3
 	}
 
 	/// <summary>
@@ -28,11 +28,11 @@ namespace Salary.Common.Field
 	[Serializable]
 	public class DataTable
 	{
-		public static readonly DataTable EmployeeFix = new DataTable("EmployeeFix", "emp_id", DataTableCategoryEnum.EmployeeFix);
-		public static readonly DataTable EmployeeUnFix = new DataTable("EmployeeUnFix", "emp_id", DataTableCategoryEnum.EmployeeUnFix);
-		public static readonly DataTable DepartmentFix = new DataTable("DepartmentFix", "dept_id", DataTableCategoryEnum.DepartmentFix);
-		public static readonly DataTable DepartmentUnFix = new DataTable("DepartmentUnFix", "dept_id", DataTableCategoryEnum.DepartmentUnFix);
-		public static readonly DataTable Section = new DataTable("Section", "sec_id", DataTableCategoryEnum.Section);
+		public static readonly DataTable EmployeeFix = new DataTable("EmployeeFix", "emp_id", DataTableCategoryEnum.Employee, false);
+		public static readonly DataTable EmployeeUnFix = new DataTable("EmployeeUnFix", "emp_id", DataTableCategoryEnum.Employee, true);
+		public static readonly DataTable DepartmentFix = new DataTable("DepartmentFix", "dept_id", DataTableCategoryEnum.Department, false);
+		public static readonly DataTable DepartmentUnFix = new DataTable("DepartmentUnFix", "dept_id", DataTableCategoryEnum.Department, true);
+		public static readonly DataTable Section = new DataTable("Section", "sec_id", DataTableCategoryEnum.Section, true);
 		private static readonly DataTable[] _All = { EmployeeFix, EmployeeUnFix, DepartmentFix, DepartmentUnFix, Section };
 
 		// 字段名（小写）→ 数据字典的一行 { 表, 类型 }
@@ -41,12 +41,14 @@ namespace Salary.Common.Field
 		private string _TableName;
 		private DataTableCategoryEnum _Category;
 		private string _KeyFieldName;
+		private bool _Timed;
 
-		private DataTable(string tableName, string keyFieldName, DataTableCategoryEnum category)
+		private DataTable(string tableName, string keyFieldName, DataTableCategoryEnum category, bool timed)
 		{
 			_TableName = tableName;
 			_KeyFieldName = keyFieldName;
 			_Category = category;
+			_Timed = timed;
 		}
 
 		public string TableName
@@ -69,7 +71,7 @@ namespace Salary.Common.Field
 		/// </summary>
 		public bool IsTimed
 		{
-			get { return _Category == DataTableCategoryEnum.EmployeeUnFix || _Category == DataTableCategoryEnum.DepartmentUnFix || _Category == DataTableCategoryEnum.Section; }
+			get { return _Timed; }
 		}
 
 		/// <summary>
@@ -77,13 +79,13 @@ namespace Salary.Common.Field
 		/// </summary>
 		public bool IsEmployee
 		{
-			get { return _Category == DataTableCategoryEnum.EmployeeFix || _Category == DataTableCategoryEnum.EmployeeUnFix; }
+			get { return _Category == DataTableCategoryEnum.Employee; }
 		}
 
 		public static DataTable GetFixTableByCategory(DataTableCategoryEnum category)
 		{
-			if (category == DataTableCategoryEnum.EmployeeFix || category == DataTableCategoryEnum.EmployeeUnFix) return EmployeeFix;
-			if (category == DataTableCategoryEnum.DepartmentFix || category == DataTableCategoryEnum.DepartmentUnFix) return DepartmentFix;
+			if (category == DataTableCategoryEnum.Employee) return EmployeeFix;
+			if (category == DataTableCategoryEnum.Department) return DepartmentFix;
 			return category == DataTableCategoryEnum.Section ? Section : null;
 		}
 

@@ -42,6 +42,14 @@ namespace Salary.Common.Field
 		}
 
 		/// <summary>
+		/// 对应的 .NET 类型
+		/// </summary>
+		public System.Type Type
+		{
+			get { return _ShortName == "I" ? typeof(int) : _ShortName == "D" ? typeof(decimal) : typeof(string); }
+		}
+
+		/// <summary>
 		/// 简称
 		/// </summary>
 		public string ShortName

@@ -35,6 +35,14 @@ namespace Salary.Common.Time
 		}
 
 		/// <summary>
+		/// 取版本的日期
+		/// </summary>
+		public DateTime ViewPoint
+		{
+			get { return _VersionDate; }
+		}
+
+		/// <summary>
 		/// 取当前日期的版本
 		/// </summary>
 		public bool IsCurrentVersion(Salary.Common.Context.Context context)

@@ -16,6 +16,11 @@ namespace Salary.DataAccess
 		public EtypeCollection EC;
 		public Scope Scope;
 		public TimeScope Time;
+		/// <summary>
+		/// 当前选中的部门和科室，新建的人员、部门、科室默认属于它们
+		/// </summary>
+		public int DeptID;
+		public int SecID;
 		public Salary.Common.Expression.Expression AddtionalCondition = new Salary.Common.Expression.Expression("");
 
 		public RuntimeInfo(Scope scope, EtypeCollection ec, TimeScope time)

@@ -25,6 +25,10 @@ namespace Salary.DataConfig.Field
 	{
 		private string _Desc = "";
 
+		public Field()
+		{
+		}
+
 		public Field(string fieldName, string tableName) : base(fieldName, tableName)
 		{
 		}
@@ -40,6 +44,22 @@ namespace Salary.DataConfig.Field
 		public string Name
 		{
 			get { return FieldName; }
+		}
+
+		/// <summary>
+		/// 字段所在的表
+		/// </summary>
+		public Salary.Common.Field.DataTable[] Tables
+		{
+			get { return Table == null ? new Salary.Common.Field.DataTable[0] : new Salary.Common.Field.DataTable[] { Table }; }
+		}
+
+		/// <summary>
+		/// 字段在不分时间版本的固定信息表中
+		/// </summary>
+		public bool IsFix
+		{
+			get { return Table != null && !Table.IsTimed; }
 		}
 
 		/// <summary>
@@ -71,13 +91,26 @@ namespace Salary.DataConfig.Field
 	public class FieldDictionary
 	{
 		/// <summary>
+		/// 表中显示名称为 title 的字段
+		/// </summary>
+		public static FieldCollection GetFields(Salary.Common.Field.DataTable table, string title, EtypeData etype, TimeScope time, Context context)
+		{
+			FieldCollection fields = new FieldCollection();
+			using (IDataReader idr = context.GetCommand("select field_name from FieldDictionary where table_name=@p0 and field_desc=@p1", table.TableName, title).ExecuteReader())
+				while (idr.Read())
+					fields.Add(new Field(idr.GetString(0), table.TableName, title));
+			return fields;
+		}
+
+		/// <summary>
 		/// 字典中没有该字段时返回 null
 		/// </summary>
 		public static Field GetField(Salary.Common.Field.DataField field, EtypeData etype, TimeScope time, Context context)
 		{
 			object table = context.GetCommand("select table_name from FieldDictionary where field_name=@p0", field.FieldName).ExecuteScalar();
 			if (table == null || table is DBNull) return null;
-			return new Field(field.FieldName, table.ToString());
+			object desc = context.GetCommand("select field_desc from FieldDictionary where field_name=@p0", field.FieldName).ExecuteScalar();
+			return new Field(field.FieldName, table.ToString(), desc == null || desc is DBNull ? field.FieldName : desc.ToString());
 		}
 	}
 

@@ -7,7 +7,7 @@ using Salary.Common.Time;
 using Salary.Common.Context;
 using Salary.Common.ExecuteInfo;
 using Salary.DataAccess;
-using Salary.DataAccess.Tools;
+using DataTable = System.Data.DataTable;
 
 namespace Salary.DataModi.Form
 {

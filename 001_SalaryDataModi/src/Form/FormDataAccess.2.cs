@@ -4,16 +4,11 @@ using System.Text;
 using System.Data;
 using Salary.Common;
 using Salary.Common.Field;
-using Salary.Common.Options;
 using Salary.Common.Expression;
-using Salary.Common.Progress;
-using Salary.Common.Integrity;
 using Salary.Common.Etype;
 using Salary.Common.Time;
 using Salary.Common.Context;
-using Salary.Common.Parameter;
 using Salary.DataConfig.Field;
-using Salary.Common.BlockConfig;
 using Fetch.Common;
 using Fetch.DatabaseAccess;
 
