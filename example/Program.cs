@@ -14,6 +14,7 @@ using Salary.Rule.Complex;
 using Salary.DataModi;
 using Salary.DataModi.Batch;
 using Salary.DataModi.ExtPropertyBatchModi;
+using Salary.DataModi.Form;
 using Salary.DataConfig.Field;
 using Salary.Common.Field;
 using Salary.DataAccess;
@@ -37,6 +38,7 @@ namespace Salary.Example
 			BatchJob(context);
 			CreateObjectInfoJob(context);
 			ExtPropertyBatchJob(context);
+			FormJob(context);
 			return 0;
 		}
 
@@ -316,9 +318,9 @@ namespace Salary.Example
 		public static string Employees(Context context)
 		{
 			string text = "";
-			using (System.Data.IDataReader dr = context.GetCommand("select f.emp_name,u.post_pay,u.base_pay,u.degree_level,u.degree_pay,u.gross_pay,u.tax from EmployeeFix f, EmployeeUnFix u where f.emp_id=u.emp_id order by f.emp_id").ExecuteReader())
+			using (System.Data.IDataReader dr = context.GetCommand("select f.emp_name,u.post_level,u.post_pay,u.base_pay,u.degree_level,u.degree_pay,u.gross_pay,u.tax from EmployeeFix f, EmployeeUnFix u where f.emp_id=u.emp_id order by f.emp_id").ExecuteReader())
 				while (dr.Read())
-					text += string.Format("    {0}: post_pay={1} base_pay={2} degree={3}/{4} gross_pay={5} tax={6}\n", dr[0], dr[1], dr[2], dr[3], dr[4], dr[5], dr[6]);
+					text += string.Format("    {0}: post {1}, post_pay={2} base_pay={3} degree={4}/{5} gross_pay={6} tax={7}\n", dr[0], dr[1], dr[2], dr[3], dr[4], dr[5], dr[6], dr[7]);
 			return text;
 		}
 
@@ -509,6 +511,78 @@ namespace Salary.Example
 			ExtPropBatchModi partial = new ExtPropBatchModi(degree, "只有等级", context);
 			partial.SetCommonItem("学历等级", "1");
 			Console.WriteLine("  without a value for every field: {0} {1}", partial.Execute(Host.Runtime(context, 2), context), string.Join(",", partial.ErrorMessage));
+		}
+
+		/// <summary>
+		/// A form of the items named: "name:title" with "*" at the end for a key and "!" for read-only.
+		/// </summary>
+		public static Form NewForm(string name, params string[] items)
+		{
+			Form form = new Form();
+			form.Name = name;
+			form.Driver = "标准";
+			foreach (string definition in items)
+			{
+				FormItem item = new FormItem(form);
+				item.ItemField = new Field(definition.Split(':')[0].TrimEnd('*', '!'), "");
+				item.ItemTitle = definition.Split(':')[1];
+				item.ItemIsKey = definition.Contains("*");
+				item.ItemReadOnly = definition.Contains("!") || item.ItemIsKey;
+				form.Items.Add(item);
+			}
+			SetDates(form, null);
+			return form;
+		}
+
+		/// <summary>
+		/// Forms: define an editing form and a form that adds employees, save, list, load; add an
+		/// employee through the one and change the posts of March 2026 through the other.
+		/// </summary>
+		public static void FormJob(Context context)
+		{
+			Console.WriteLine("== Forms");
+			context.ExecuteNonQuery("insert into FieldPurview(scope_id,field_name,purview) select 1,field_name,'w' from FieldDictionary where field_name<>'post_pay'");
+			context.ExecuteNonQuery("insert into FieldPurview(scope_id,field_name,purview) values(1,'post_pay','r')");
+			context.BeginTransaction();
+			Form posts = NewForm("岗位调整", "emp_id*:人员编号", "emp_name!:姓名", "post_level:岗位级别", "post_pay:岗位工资");
+			posts.SaveAsNew(context);
+			Form create = NewForm("新进人员", "emp_id*:人员编号", "emp_name:姓名", "dept_id:单位", "sec_id:部门", "etype_id:人员类型", "post_level:岗位级别");
+			create.SaveAsNew(context);
+			context.Commit();
+			foreach (Form f in FormDataAccess.SearchByID(create.ID, context))
+				Console.WriteLine("  saved: {0} ({1})", f.Name, f.Display);
+			Form loaded = FormDataAccess.SearchByInstanceID(create.InstanceId, context);
+			FormDataAccess.LoadDetail(loaded, context);
+			loaded.Driver = "标准";
+			RuntimeInfo runtime = Host.Runtime(context, 2);
+			System.Xml.XmlElement log = new System.Xml.XmlDocument().CreateElement("Log");
+			FormCreateExecutor creator = loaded.BuildCreateExecutor(runtime, runtime.Time, context);
+			System.Data.DataSet blank = creator.PrepareData();
+			System.Data.DataRow row = blank.Tables[0].Rows[0];
+			row["emp_name"] = "赵六";
+			row["dept_id"] = 20;
+			row["sec_id"] = 200;
+			row["post_level"] = 2;
+			Console.WriteLine("  {0} adds 赵六: {1}, new emp_id {2}", loaded.Name, creator.AcceptData(blank, log), row["emp_id"]);
+
+			Console.Write("  before:\n" + Employees(context));
+			Form edit = FormDataAccess.SearchByInstanceID(posts.InstanceId, context);
+			FormDataAccess.LoadDetail(edit, context);
+			edit.Driver = "标准";
+			FormNormalExecutor editor = edit.BuildNormalExecutor(runtime, runtime.Time, context);
+			System.Data.DataSet data = editor.PrepareData();
+			foreach (System.Data.DataRow r in data.Tables[0].Rows)
+			{
+				r["post_level"] = 1;
+				r["post_pay"] = 9999;
+			}
+			Console.WriteLine("  {0} sets every post level to 1 (post_pay is read-only for this scope): {1}", edit.Name, editor.AcceptData(data, log));
+			Console.Write(Employees(context));
+			foreach (System.Xml.XmlElement record in log.ChildNodes)
+				Console.WriteLine("  record: {0} {1} {2}", record.Name, record.GetAttribute("Target"), record.GetAttribute("Message") + record.GetAttribute("Affected"));
+			Form mixed = NewForm("混合", "emp_id*:人员编号", "post_level:岗位级别", "dept_name:单位名称");
+			FormNormalExecutor wrong = mixed.BuildNormalExecutor(runtime, runtime.Time, context);
+			Console.WriteLine("  a form of employee and department fields: {0}", string.Join(",", wrong.ErrorMessages));
 		}
 	}
 }

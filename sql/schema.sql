@@ -302,12 +302,14 @@ create table Section (
 	disable_date datetime
 );
 
-insert into FieldDictionary(field_name,table_name,field_type) values
-	('emp_id','EmployeeFix','I'),('emp_name','EmployeeFix','S'),('etype_id','EmployeeFix','I'),('dept_id','EmployeeFix','I'),('sec_id','EmployeeFix','I'),
-	('post_level','EmployeeUnFix','I'),('post_pay','EmployeeUnFix','D'),('base_pay','EmployeeUnFix','D'),('degree_level','EmployeeUnFix','I'),
-	('degree_pay','EmployeeUnFix','D'),('gross_pay','EmployeeUnFix','D'),('tax','EmployeeUnFix','D'),
-	('dept_name','DepartmentFix','S'),('super_department','DepartmentFix','I'),('dept_bonus','DepartmentUnFix','D'),
-	('sec_name','Section','S'),('super_section','Section','I');
+insert into FieldDictionary(field_name,table_name,field_type,field_desc) values
+	('emp_id','EmployeeFix','I','人员编号'),('emp_name','EmployeeFix','S','姓名'),('etype_id','EmployeeFix','I','人员类型'),
+	('dept_id','EmployeeFix','I','单位'),('sec_id','EmployeeFix','I','部门'),
+	('post_level','EmployeeUnFix','I','岗位级别'),('post_pay','EmployeeUnFix','D','岗位工资'),('base_pay','EmployeeUnFix','D','基本工资'),
+	('degree_level','EmployeeUnFix','I','学历级别'),('degree_pay','EmployeeUnFix','D','学历工资'),('gross_pay','EmployeeUnFix','D','应发工资'),
+	('tax','EmployeeUnFix','D','个人所得税'),
+	('dept_name','DepartmentFix','S','单位名称'),('super_department','DepartmentFix','I','上级单位'),('dept_bonus','DepartmentUnFix','D','单位奖金'),
+	('sec_name','Section','S','部门名称'),('super_section','Section','I','上级部门');
 
 create table FieldPurview (
 	scope_id int not null,
@@ -330,5 +332,43 @@ create table BatchItems (
 
 create table BatchEtype (
 	batch_id varchar(36) not null,
+	etype_selection varchar(500)
+);
+
+create table Form (
+	form_id varchar(36) not null primary key,
+	form_name varchar(100),
+	form_desc varchar(500),
+	form_target int
+);
+
+create table FormInstance (
+	form_instance_id varchar(36) not null primary key,
+	form_id varchar(36) not null,
+	bgn_date datetime,
+	end_date datetime,
+	implement_date datetime,
+	disable_date datetime
+);
+
+create table FormItem (
+	item_form_id varchar(36) not null,
+	item_name varchar(100),
+	item_format varchar(100),
+	item_length int,
+	item_readonly int,
+	item_expression varchar(2000),
+	item_title varchar(100),
+	item_iskey int,
+	item_inorder int
+);
+
+create table FormAlias (
+	form_id varchar(36) not null,
+	form_alias varchar(100)
+);
+
+create table FormEtype (
+	form_id varchar(36) not null,
 	etype_selection varchar(500)
 );

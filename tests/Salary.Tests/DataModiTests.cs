@@ -8,6 +8,7 @@ using Salary.DataModi;
 using Salary.DataModi.Batch;
 using Salary.DataModi.ExtPropertyBatchModi;
 using Salary.DataConfig.Field;
+using Salary.DataModi.Form;
 using Salary.Example;
 using Xunit;
 
@@ -109,6 +110,78 @@ namespace Salary.Tests
 			for (int i = 0; i < rows.Length; i++)
 				rows[i] = string.Join(":", ds.Tables[0].Rows[i].ItemArray);
 			return string.Join(",", rows);
+		}
+
+		static Context FormContext()
+		{
+			Context context = Host.Open("admin");
+			Program.InsertEmployees(context);
+			context.ExecuteNonQuery("insert into FieldPurview(scope_id,field_name,purview) select 1,field_name,'w' from FieldDictionary where field_name<>'post_pay'");
+			context.ExecuteNonQuery("insert into FieldPurview(scope_id,field_name,purview) values(1,'post_pay','r')");
+			return context;
+		}
+
+		[Fact]
+		public void CreateFormAddsAnEmployeeToBothTablesAndRefusesOneWithoutName()
+		{
+			Context context = FormContext();
+			Form form = Program.NewForm("新进人员", "emp_id*:人员编号", "emp_name:姓名", "dept_id:单位", "sec_id:部门", "etype_id:人员类型", "post_level:岗位级别");
+			context.BeginTransaction();
+			form.SaveAsNew(context);
+			context.Commit();
+			Form loaded = FormDataAccess.SearchByInstanceID(form.InstanceId, context);
+			FormDataAccess.LoadDetail(loaded, context);
+			FormCreateExecutor creator = loaded.BuildCreateExecutor(Host.Runtime(context, 2), new Salary.Common.Time.TimeScope(new DateTime(2026, 3, 1), context), context);
+			System.Data.DataSet ds = creator.PrepareData();
+			System.Data.DataRow row = ds.Tables[0].Rows[0];
+			row["emp_name"] = "赵六";
+			row["dept_id"] = 20;
+			row["sec_id"] = 200;
+			row["post_level"] = 2;
+			XmlElement log = new XmlDocument().CreateElement("Log");
+			Assert.True(creator.AcceptData(ds, log));
+			Assert.Equal(4, row["emp_id"]);
+			Assert.Equal("赵六", context.ExecuteScalar("select emp_name from EmployeeFix where emp_id=4 and dept_id=20 and sec_id=200"));
+			Assert.Equal(2, context.ExecuteScalar("select post_level from EmployeeUnFix where emp_id=4 and bgn_date like '2026-03-01%'"));
+			Assert.Equal("1", ((XmlElement)log.FirstChild).GetAttribute("Affected"));
+
+			ds = creator.PrepareData();
+			Assert.False(creator.AcceptData(ds, log));
+			Assert.Equal(new[] { "增加人员必须添加姓名" }, creator.ErrorMessages);
+		}
+
+		[Fact]
+		public void NormalFormWritesOnlyTheFieldsThatTheScopeMayWriteAndOneTargetOnly()
+		{
+			Context context = FormContext();
+			Form form = Program.NewForm("岗位调整", "emp_id*:人员编号", "emp_name!:姓名", "post_level:岗位级别", "post_pay:岗位工资");
+			context.BeginTransaction();
+			form.SaveAsNew(context);
+			context.Commit();
+			Form loaded = FormDataAccess.SearchByInstanceID(form.InstanceId, context);
+			FormDataAccess.LoadDetail(loaded, context);
+			FormNormalExecutor editor = loaded.BuildNormalExecutor(Host.Runtime(context, 2), new Salary.Common.Time.TimeScope(new DateTime(2026, 3, 1), context), context);
+			System.Data.DataSet ds = editor.PrepareData();
+			Assert.Equal(3, ds.Tables[0].Rows.Count);
+			foreach (System.Data.DataRow row in ds.Tables[0].Rows)
+			{
+				row["post_level"] = 3;
+				row["post_pay"] = 100;
+				row["emp_name"] = "改名";
+			}
+			Assert.True(editor.AcceptData(ds, new XmlDocument().CreateElement("Log")));
+			Assert.Equal(new object[] { 3, 3, 3 }, Column(context, "post_level"));
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, DBNull.Value }, Column(context, "post_pay"));
+			Assert.Equal(0L, Convert.ToInt64(context.ExecuteScalar("select count(*) from EmployeeFix where emp_name='改名'")));
+
+			FormNormalExecutor mixed = Program.NewForm("混合", "emp_id*:人员编号", "post_level:岗位级别", "dept_name:单位名称").BuildNormalExecutor(Host.Runtime(context, 2), new Salary.Common.Time.TimeScope(context), context);
+			Assert.False(mixed.Runable);
+			Assert.Null(mixed.PrepareData());
+
+			context.BeginTransaction();
+			loaded.Delete(context);
+			context.Commit();
+			Assert.Null(FormDataAccess.SearchByInstanceID(form.InstanceId, context));
 		}
 	}
 }

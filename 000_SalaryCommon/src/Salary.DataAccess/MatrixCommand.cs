@@ -6,7 +6,8 @@ using Salary.Common.Field;
 namespace Salary.DataAccess
 {
 	/// <summary>
-	/// 把矩阵的每一行写入关键列所指的记录：第 i 列对应 columns[i-1]，非关键列按所在的表分别修改。
+	/// 把矩阵的每一行写入关键列所指的记录：第 i 列对应 columns[i-1]，非关键列按所在的表分别修改，
+	/// 没有字段的列不修改。
 	/// </summary>
 	public class MatrixCommand
 	{
@@ -49,9 +50,9 @@ namespace Salary.DataAccess
 				Hashtable commands = new Hashtable();
 				for (int i = 0; i < _Columns.Length; i++)
 				{
-					DataTable table = _Columns[i].ColumnField.Table;
-					if (_Columns[i].IsKeyColumn || table == null)
+					if (_Columns[i].IsKeyColumn || _Columns[i].ColumnField == null || _Columns[i].ColumnField.Table == null)
 						continue;
+					DataTable table = _Columns[i].ColumnField.Table;
 					UpdateCommand command = (UpdateCommand)commands[table];
 					if (command == null)
 					{
