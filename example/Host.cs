@@ -25,6 +25,7 @@ namespace Salary.Example
 				if (statement.Trim() != "")
 					context.ExecuteNonQuery(statement);
 			Salary.Common.Field.DataTable.LoadDictionary(context);
+			EtypeHelper.Load(context);
 			return context;
 		}
 

@@ -133,7 +133,9 @@ create table FieldDictionary (
 	field_name varchar(100) not null,
 	table_name varchar(100) not null,
 	field_type char(1),
-	field_desc varchar(100)
+	field_desc varchar(100),
+	enum_id int,
+	enum_field varchar(100)
 );
 
 create table ExtTable (
@@ -371,4 +373,18 @@ create table FormAlias (
 create table FormEtype (
 	form_id varchar(36) not null,
 	etype_selection varchar(500)
+);
+
+create table Etype (
+	etype_id int not null primary key,
+	etype_name varchar(100)
+);
+
+insert into Etype(etype_id,etype_name) values(1,'正式员工'),(2,'合同工');
+
+create table EnumItem (
+	enum_id int not null,
+	proxy_key varchar(100) not null default '',
+	item_id int not null,
+	item_name varchar(100)
 );

@@ -3,13 +3,14 @@ using System;
 namespace Fetch.Common
 {
 	/// <summary>
-	/// 二维表格数据，行列从 1 开始
+	/// 二维表格数据，行列从 1 开始；第 0 行是列名，列也可以按列名访问
 	/// </summary>
 	public interface IMatrix
 	{
 		int RowCount { get; }
 		int ColCount { get; }
 		object this[int row, int col] { get; set; }
+		object this[int row, string colName] { get; set; }
 	}
 
 	[Serializable]
@@ -19,12 +20,12 @@ namespace Fetch.Common
 
 		public Matrix(int colCount, int rowCount)
 		{
-			_Cells = new object[Math.Max(rowCount, 0), Math.Max(colCount, 0)];
+			_Cells = new object[Math.Max(rowCount, 0) + 1, Math.Max(colCount, 0)];
 		}
 
 		public int RowCount
 		{
-			get { return _Cells.GetLength(0); }
+			get { return _Cells.GetLength(0) - 1; }
 		}
 
 		public int ColCount
@@ -34,16 +35,27 @@ namespace Fetch.Common
 
 		public object this[int row, int col]
 		{
-			get { return _Cells[row - 1, col - 1]; }
-			set { _Cells[row - 1, col - 1] = value; }
+			get { return _Cells[row, col - 1]; }
+			set { _Cells[row, col - 1] = value; }
+		}
+
+		public object this[int row, string colName]
+		{
+			get { return this[row, Column(colName)]; }
+			set { this[row, Column(colName)] = value; }
+		}
+
+		// 第 0 行中名为 colName 的列
+		private int Column(string colName)
+		{
+			for (int col = 1; col <= ColCount; col++)
+				if (Convert.ToString(this[0, col]) == colName) return col;
+			throw new ArgumentException("没有列：" + colName);
 		}
 	}
-}
 
-namespace Fetch.Common
-{
 	/// <summary>
-	/// 以 System.Data.DataTable 的行和列为矩阵，从 1 开始编号
+	/// 以 System.Data.DataTable 的行和列为矩阵，从 1 开始编号，列名即表的列名
 	/// </summary>
 	public class DataTableToIMatrix : IMatrix
 	{
@@ -66,8 +78,14 @@ namespace Fetch.Common
 
 		public object this[int row, int col]
 		{
-			get { return _Table.Rows[row - 1][col - 1]; }
+			get { return row == 0 ? _Table.Columns[col - 1].ColumnName : _Table.Rows[row - 1][col - 1]; }
 			set { _Table.Rows[row - 1][col - 1] = value; }
+		}
+
+		public object this[int row, string colName]
+		{
+			get { return _Table.Rows[row - 1][colName]; }
+			set { _Table.Rows[row - 1][colName] = value; }
 		}
 	}
 }

@@ -183,3 +183,33 @@ namespace Salary.Common.Etype
 		}
 	}
 }
+
+namespace Salary.Common.Etype
+{
+	/// <summary>
+	/// 按编号或名称查找人员类别（Etype 表）；宿主程序打开数据库后读入一次
+	/// </summary>
+	public class EtypeHelper
+	{
+		private static Hashtable _Names = new Hashtable();
+
+		public static void Load(Salary.Common.Context.Context context)
+		{
+			Hashtable names = new Hashtable();
+			using (IDataReader idr = context.GetCommand("select etype_id,etype_name from Etype").ExecuteReader())
+				while (idr.Read())
+					names[idr.GetString(1).Trim()] = idr.GetInt32(0);
+			_Names = names;
+		}
+
+		public static EtypeData GetEtypeData(int id)
+		{
+			return _Names.ContainsValue(id) ? new EtypeData(id) : null;
+		}
+
+		public static EtypeData GetEtypeData(string name)
+		{
+			return _Names.ContainsKey(name) ? new EtypeData((int)_Names[name]) : null;
+		}
+	}
+}

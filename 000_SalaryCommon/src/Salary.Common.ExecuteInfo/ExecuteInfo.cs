@@ -76,16 +76,6 @@ namespace Salary.Common.ExecuteInfo
 	}
 
 	/// <summary>
-	/// 一个数据修改命令的执行记录，记在调用者提供的容器元素之下
-	/// </summary>
-	public abstract class CommandExeInformation : ExecuteInfoBase
-	{
-		protected CommandExeInformation(XmlElement container) : base(container)
-		{
-		}
-	}
-
-	/// <summary>
 	/// 把一条执行记录翻译成一行文字，写入它的 TranslatedMessage 属性。
 	/// </summary>
 	public class ExecuteInfoTranslator

@@ -11,6 +11,7 @@ namespace Salary.Common.Field
 		public static readonly DataField EmpID = new DataField("emp_id", "EmployeeFix");
 		public static readonly DataField EmpName = new DataField("emp_name", "EmployeeFix");
 		public static readonly DataField EtypeID = new DataField("etype_id", "EmployeeFix");
+		public static readonly DataField EtypeName = new DataField("etype_name", "Etype");
 		public static readonly DataField DeptID = new DataField("dept_id", "DepartmentFix");
 		public static readonly DataField DeptName = new DataField("dept_name", "DepartmentFix");
 		public static readonly DataField SuperDepartment = new DataField("super_department", "DepartmentFix");

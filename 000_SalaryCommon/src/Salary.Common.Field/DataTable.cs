@@ -11,6 +11,7 @@ namespace Salary.Common.Field
 	{
 		None = 0,
 		Unknown = 0,
+		Default = 0,
 		Employee = 1,
 		EmployeeFix = 1,
 		EmployeeUnFix = 1,
@@ -18,7 +19,9 @@ namespace Salary.Common.Field
 		Department = 2,
 		DepartmentFix = 2,
 		DepartmentUnFix = 2,
-		Section = 3
+		DeptTurn_Tab = 2,
+		Section = 3,
+		SecTurn_Tab = 3
 	}
 
 	/// <summary>

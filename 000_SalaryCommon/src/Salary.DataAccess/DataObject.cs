@@ -113,8 +113,72 @@ namespace Salary.DataAccess
 
 	public class Section : DataObject
 	{
+		/// <summary>
+		/// 导入时按编号补建的部门
+		/// </summary>
+		public bool New;
+
 		public Section(int deptID, int secID) : base(null, DataTable.Section, new string[] { "sec_id", "dept_id" }, new int[] { secID, deptID })
 		{
+		}
+	}
+}
+
+namespace Salary.DataAccess
+{
+	/// <summary>
+	/// 单位的编号和名称
+	/// </summary>
+	public class DeptFixDS
+	{
+		protected System.Data.DataTable _Rows;
+
+		protected DeptFixDS(Salary.Common.Context.Context context, string sql, params object[] values)
+		{
+			System.Data.DataSet ds = new System.Data.DataSet();
+			context.db.Fill(context.GetCommand(sql, values), ds);
+			_Rows = ds.Tables[0];
+		}
+
+		public static DeptFixDS GenerateDeptFixDS(Salary.Common.Context.Context context)
+		{
+			return new DeptFixDS(context, "select dept_id,dept_name from DepartmentFix");
+		}
+
+		/// <summary>
+		/// 名称对应的编号，没有时为 0
+		/// </summary>
+		public int GetIDByName(string name)
+		{
+			foreach (System.Data.DataRow row in _Rows.Rows)
+				if (Convert.ToString(row[1]).Trim() == name) return Convert.ToInt32(row[0]);
+			return 0;
+		}
+
+		/// <summary>
+		/// 编号对应的名称，没有时为空
+		/// </summary>
+		public string GetNameByID(int id)
+		{
+			foreach (System.Data.DataRow row in _Rows.Rows)
+				if (Convert.ToInt32(row[0]) == id) return Convert.ToString(row[1]).Trim();
+			return "";
+		}
+	}
+
+	/// <summary>
+	/// 一个单位中部门的编号和名称
+	/// </summary>
+	public class SecDS : DeptFixDS
+	{
+		private SecDS(Salary.Common.Context.Context context, int deptID)
+			: base(context, "select distinct sec_id,sec_name from Section where dept_id=@p0", deptID)
+		{
+		}
+
+		public static SecDS GenerateSecDS(int deptID, Salary.Common.Context.Context context)
+		{
+			return new SecDS(context, deptID);
 		}
 	}
 }

@@ -11,5 +11,6 @@ namespace Salary.DataAccess
 		bool IsKeyColumn { get; }
 		SupportedType ColumnDataType { get; }
 		DataField ColumnField { get; }
+		string ColumnName { get; set; }
 	}
 }

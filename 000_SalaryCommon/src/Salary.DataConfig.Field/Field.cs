@@ -69,6 +69,18 @@ namespace Salary.DataConfig.Field
 		{
 			get { return _Desc; }
 		}
+
+		public string FieldDesc
+		{
+			get { return _Desc; }
+		}
+
+		/// <summary>
+		/// 代码字段的代码表编号，0 为非代码字段；代码表按 EnumField 字段的值取代码时为代理代码表
+		/// </summary>
+		public int EnumID;
+		public string EnumField = "";
+		public Salary.Common.Enum.Enum Enum;
 	}
 
 	[Serializable]
@@ -109,8 +121,15 @@ namespace Salary.DataConfig.Field
 		{
 			object table = context.GetCommand("select table_name from FieldDictionary where field_name=@p0", field.FieldName).ExecuteScalar();
 			if (table == null || table is DBNull) return null;
-			object desc = context.GetCommand("select field_desc from FieldDictionary where field_name=@p0", field.FieldName).ExecuteScalar();
-			return new Field(field.FieldName, table.ToString(), desc == null || desc is DBNull ? field.FieldName : desc.ToString());
+			Field found = null;
+			using (IDataReader idr = context.GetCommand("select field_desc,enum_id,enum_field from FieldDictionary where field_name=@p0", field.FieldName).ExecuteReader())
+				if (idr.Read())
+				{
+					found = new Field(field.FieldName, table.ToString(), idr.IsDBNull(0) ? field.FieldName : idr.GetString(0));
+					found.EnumID = idr.IsDBNull(1) ? 0 : idr.GetInt32(1);
+					found.EnumField = idr.IsDBNull(2) ? "" : idr.GetString(2);
+				}
+			return found;
 		}
 	}
 

@@ -11,7 +11,6 @@ using Salary.Common.Etype;
 using Salary.Common.Context;
 using Salary.Common.Time;
 using Salary.Common.ExecuteInfo;
-using Salary.Common.Exception;
 using Salary.DataConfig.Field;
 
 using Salary.DataAccess;

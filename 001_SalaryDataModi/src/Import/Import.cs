@@ -9,7 +9,6 @@
  */
 using System;
 using Salary.Common.Etype;
-using Salary.Common.Exceptions;
 using Salary.Common.Field;
 using Salary.DataAccess;
 using Salary.Common.Context;

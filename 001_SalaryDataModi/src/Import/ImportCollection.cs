@@ -10,7 +10,6 @@ namespace Salary.DataModi.Import
     using System;
     using System.Collections;
     using Salary.Common.Etype;
-	using Salary.Common.Exceptions;
 
 	/// <summary>
 	/// 说明对象

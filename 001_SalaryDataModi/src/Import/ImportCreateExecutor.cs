@@ -13,7 +13,6 @@ namespace Salary.DataModi.Import
 	using System.Xml;
 	using Salary.DataAccess;
 	using Salary.Rule;
-	using Salary.DataConfig.Value;
 	using Salary.SystemFramework;
 	using Salary.Common.Context;
 	using Salary.Common.ExecuteInfo;

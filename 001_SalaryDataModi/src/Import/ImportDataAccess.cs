@@ -15,7 +15,6 @@ namespace Salary.DataModi.Import
 	using Salary.Common.Etype ;
 	using Salary.Common.Context;
 	using Salary.Common.Field;
-	using Salary.Common.OU;
 
 	/// <summary>
 	/// 导入工作数据存取类

@@ -9,6 +9,8 @@ namespace Salary.DataModi.Import
 	using System;
 	using System.Data;
 	using Salary.DataAccess;
+	using Salary.Common.Field;
+	using Salary.DataConfig.Field;
 	using System.Collections;
 	using System.Runtime.Serialization;
 

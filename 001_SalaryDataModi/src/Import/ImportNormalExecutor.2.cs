@@ -1,7 +1,6 @@
 namespace Salary.DataModi.Import
 {
 	using System.Runtime;
-	using Salary.DataConfig.Value;
 	using Salary.DataAccess;
 	using Salary.DataConfig ;
 	using Salary.DataConfig .Field ;

@@ -11,7 +11,6 @@ namespace Salary.DataModi.Import
 	using System;
 	using System.Xml;
 	using System.Runtime;
-	using Salary.DataConfig.Value;
 	using Salary.DataAccess;
 	using Salary.DataConfig ;
 	using Salary.DataConfig .Field ;
