@@ -15,6 +15,7 @@ using Salary.DataModi;
 using Salary.DataModi.Batch;
 using Salary.DataModi.ExtPropertyBatchModi;
 using Salary.DataModi.Form;
+using Salary.DataModi.Import;
 using Salary.DataConfig.Field;
 using Salary.Common.Field;
 using Salary.DataAccess;
@@ -39,6 +40,7 @@ namespace Salary.Example
 			CreateObjectInfoJob(context);
 			ExtPropertyBatchJob(context);
 			FormJob(context);
+			ImportJob(context);
 			return 0;
 		}
 
@@ -579,10 +581,91 @@ namespace Salary.Example
 			Console.WriteLine("  {0} sets every post level to 1 (post_pay is read-only for this scope): {1}", edit.Name, editor.AcceptData(data, log));
 			Console.Write(Employees(context));
 			foreach (System.Xml.XmlElement record in log.ChildNodes)
-				Console.WriteLine("  record: {0} {1} {2}", record.Name, record.GetAttribute("Target"), record.GetAttribute("Message") + record.GetAttribute("Affected"));
+			{
+				if (record.Name == "CreateObject") new CreateObjectInfoTranslator(record).Translate(context);
+				else new FormExeInfoTranslator(record).Translate(context);
+				Console.WriteLine("  record: " + record.GetAttribute("TranslatedMessage"));
+			}
 			Form mixed = NewForm("混合", "emp_id*:人员编号", "post_level:岗位级别", "dept_name:单位名称");
 			FormNormalExecutor wrong = mixed.BuildNormalExecutor(runtime, runtime.Time, context);
 			Console.WriteLine("  a form of employee and department fields: {0}", string.Join(",", wrong.ErrorMessages));
+		}
+
+		/// <summary>
+		/// An import of the columns named: "column:field" with "*" at the end for a key.
+		/// </summary>
+		public static Import NewImport(string name, params string[] items)
+		{
+			Import import = new Import();
+			import.Name = name;
+			foreach (string definition in items)
+			{
+				ImportItem item = new ImportItem();
+				item.ColName = definition.Split(':')[0];
+				item.Target = new Field(definition.Split(':')[1].TrimEnd('*'), "");
+				item.IsKey = definition.EndsWith("*");
+				import.Items.Add(item);
+			}
+			return import;
+		}
+
+		/// <summary>
+		/// A sheet of source rows: the titles, then the rows.
+		/// </summary>
+		public static Fetch.Common.Matrix Sheet(string[] titles, params object[][] rows)
+		{
+			Fetch.Common.Matrix sheet = new Fetch.Common.Matrix(titles.Length, rows.Length);
+			for (int col = 1; col <= titles.Length; col++)
+			{
+				sheet[0, col] = titles[col - 1];
+				for (int row = 1; row <= rows.Length; row++)
+					sheet[row, col] = rows[row - 1][col - 1];
+			}
+			return sheet;
+		}
+
+		/// <summary>
+		/// Imports: define an import of new employees and one of base pays, save, list, load; import
+		/// two employees, then the base pays of March 2026.
+		/// </summary>
+		public static void ImportJob(Context context)
+		{
+			Console.WriteLine("== Imports");
+			Import employees = NewImport("新进人员导入", "姓名:emp_name*", "单位:dept_id", "部门:sec_id", "类型:etype_id", "岗位:post_level");
+			Import pays = NewImport("基本工资导入", "姓名:emp_name*", "基本工资:base_pay");
+			ImportDataAccess.Insert(employees, context);
+			ImportDataAccess.Insert(pays, context);
+			foreach (Import i in ImportDataAccess.List(context))
+				Console.WriteLine("  saved: {0} {1}", i.Name, i.Items);
+			RuntimeInfo runtime = Host.Runtime(context, 2);
+			TimeScope march = new TimeScope(new DateTime(2026, 3, 1), context);
+			System.Xml.XmlElement log = new System.Xml.XmlDocument().CreateElement("Log");
+
+			Fetch.Common.Matrix people = Sheet(new[] { "姓名", "单位", "部门", "类型", "岗位" },
+				new object[] { "孙七", "人事部", "薪资科", "正式员工", 1 }, new object[] { "周八", "财务部", "核算科", "合同工", 2 });
+			ImportCreateExecutor creator = new ImportCreateExecutor(ImportDataAccess.SearchByID(employees.ID, context), runtime, march, people, log, context);
+			Console.WriteLine("  {0}: {1} {2}", employees.Name, creator.Execute(), string.Join(",", creator.ErrorMessages));
+			creator = new ImportCreateExecutor(ImportDataAccess.SearchByID(employees.ID, context), runtime, march, people, log, context);
+			Console.WriteLine("  the same people again: {0} {1}", creator.Execute(), string.Join(",", creator.ErrorMessages));
+
+			Fetch.Common.Matrix basePays = Sheet(new[] { "姓名", "基本工资" }, new object[] { "孙七", 4200 }, new object[] { "周八", 3900 }, new object[] { "张三", 5300 });
+			ImportNormalExecutor importer = new ImportNormalExecutor(ImportDataAccess.SearchByID(pays.ID, context), runtime, march, basePays, log, context);
+			Console.WriteLine("  {0}: {1} {2}", pays.Name, importer.Execute(), string.Join(",", importer.ErrorMessages));
+			Console.Write(Employees(context));
+			Fetch.Common.Matrix unknown = Sheet(new[] { "姓名", "基本工资" }, new object[] { "张三", 5400 }, new object[] { "无名氏", 1 });
+			importer = new ImportNormalExecutor(ImportDataAccess.SearchByID(pays.ID, context), runtime, march, unknown, log, context);
+			Console.WriteLine("  a sheet with a name that is not in the system: {0} {1}", importer.Execute(), string.Join(",", importer.ErrorMessages));
+			Fetch.Common.Matrix noType = Sheet(new[] { "姓名", "单位", "部门", "岗位" }, new object[] { "吴九", "人事部", "薪资科", 1 });
+			creator = new ImportCreateExecutor(ImportDataAccess.SearchByID(employees.ID, context), runtime, march, noType, log, context);
+			Console.WriteLine("  a sheet without the column 类型: {0}", string.Join(",", creator.ErrorMessages));
+			foreach (System.Xml.XmlElement record in log.ChildNodes)
+			{
+				if (record.Name == "CreateObject") new CreateObjectInfoTranslator(record).Translate(context);
+				else new ImportExeInfoTranslator(record).Translate(context);
+				Console.WriteLine("  record: " + record.GetAttribute("TranslatedMessage"));
+			}
+			ImportDataAccess.Delete(employees, context);
+			Console.WriteLine("  after delete: {0} import(s)", ImportDataAccess.List(context).Length);
 		}
 	}
 }

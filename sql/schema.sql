@@ -388,3 +388,18 @@ create table EnumItem (
 	item_id int not null,
 	item_name varchar(100)
 );
+
+create table Import (
+	import_id varchar(36) not null primary key,
+	import_name varchar(100),
+	import_target int,
+	import_items varchar(2000),
+	import_owner varchar(100),
+	allow_multi int,
+	import_desc varchar(500)
+);
+
+create table ImportEtype (
+	import_id varchar(36) not null,
+	etype_selection varchar(500)
+);

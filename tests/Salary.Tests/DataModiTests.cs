@@ -9,6 +9,7 @@ using Salary.DataModi.Batch;
 using Salary.DataModi.ExtPropertyBatchModi;
 using Salary.DataConfig.Field;
 using Salary.DataModi.Form;
+using Salary.DataModi.Import;
 using Salary.Example;
 using Xunit;
 
@@ -182,6 +183,55 @@ namespace Salary.Tests
 			loaded.Delete(context);
 			context.Commit();
 			Assert.Null(FormDataAccess.SearchByInstanceID(form.InstanceId, context));
+		}
+
+		[Fact]
+		public void CreateImportTurnsNamesIntoIDsAndRefusesPeopleAlreadyThere()
+		{
+			Context context = FormContext();
+			Import import = Program.NewImport("新进人员导入", "姓名:emp_name*", "单位:dept_id", "部门:sec_id", "类型:etype_id", "岗位:post_level");
+			ImportDataAccess.Insert(import, context);
+			Import loaded = ImportDataAccess.SearchByID(import.ID, context);
+			Assert.Equal("姓名=emp_name(k)|单位=dept_id|部门=sec_id|类型=etype_id|岗位=post_level", loaded.Items.ToString());
+			Fetch.Common.Matrix sheet = Program.Sheet(new[] { "姓名", "单位", "部门", "类型", "岗位" }, new object[] { "孙七", "财务部", "核算科", "合同工", 2 });
+			Salary.Common.Time.TimeScope march = new Salary.Common.Time.TimeScope(new DateTime(2026, 3, 1), context);
+			ImportCreateExecutor creator = new ImportCreateExecutor(loaded, Host.Runtime(context, 2), march, sheet, new XmlDocument().CreateElement("Log"), context);
+			Assert.True(creator.Execute());
+			Assert.Equal(1L, Convert.ToInt64(context.ExecuteScalar("select count(*) from EmployeeFix where emp_name='孙七' and dept_id=20 and sec_id=200 and etype_id=2")));
+			Assert.Equal(2, context.ExecuteScalar("select post_level from EmployeeUnFix u, EmployeeFix f where u.emp_id=f.emp_id and emp_name='孙七'"));
+
+			creator = new ImportCreateExecutor(ImportDataAccess.SearchByID(import.ID, context), Host.Runtime(context, 2), march,
+				Program.Sheet(new[] { "姓名", "单位", "部门", "类型", "岗位" }, new object[] { "孙七", "财务部", "核算科", "合同工", 2 }, new object[] { "周八", "无此单位", "核算科", "临时工", 1 }), new XmlDocument().CreateElement("Log"), context);
+			Assert.False(creator.Execute());
+			Assert.Equal(new[] { "第2行列单位值:无此单位不合法", "第2行列部门值:核算科不合法", "第2行列人员类型值:临时工不合法" }, creator.ErrorMessages);
+
+			ImportDataAccess.Delete(loaded, context);
+			Assert.Empty(ImportDataAccess.List(context));
+		}
+
+		[Fact]
+		public void NormalImportChecksEveryRowBeforeItWritesAny()
+		{
+			Context context = FormContext();
+			Import import = Program.NewImport("基本工资导入", "姓名:emp_name*", "基本工资:base_pay");
+			ImportDataAccess.Insert(import, context);
+			Salary.Common.Time.TimeScope march = new Salary.Common.Time.TimeScope(new DateTime(2026, 3, 1), context);
+			ImportNormalExecutor importer = new ImportNormalExecutor(ImportDataAccess.SearchByID(import.ID, context), Host.Runtime(context, 2), march,
+				Program.Sheet(new[] { "姓名", "基本工资" }, new object[] { "张三", 5300 }, new object[] { "无名氏", 1 }), new XmlDocument().CreateElement("Log"), context);
+			Assert.False(importer.Execute());
+			Assert.Equal(new[] { "第2行无法找到相应数据" }, importer.ErrorMessages);
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, DBNull.Value }, Column(context, "base_pay"));
+
+			context.ExecuteNonQuery("update EmployeeFix set emp_name='张三' where emp_id=2");
+			importer = new ImportNormalExecutor(ImportDataAccess.SearchByID(import.ID, context), Host.Runtime(context, 2), march,
+				Program.Sheet(new[] { "姓名", "基本工资" }, new object[] { "王五", 5300 }, new object[] { "张三", 1 }), new XmlDocument().CreateElement("Log"), context);
+			Assert.False(importer.Execute());
+			Assert.Equal(new[] { "第2行对应多条数据" }, importer.ErrorMessages);
+
+			importer = new ImportNormalExecutor(ImportDataAccess.SearchByID(import.ID, context), Host.Runtime(context, 2), march,
+				Program.Sheet(new[] { "姓名", "基本工资" }, new object[] { "王五", 5300 }), new XmlDocument().CreateElement("Log"), context);
+			Assert.True(importer.Execute());
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 5300m }, Column(context, "base_pay"));
 		}
 	}
 }

@@ -3,7 +3,7 @@ using System;
 namespace Fetch.Common
 {
 	/// <summary>
-	/// 二维表格数据，行列从 1 开始；第 0 行是列名，列也可以按列名访问
+	/// 二维表格数据，行列从 1 开始；第 0 行是列名，列也可以按列名访问，没有该列时读出 null
 	/// </summary>
 	public interface IMatrix
 	{
@@ -41,16 +41,16 @@ namespace Fetch.Common
 
 		public object this[int row, string colName]
 		{
-			get { return this[row, Column(colName)]; }
+			get { return Column(colName) == 0 ? null : this[row, Column(colName)]; }
 			set { this[row, Column(colName)] = value; }
 		}
 
-		// 第 0 行中名为 colName 的列
+		// 第 0 行中名为 colName 的列，没有时为 0
 		private int Column(string colName)
 		{
 			for (int col = 1; col <= ColCount; col++)
 				if (Convert.ToString(this[0, col]) == colName) return col;
-			throw new ArgumentException("没有列：" + colName);
+			return 0;
 		}
 	}
 
@@ -84,7 +84,7 @@ namespace Fetch.Common
 
 		public object this[int row, string colName]
 		{
-			get { return _Table.Rows[row - 1][colName]; }
+			get { return _Table.Columns.Contains(colName) ? _Table.Rows[row - 1][colName] : null; }
 			set { _Table.Rows[row - 1][colName] = value; }
 		}
 	}
