@@ -364,6 +364,13 @@ namespace Salary.Example
 			basePay.Vals[0] = new DataField("base_pay", "");
 			SetDates(basePay, context);
 			basePay.SaveAsNew(context);
+			ParamRule noValue = new ParamRule();
+			noValue.Rule = NewRule("无值列标准", RuleTypeEnum.Parameter, null, context);
+			noValue.Param = table;
+			noValue.Divs[0] = new Expression("post_level");
+			noValue.Vals[0] = null;
+			SetDates(noValue, context);
+			noValue.SaveAsNew(context);
 			ComplexRule gross = new ComplexRule(NewRule("应发工资", RuleTypeEnum.Complex, null, context));
 			gross.Name = "应发工资";
 			gross.WhereClause = new Expression("etype_id=1");
@@ -397,6 +404,14 @@ namespace Salary.Example
 				Console.Write(Employees(context));
 			}
 			Console.WriteLine("  岗位工资 in 2025-12 (no formula version then): {0} row(s)", Run("岗位工资", new DateTime(2025, 12, 1), context));
+			try
+			{
+				Run("无值列标准", march, context);
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("  无值列标准: " + e.InnerException.Message);
+			}
 
 			// Inside a data modification that holds its own Update, with the execution records in XML.
 			System.Xml.XmlElement log = new System.Xml.XmlDocument().CreateElement("Log");

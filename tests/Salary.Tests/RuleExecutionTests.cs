@@ -82,6 +82,8 @@ namespace Salary.Tests
 			Program.DefineTableRules(context);
 			Assert.Equal(3, Program.Run("基本工资标准", March, context));
 			Assert.Equal(new object[] { 5000m, 4000m, 5000m }, Column(context, "base_pay"));
+			Exception e = Assert.Throws<Exception>(() => Program.Run("无值列标准", March, context));
+			Assert.Equal("参数表计算方法设置错误，至少应设置一个值列。", e.InnerException.Message);
 		}
 
 		[Fact]
