@@ -426,11 +426,14 @@ namespace Salary.Example
 				Console.WriteLine("    " + record.GetAttribute("TranslatedMessage"));
 			}
 
-			// As a background task: Run reports the end to the task container instead of throwing.
-			RuleExecutor task = new RuleExecutor(Find("应发工资", context), march, Host.Runtime(context, 2), context, (System.Xml.XmlElement)null);
+			// As a background task: Run reports the end to the task container instead of throwing, and
+			// the execution records go to their file.
+			string logFile = System.IO.Path.Combine(AppContext.BaseDirectory, "rule-execution.xml");
+			RuleExecutor task = new RuleExecutor(Find("应发工资", context), march, Host.Runtime(context, 2), context, new Salary.Common.ExecuteInfo.ExceuteInformation(logFile));
 			task.BackgroundTaskID = Guid.NewGuid();
 			task.Run();
-			Console.WriteLine("  应发工资 as a background task: {0}%, {1}", Fetch.Common.BackgroundTaskContainer.GetPercent(task.BackgroundTaskID), Fetch.Common.BackgroundTaskContainer.GetMessage(task.BackgroundTaskID));
+			Console.WriteLine("  应发工资 as a background task: {0}%, {1}; records in {2}: {3}", Fetch.Common.BackgroundTaskContainer.GetPercent(task.BackgroundTaskID),
+				Fetch.Common.BackgroundTaskContainer.GetMessage(task.BackgroundTaskID), System.IO.Path.GetFileName(logFile), System.IO.File.ReadAllText(logFile).Contains("Affected=\"2\""));
 			try
 			{
 				new RuleExecutor(Find("个人所得税", context), march, Host.Runtime(context, 2), context, (System.Xml.XmlElement)null).Execute();
