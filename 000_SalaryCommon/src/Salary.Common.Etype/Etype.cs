@@ -67,6 +67,14 @@ namespace Salary.Common.Etype
 		}
 
 		/// <summary>
+		/// 逗号分隔的类别编号，用于 etype_id in (...)；没有类别时为 null
+		/// </summary>
+		public override string ToString()
+		{
+			return _IDs.Count == 0 ? "null" : string.Join(",", IDs);
+		}
+
+		/// <summary>
 		/// 两个集合的全部类别
 		/// </summary>
 		public EtypeCollection Or(EtypeCollection other)

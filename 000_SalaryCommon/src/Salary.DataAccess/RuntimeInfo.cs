@@ -75,7 +75,7 @@ namespace Salary.DataAccess
 			Fetch.Common.WhereBuilder where = new Fetch.Common.WhereBuilder();
 			where.AddAnd(Clause(context));
 			if (!EC.IsAll)
-				where.AddAnd("etype_id in (" + (EC.Count == 0 ? "null" : string.Join(",", EC.IDs)) + ")");
+				where.AddAnd("etype_id in (" + EC + ")");
 			tc.AddTable(where.ToString());
 			where.AddAnd(tc.BuildRelationSql());
 			where.AddAnd(tc.BuildTimeSql(Time, context));

@@ -65,7 +65,7 @@ namespace Salary.DataAccess
 			Fetch.Common.WhereBuilder where = new Fetch.Common.WhereBuilder();
 			where.AddAnd(Where.Exp);
 			if (!_Update.EC.IsAll && target.IsEmployee)
-				where.AddAnd("etype_id in (" + (_Update.EC.Count == 0 ? "null" : string.Join(",", _Update.EC.IDs)) + ")");
+				where.AddAnd("etype_id in (" + _Update.EC + ")");
 			string sets = "";
 			for (int i = 0; i < _Fields.Count; i++)
 			{
