@@ -121,9 +121,15 @@ namespace Salary.Purview
 		/// </summary>
 		public static bool CanRead(Scope scope, Salary.Common.Field.DataField field, Salary.Common.Etype.EtypeCollection ec, Context context)
 		{
-			object right = context.GetCommand("select purview from FieldPurview where scope_id=@p0 and field_name=@p1", scope.ID, field.FieldName).ExecuteScalar();
-			string purview = right == null ? "" : right.ToString().Trim();
+			string purview = FieldRight(scope, field, context);
 			return purview == "r" || purview == "w";
+		}
+
+		// 范围对字段的权限，没有记录时为空
+		private static string FieldRight(Scope scope, Salary.Common.Field.DataField field, Context context)
+		{
+			object right = context.GetCommand("select purview from FieldPurview where scope_id=@p0 and field_name=@p1", scope.ID, field.FieldName).ExecuteScalar();
+			return right == null || right is DBNull ? "" : right.ToString().Trim();
 		}
 
 		/// <summary>
@@ -133,11 +139,8 @@ namespace Salary.Purview
 		{
 			System.Collections.ArrayList lack = new System.Collections.ArrayList();
 			foreach (Salary.Common.Field.DataField field in fields)
-			{
-				object right = context.GetCommand("select purview from FieldPurview where scope_id=@p0 and field_name=@p1", scope.ID, field.FieldName).ExecuteScalar();
-				if (right == null || right is DBNull || right.ToString().Trim() != "w")
+				if (FieldRight(scope, field, context) != "w")
 					lack.Add(new FieldPurview(field, 'w'));
-			}
 			return (FieldPurview[])lack.ToArray(typeof(FieldPurview));
 		}
 
