@@ -283,7 +283,7 @@ namespace Salary.Example
 			}
 		}
 
-		static RuleData Find(string name, Context context)
+		public static RuleData Find(string name, Context context)
 		{
 			foreach (RuleData rule in RuleDataAccess.RuleDatas(context))
 				if (rule.RuleName == name) return rule;

@@ -17,15 +17,6 @@ namespace Salary.Tests
 {
 	public class DataModiTests
 	{
-		static object[] Column(Context context, string field)
-		{
-			System.Data.DataSet ds = new System.Data.DataSet();
-			context.db.Fill(context.GetCommand("select " + field + " from EmployeeUnFix order by emp_id"), ds);
-			object[] values = new object[ds.Tables[0].Rows.Count];
-			for (int i = 0; i < values.Length; i++) values[i] = ds.Tables[0].Rows[i][0];
-			return values;
-		}
-
 		[Fact]
 		public void BatchIsSavedLoadedAndRunOnTheRowsOfItsConditionAndEmployeeTypes()
 		{
@@ -52,8 +43,8 @@ namespace Salary.Tests
 			BatchExecutor executor = new BatchExecutor(loaded, Host.Runtime(context, 2), context);
 			executor.Run();
 			Assert.Equal(1, executor.Affected);
-			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 3000m }, Column(context, "post_pay"));
-			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 1500m }, Column(context, "base_pay"));
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 3000m }, RuleExecutionTests.Column(context, "post_pay"));
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 1500m }, RuleExecutionTests.Column(context, "base_pay"));
 
 			context.BeginTransaction();
 			loaded.Delete(context);
@@ -171,8 +162,8 @@ namespace Salary.Tests
 				row["emp_name"] = "改名";
 			}
 			Assert.True(editor.AcceptData(ds, new XmlDocument().CreateElement("Log")));
-			Assert.Equal(new object[] { 3, 3, 3 }, Column(context, "post_level"));
-			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, DBNull.Value }, Column(context, "post_pay"));
+			Assert.Equal(new object[] { 3, 3, 3 }, RuleExecutionTests.Column(context, "post_level"));
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, DBNull.Value }, RuleExecutionTests.Column(context, "post_pay"));
 			Assert.Equal(0L, Convert.ToInt64(context.ExecuteScalar("select count(*) from EmployeeFix where emp_name='改名'")));
 
 			FormNormalExecutor mixed = Program.NewForm("混合", "emp_id*:人员编号", "post_level:岗位级别", "dept_name:单位名称").BuildNormalExecutor(Host.Runtime(context, 2), new Salary.Common.Time.TimeScope(context), context);
@@ -220,7 +211,7 @@ namespace Salary.Tests
 				Program.Sheet(new[] { "姓名", "基本工资" }, new object[] { "张三", 5300 }, new object[] { "无名氏", 1 }), new XmlDocument().CreateElement("Log"), context);
 			Assert.False(importer.Execute());
 			Assert.Equal(new[] { "第2行无法找到相应数据" }, importer.ErrorMessages);
-			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, DBNull.Value }, Column(context, "base_pay"));
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, DBNull.Value }, RuleExecutionTests.Column(context, "base_pay"));
 
 			context.ExecuteNonQuery("update EmployeeFix set emp_name='张三' where emp_id=2");
 			importer = new ImportNormalExecutor(ImportDataAccess.SearchByID(import.ID, context), Host.Runtime(context, 2), march,
@@ -231,7 +222,7 @@ namespace Salary.Tests
 			importer = new ImportNormalExecutor(ImportDataAccess.SearchByID(import.ID, context), Host.Runtime(context, 2), march,
 				Program.Sheet(new[] { "姓名", "基本工资" }, new object[] { "王五", 5300 }), new XmlDocument().CreateElement("Log"), context);
 			Assert.True(importer.Execute());
-			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 5300m }, Column(context, "base_pay"));
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 5300m }, RuleExecutionTests.Column(context, "base_pay"));
 		}
 	}
 }

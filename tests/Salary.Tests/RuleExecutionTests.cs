@@ -24,7 +24,7 @@ namespace Salary.Tests
 
 		static readonly DateTime March = new DateTime(2026, 3, 1);
 
-		static object[] Column(Context context, string field)
+		internal static object[] Column(Context context, string field)
 		{
 			System.Data.DataSet ds = new System.Data.DataSet();
 			context.db.Fill(context.GetCommand("select " + field + " from EmployeeUnFix order by emp_id"), ds);
@@ -109,9 +109,7 @@ namespace Salary.Tests
 		public void RunStopsWithoutPurviewOrOutsideItsMonthsAndRecordsWhy()
 		{
 			Context context = Prepared();
-			RuleData tax = RuleDataAccess.RuleDatas(context)[0];
-			foreach (RuleData r in RuleDataAccess.RuleDatas(context))
-				if (r.RuleName == "个人所得税") tax = r;
+			RuleData tax = Program.Find("个人所得税", context);
 			XmlElement log = new XmlDocument().CreateElement("Log");
 			Exception e = Assert.Throws<Exception>(() => new RuleExecutor(tax, March, Host.Runtime(context, 2), context, log).Execute());
 			Assert.Contains("缺少权限", e.InnerException.Message);
@@ -133,9 +131,7 @@ namespace Salary.Tests
 		public void FailedStepRollsBackTheStepsBeforeItAndOverlappingVersionsStopTheRun()
 		{
 			Context context = Prepared();
-			RuleData rule = null;
-			foreach (RuleData r in RuleDataAccess.RuleDatas(context))
-				if (r.RuleName == "岗位工资") rule = r;
+			RuleData rule = Program.Find("岗位工资", context);
 			context.BeginTransaction();
 			FormulaRule formula = FormulaDataAccess.SearchByRule(rule, new TimeScope(March, context), context)[0];
 			FormulaDataAccess.LoadDetail(formula, context);
