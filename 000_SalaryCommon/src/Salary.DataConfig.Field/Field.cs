@@ -119,15 +119,13 @@ namespace Salary.DataConfig.Field
 		/// </summary>
 		public static Field GetField(Salary.Common.Field.DataField field, EtypeData etype, TimeScope time, Context context)
 		{
-			object table = context.GetCommand("select table_name from FieldDictionary where field_name=@p0", field.FieldName).ExecuteScalar();
-			if (table == null || table is DBNull) return null;
 			Field found = null;
-			using (IDataReader idr = context.GetCommand("select field_desc,enum_id,enum_field from FieldDictionary where field_name=@p0", field.FieldName).ExecuteReader())
+			using (IDataReader idr = context.GetCommand("select table_name,field_desc,enum_id,enum_field from FieldDictionary where field_name=@p0", field.FieldName).ExecuteReader())
 				if (idr.Read())
 				{
-					found = new Field(field.FieldName, table.ToString(), idr.IsDBNull(0) ? field.FieldName : idr.GetString(0));
-					found.EnumID = idr.IsDBNull(1) ? 0 : idr.GetInt32(1);
-					found.EnumField = idr.IsDBNull(2) ? "" : idr.GetString(2);
+					found = new Field(field.FieldName, idr.GetString(0), idr.IsDBNull(1) ? field.FieldName : idr.GetString(1));
+					found.EnumID = idr.IsDBNull(2) ? 0 : idr.GetInt32(2);
+					found.EnumField = idr.IsDBNull(3) ? "" : idr.GetString(3);
 				}
 			return found;
 		}
