@@ -26,11 +26,6 @@ namespace Salary.Stubs
 			return new StandInConnection();
 		}
 
-		public override DbCommand CreateCommand()
-		{
-			return new SqliteCommand();
-		}
-
 		class StandInConnection : SqliteConnection
 		{
 			public override void Open()

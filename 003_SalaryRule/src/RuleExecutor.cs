@@ -75,7 +75,7 @@ namespace Salary.Rule
 			this._Rule=rule;
 			// The update covers only the employee types that are in both the runtime scope and the
 			// rule's own type selection.
-			this._Update=new Update(context,this._Info.EC.And(new EtypeSelection(rule,context).AllEtypes));
+			this._Update=new Update(context,this._Info.EC.And(new EtypeSeleCtion(rule,context).AllEtypes));
 			// True only for executors that create their own Update. The three constructors that
 			// receive an Update or a parent set it false.
 			this._UpdateBeginner=true;
@@ -89,7 +89,7 @@ namespace Salary.Rule
 		{
 			this._Info=info;
 			this._Rule=rule;
-			this._Update=new Update(context,this._Info.EC.And(new EtypeSelection(rule,context).AllEtypes));
+			this._Update=new Update(context,this._Info.EC.And(new EtypeSeleCtion(rule,context).AllEtypes));
 			this._UpdateBeginner=true;
 			this._workingDate=new Salary.Common.Time.TimeScope(workingDate,context);
 			this._ParentExecutor=this;

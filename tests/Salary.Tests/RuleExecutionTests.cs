@@ -63,6 +63,7 @@ namespace Salary.Tests
 		{
 			Context context = Prepared();
 			Assert.Equal(7, Program.Run("月末计算", March, context));
+			Assert.Equal(new object[] { 90m, 0m, 30m }, Column(context, "tax"));
 		}
 
 		[Fact]

@@ -22,7 +22,6 @@ namespace Fetch.Common
 		{
 			public string Message = "";
 			public int Percent;
-			public bool Finished;
 			public Exception Error;
 			public Stack Ranges = new Stack();
 		}
@@ -105,7 +104,6 @@ namespace Fetch.Common
 		public static void TaskFinished(Guid taskID)
 		{
 			TaskState state = State(taskID);
-			state.Finished = true;
 			state.Percent = 100;
 		}
 
@@ -113,14 +111,7 @@ namespace Fetch.Common
 		public static void TaskException(Guid taskID, Exception e)
 		{
 			TaskState state = State(taskID);
-			state.Finished = true;
 			state.Error = e;
-		}
-
-		[MethodImpl(MethodImplOptions.Synchronized)]
-		public static Exception GetException(Guid taskID)
-		{
-			return State(taskID).Error;
 		}
 	}
 }

@@ -136,11 +136,6 @@ namespace Salary.Common.Etype
 			obj.ES = this;
 		}
 
-		public string Selection
-		{
-			get { return _Selection; }
-		}
-
 		public EtypeCollection AllEtypes
 		{
 			get

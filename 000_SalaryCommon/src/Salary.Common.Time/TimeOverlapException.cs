@@ -7,12 +7,9 @@ namespace Salary.Common.Time
 	/// </summary>
 	public class TimeOverlapException : Exception
 	{
-		private ITime[] _Objects;
-
 		public TimeOverlapException(ITime[] objects)
 			: base("时间重叠：" + Describe(objects))
 		{
-			_Objects = objects;
 		}
 
 		private static string Describe(ITime[] objects)
@@ -20,11 +17,6 @@ namespace Salary.Common.Time
 			string[] texts = new string[objects.Length];
 			for (int i = 0; i < objects.Length; i++) texts[i] = objects[i].Display;
 			return string.Join("，", texts);
-		}
-
-		public ITime[] Objects
-		{
-			get { return _Objects; }
 		}
 	}
 }

@@ -11,7 +11,7 @@ namespace Salary.DataAccess
 	/// 一次执行的运行范围：授权范围、可以修改的人员类别、时间和附加条件。
 	/// </summary>
 	[Serializable]
-	public class RuntimeInfo : ICloneable
+	public class RuntimeInfo
 	{
 		public EtypeCollection EC;
 		public Scope Scope;
@@ -33,11 +33,6 @@ namespace Salary.DataAccess
 		public RuntimeInfo Clone()
 		{
 			return (RuntimeInfo)MemberwiseClone();
-		}
-
-		object ICloneable.Clone()
-		{
-			return Clone();
 		}
 
 		/// <summary>

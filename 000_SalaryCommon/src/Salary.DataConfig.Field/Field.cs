@@ -13,8 +13,7 @@ namespace Salary.DataConfig.Field
 	{
 		Add = 0,
 		Sum = 1,
-		Max = 2,
-		Min = 3
+		Max = 2
 	}
 
 	/// <summary>

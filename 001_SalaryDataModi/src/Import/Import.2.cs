@@ -11,6 +11,7 @@ using Salary.Common.Etype;
 using Salary.Common.Context;
 using Salary.Common.Time;
 using Salary.Common.ExecuteInfo;
+using Salary.Common.Exception;
 using Salary.DataConfig.Field;
 
 using Salary.DataAccess;

@@ -1,6 +1,7 @@
 namespace Salary.DataModi.Import
 {
 	using System.Runtime;
+	using Salary.DataConfig.Value;
 	using Salary.DataAccess;
 	using Salary.DataConfig ;
 	using Salary.DataConfig .Field ;

@@ -4,6 +4,7 @@ using System.Xml;
 using Fetch.Common;
 using Salary.Common.Context;
 using Salary.Common.Time;
+using Salary.Common.Exception;
 using Salary.Common.ExecuteInfo;
 
 using Salary.DataAccess;

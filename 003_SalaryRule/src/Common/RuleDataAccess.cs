@@ -178,7 +178,7 @@ namespace Salary.Rule.Common
             }
 
             // 创建数据集合
-            EtypeSelection seleConditions = new EtypeSelection(rd, context);
+            EtypeSeleCtion seleConditions = new EtypeSeleCtion(rd, context);
 
             return rd;
         }

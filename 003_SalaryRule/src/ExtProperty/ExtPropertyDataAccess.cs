@@ -39,7 +39,7 @@ namespace Salary.Rule.ExtProperty
 		private static void LoadDetailTran(ExtPropertyRule obj,Context context)
 		{
 			obj.Rule = RuleDataAccess.GetRuleDataByID(obj.RuleID,context);
-			EtypeSelection seletion = new EtypeSelection(obj.Rule,context);
+			EtypeSeleCtion seletion = new EtypeSeleCtion(obj.Rule,context);
 			// Field names are resolved against the first employee type only; with no types, or
 			// when a lookup returns null, the setting keeps the plain DataField built from its
 			// stored name.
