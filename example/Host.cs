@@ -30,13 +30,19 @@ namespace Salary.Example
 		}
 
 		/// <summary>
-		/// The runtime of a login: its purview scope, with every employee type.
+		/// The month that the user works in: the example runs its jobs for March 2026.
+		/// </summary>
+		public static readonly DateTime Month = new DateTime(2026, 3, 1);
+
+		/// <summary>
+		/// The runtime of a login in the month that it works in: its purview scope, with the first
+		/// etypeCount employee types.
 		/// </summary>
 		public static RuntimeInfo Runtime(Context context, int etypeCount)
 		{
 			int[] etypes = new int[etypeCount];
 			for (int i = 0; i < etypeCount; i++) etypes[i] = i + 1;
-			return new RuntimeInfo(new Scope(1, "全公司"), new EtypeCollection(etypes), new Salary.Common.Time.TimeScope(context));
+			return new RuntimeInfo(new Scope(1, "全公司"), new EtypeCollection(etypes), new Salary.Common.Time.TimeScope(Month, context));
 		}
 	}
 }

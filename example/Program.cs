@@ -434,6 +434,14 @@ namespace Salary.Example
 			task.Run();
 			Console.WriteLine("  应发工资 as a background task: {0}%, {1}; records in {2}: {3}", Fetch.Common.BackgroundTaskContainer.GetPercent(task.BackgroundTaskID),
 				Fetch.Common.BackgroundTaskContainer.GetMessage(task.BackgroundTaskID), System.IO.Path.GetFileName(logFile), System.IO.File.ReadAllText(logFile).Contains("Affected=\"2\""));
+
+			// In a runtime of every employee type, with the complex rule's execution record.
+			RuntimeInfo all = Host.Runtime(context, 2);
+			all.EC = Salary.Common.Etype.EtypeCollection.All;
+			log = new System.Xml.XmlDocument().CreateElement("Log");
+			Console.WriteLine("  应发工资 in a runtime of all employee types ({0}): {1} row(s)", all.EC, new RuleExecutor(Find("应发工资", context), march, all, context, log).Execute());
+			new RuleExeInfoTranslator((System.Xml.XmlElement)log.FirstChild).Translate(context);
+			Console.WriteLine("    record: " + ((System.Xml.XmlElement)log.FirstChild).GetAttribute("TranslatedMessage"));
 			try
 			{
 				new RuleExecutor(Find("个人所得税", context), march, Host.Runtime(context, 2), context, (System.Xml.XmlElement)null).Execute();

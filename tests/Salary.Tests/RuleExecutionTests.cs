@@ -42,6 +42,18 @@ namespace Salary.Tests
 		}
 
 		[Fact]
+		public void RuleRunsInARuntimeOfAllEmployeeTypes()
+		{
+			Context context = Prepared();
+			RuleData rule = Program.Find("岗位工资", context);
+			context.GetCommand("insert into RulePurview(rule_id,scope_id,execute_purview) values(@p0,1,1)", rule.ID.ToString()).ExecuteNonQuery();
+			Salary.DataAccess.RuntimeInfo all = Host.Runtime(context, 2);
+			all.EC = Salary.Common.Etype.EtypeCollection.All;
+			Assert.Equal(2, new RuleExecutor(rule, March, all, context, (XmlElement)null).Execute());
+			Assert.Equal(new object[] { 3000m, 2000m, DBNull.Value }, Column(context, "post_pay"));
+		}
+
+		[Fact]
 		public void CodeRuleRunsTheAddInWithItsParameters()
 		{
 			Context context = Prepared();

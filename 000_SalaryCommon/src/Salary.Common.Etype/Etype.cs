@@ -16,7 +16,7 @@ namespace Salary.Common.Etype
 	}
 
 	/// <summary>
-	/// 人员类别集合。全部类别的集合不列出类别。
+	/// 人员类别集合。全部类别的集合列出 EtypeHelper 读入的类别。
 	/// </summary>
 	[Serializable]
 	public class EtypeCollection
@@ -40,7 +40,7 @@ namespace Salary.Common.Etype
 		{
 			get
 			{
-				EtypeCollection all = new EtypeCollection();
+				EtypeCollection all = new EtypeCollection(EtypeHelper.IDs);
 				all._All = true;
 				return all;
 			}
@@ -203,6 +203,20 @@ namespace Salary.Common.Etype
 				while (idr.Read())
 					names[idr.GetString(1).Trim()] = idr.GetInt32(0);
 			_Names = names;
+		}
+
+		/// <summary>
+		/// 读入的全部类别编号
+		/// </summary>
+		public static int[] IDs
+		{
+			get
+			{
+				int[] ids = new int[_Names.Count];
+				_Names.Values.CopyTo(ids, 0);
+				Array.Sort(ids);
+				return ids;
+			}
 		}
 
 		public static EtypeData GetEtypeData(int id)

@@ -192,6 +192,7 @@ namespace Salary.Rule.Complex
                 uc.BackgroundTaskID = this.Executor.BackgroundTaskID;
                 BackgroundTaskContainer.SetMessage(this.Executor.BackgroundTaskID, "正在执行：" + this._Rule.RuleName);
                 rv = uc.Execute();
+                ExecuteInfo.Normal(rv);
                 BackgroundTaskContainer.SetMessage(this.Executor.BackgroundTaskID, "执行结束：" + this._Rule.RuleName);
             }
             catch (Exception e)
