@@ -245,8 +245,16 @@ namespace Salary.Example
 			query.Name = "基本工资修改";
 			query.Rule = NewRule("调整基本工资", RuleTypeEnum.Query, null, context);
 			query.Items = new QueryRuleItemCollection("ID", "1", "emp_id|base_pay");
+			query.QuerySQL = "select emp_id,base_pay+300 from EmployeeUnFix where post_level=1";
 			SetDates(query, context);
 			query.SaveAsNew(context);
+			QueryRule wrongQuery = new QueryRule();
+			wrongQuery.Name = "错误查询";
+			wrongQuery.Rule = NewRule("错误查询", RuleTypeEnum.Query, null, context);
+			wrongQuery.Items = new QueryRuleItemCollection("ID", "1", "emp_id|base_pay");
+			wrongQuery.QuerySQL = "select emp_id,no_such_pay from EmployeeUnFix";
+			SetDates(wrongQuery, context);
+			wrongQuery.SaveAsNew(context);
 			context.GetCommand("insert into ExtTable(table_name,phy_table_name,key_field) values(@p0,@p1,@p2)", "学历", "EmpDegree", "edu_degree_level").ExecuteNonQuery();
 			ExtPropertyRule ext = new ExtPropertyRule();
 			ext.Name = "最高学历";
@@ -270,6 +278,7 @@ namespace Salary.Example
 			QueryRule loadedQuery = QueryRuleDataAccess.SearchByID(query.ID, context);
 			for (int i = 0; i < loadedQuery.Items.Count; i++)
 				Console.WriteLine("  query column {0}: {1} {2}{3}", i, loadedQuery.Items[i].Field.FieldName, loadedQuery.Items[i].DataType.ShortName, loadedQuery.Items[i].IsKey ? " key" : "");
+			Console.WriteLine("  query text: " + loadedQuery.QuerySQL);
 			ExtPropertyRule loadedExt = ExtPropertyDataAccess.SearchByID(ext.ID, context);
 			Console.WriteLine("  extended property {0} from {1}, {2} of {3}: {4}={5}, {6}={7}", loadedExt.Name, loadedExt.ExtProperty.TableName, (AccessModeEnum)loadedExt.AccessMode, loadedExt.ExtProperty.KeyField,
 				loadedExt.ValueSettings[0].Field.FieldName, loadedExt.ValueSettings[0].Exp.Exp, loadedExt.ValueSettings[1].Field.FieldName, loadedExt.ValueSettings[1].Exp.Exp);
@@ -411,6 +420,18 @@ namespace Salary.Example
 			catch (Exception e)
 			{
 				Console.WriteLine("  无值列标准: " + e.InnerException.Message);
+			}
+			System.Xml.XmlElement queryLog = new System.Xml.XmlDocument().CreateElement("Log");
+			RuleData wrongQuery = Find("错误查询", context);
+			context.GetCommand("insert into RulePurview(rule_id,scope_id,execute_purview) values(@p0,1,1)", wrongQuery.ID.ToString()).ExecuteNonQuery();
+			try
+			{
+				new RuleExecutor(wrongQuery, march, Host.Runtime(context, 2), context, queryLog).Execute();
+			}
+			catch (Exception e)
+			{
+				new RuleExeInfoTranslator((System.Xml.XmlElement)queryLog.FirstChild).Translate(context);
+				Console.WriteLine("  错误查询: {0}\n    record: {1}", e.GetBaseException().Message, ((System.Xml.XmlElement)queryLog.FirstChild).GetAttribute("TranslatedMessage").Split('\n')[0]);
 			}
 
 			// Inside a data modification that holds its own Update, with the execution records in XML.

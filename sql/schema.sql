@@ -126,7 +126,8 @@ create table QueryRule (
 );
 
 create table QueryItem (
-	query_id int not null
+	query_id int not null,
+	query_sql varchar(4000)
 );
 
 create table FieldDictionary (

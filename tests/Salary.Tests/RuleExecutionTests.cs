@@ -112,10 +112,13 @@ namespace Salary.Tests
 		}
 
 		[Fact]
-		public void QueryRuleWithoutQueryTextChangesNothing()
+		public void SavedQueryRuleChangesTheRowsThatItsTextSelects()
 		{
 			Context context = Prepared();
-			Assert.Equal(0, Program.Run("调整基本工资", March, context));
+			Program.DefineTableRules(context);
+			Program.Run("基本工资标准", March, context);
+			Assert.Equal(2, Program.Run("调整基本工资", March, context));
+			Assert.Equal(new object[] { 5300m, 4000m, 5300m }, Column(context, "base_pay"));
 		}
 
 		[Fact]

@@ -71,6 +71,15 @@ namespace Salary.Rule.Query
 				Query.Disable_Date = idr.GetDateTime(11);
 		}
 
+		/// <summary>
+		/// 读出查询语句（QueryItem 中以 query_id 保存）；在计算方法的 reader 关闭后调用
+		/// </summary>
+		private static void LoadQuerySQL(QueryRule Query,Context context)
+		{
+			object o = context.GetCommand("select query_sql from QueryItem where query_id=@p0", Query.QueryID).ExecuteScalar();
+			Query.QuerySQL = o is string ? (string)o : "";
+		}
+
 		public static QueryRule SearchByID(string id,Context context)
 		{
 			System.Data.IDbCommand cmd = context.GetCommand(); 
@@ -86,6 +95,7 @@ namespace Salary.Rule.Query
 			{
 				LoadFromReader(c,idr,context);
 				idr.Close();
+				LoadQuerySQL(c,context);
 				return c;
 			}
 			else
@@ -118,6 +128,7 @@ namespace Salary.Rule.Query
 				QueryRule c = new QueryRule();
 				LoadFromReader(c,idr,context);
 				idr.Close();
+				LoadQuerySQL(c,context);
 				return c;
 			}
 			else
@@ -152,6 +163,8 @@ namespace Salary.Rule.Query
 			}
 
 			idr.Close();
+			foreach(QueryRule c in al)
+				LoadQuerySQL(c,context);
 			return (QueryRule[])al.ToArray(Type.GetType("Salary.Rule.Query.QueryRule")); 
 		}
 
@@ -181,6 +194,8 @@ namespace Salary.Rule.Query
 			}
 
 			idr.Close();
+			foreach(QueryRule c in al)
+				LoadQuerySQL(c,context);
 			return (QueryRule[])al.ToArray(Type.GetType("Salary.Rule.Query.QueryRule")); 
 		}
 
@@ -212,6 +227,7 @@ namespace Salary.Rule.Query
 
 				comm.CommandText = sb.ToString();
 				comm.ExecuteNonQuery();
+				context.GetCommand("update QueryItem set query_sql=@p0 where query_id=@p1", Query.QuerySQL, Query.QueryID).ExecuteNonQuery();
 			
 				return true;
 			}
@@ -221,6 +237,7 @@ namespace Salary.Rule.Query
 		{
 			//插入一个新的Query
 			Query.ID = Guid.NewGuid().ToString();
+			Query.QueryID = MAXID(context);
 
 			IDbCommand comm = context.GetCommand(); 
 				
@@ -253,6 +270,7 @@ namespace Salary.Rule.Query
 
 			comm.CommandText = sb.ToString();
 			comm.ExecuteNonQuery();
+			context.GetCommand("insert into QueryItem(query_id,query_sql) values(@p0,@p1)", Query.QueryID, Query.QuerySQL).ExecuteNonQuery();
 			
 			return true;
 		}
@@ -267,7 +285,7 @@ namespace Salary.Rule.Query
 			comm.ExecuteNonQuery();
 			
 			comm.CommandText = "Delete from QueryItem where Query_id="
-				+ context.db.DBString(Query.ID);
+				+ context.db.DBString(Query.QueryID);
 			comm.ExecuteNonQuery();
 
 			return true;
