@@ -515,7 +515,7 @@ namespace Salary.Example
 		{
 			Console.WriteLine("== Created-object records");
 			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-			doc.LoadXml("<CreateObject Type=\"人员\" Target=\"2026-03\" Affected=\"2\"><CreateObjectItem Type=\"人员\" ID1=\"1\" ID2=\"0\" Date=\"2026-03\"/><CreateObjectItem Type=\"部门\" ID1=\"20\" ID2=\"200\" Date=\"2026-03\"/></CreateObject>");
+			doc.LoadXml("<CreateObject Type=\"人员\" Target=\"2026-03\" Affected=\"2\"><CreateObjectItem Type=\"人员\" ID1=\"1\" ID2=\"0\" Date=\"2026-03\"/><CreateObjectItem Type=\"部门\" ID1=\"20\" ID2=\"200\" Date=\"2026-03\"/><CreateObjectItem Type=\"单位\" ID1=\"10\" ID2=\"0\" Date=\"2026-03\"/></CreateObject>");
 			new CreateObjectInfoTranslator(doc.DocumentElement).Translate(context);
 			Console.WriteLine("  " + doc.DocumentElement.GetAttribute("TranslatedMessage"));
 			foreach (System.Xml.XmlElement item in doc.DocumentElement.ChildNodes)

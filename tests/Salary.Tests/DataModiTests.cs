@@ -58,14 +58,14 @@ namespace Salary.Tests
 			Context context = Host.Open("admin");
 			Program.InsertEmployees(context);
 			XmlDocument doc = new XmlDocument();
-			doc.LoadXml("<CreateObject><CreateObjectItem Type=\"人员\" ID1=\"2\" ID2=\"0\" Date=\"2026-03\"/><CreateObjectItem Type=\"部门\" ID1=\"10\" ID2=\"100\" Date=\"2026-03\"/><CreateObjectItem Type=\"部门\" ID1=\"10\" ID2=\"100\" Date=\"2025-03\"/></CreateObject>");
-			string[] captions = new string[3];
-			for (int i = 0; i < 3; i++)
+			doc.LoadXml("<CreateObject><CreateObjectItem Type=\"人员\" ID1=\"2\" ID2=\"0\" Date=\"2026-03\"/><CreateObjectItem Type=\"部门\" ID1=\"10\" ID2=\"100\" Date=\"2026-03\"/><CreateObjectItem Type=\"部门\" ID1=\"10\" ID2=\"100\" Date=\"2025-03\"/><CreateObjectItem Type=\"单位\" ID1=\"20\" ID2=\"0\" Date=\"2026-03\"/></CreateObject>");
+			string[] captions = new string[4];
+			for (int i = 0; i < 4; i++)
 			{
 				new CreateObjectItemTranslator((XmlElement)doc.DocumentElement.ChildNodes[i]).Translate(context);
 				captions[i] = ((XmlElement)doc.DocumentElement.ChildNodes[i]).GetAttribute("TranslatedMessage");
 			}
-			Assert.Equal(new[] { "李四 人事部", "人事部 薪资科", "" }, captions);
+			Assert.Equal(new[] { "李四 人事部", "人事部 薪资科", "", "财务部" }, captions);
 		}
 
 		[Fact]

@@ -119,11 +119,26 @@ namespace Salary.Common.DataSqlHelper
 		}
 
 		/// <summary>
-		/// 给未限定表名的数据字典字段加上它所在的表名
+		/// 给未限定表名的数据字典字段加上它所在的表名；字典中的表不在语句中而语句中的表以它为主键时，
+		/// 加上语句中那个表的表名
 		/// </summary>
 		public string AttechFieldPrefix(string sql)
 		{
+			_Named = new ArrayList();
+			foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(sql, @"\w+"))
+				if (DataTable.GetTable(m.Value) != null) _Named.Add(DataTable.GetTable(m.Value));
 			return Scan(sql, true);
+		}
+
+		// AttechFieldPrefix 的语句中出现的表
+		private ArrayList _Named = new ArrayList();
+
+		private DataTable Holder(DataTable table, string fieldName)
+		{
+			if (table == null || _Named.Contains(table)) return table;
+			foreach (DataTable t in _Named)
+				if (string.Compare(t.KeyFields[0].FieldName, fieldName, true) == 0) return t;
+			return table;
 		}
 
 		/// <summary>
@@ -157,7 +172,7 @@ namespace Salary.Common.DataSqlHelper
 						Add(DataTable.GetTable(name));
 					else if (!qualified && (next >= sql.Length || sql[next] != '('))
 					{
-						DataTable t = DataTable.TableOfField(name);
+						DataTable t = prefix ? Holder(DataTable.TableOfField(name), name) : DataTable.TableOfField(name);
 						Add(t);
 						if (prefix && t != null)
 							sb.Append(t.TableName).Append('.');
