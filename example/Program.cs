@@ -597,7 +597,11 @@ namespace Salary.Example
 			posts.SaveAsNew(context);
 			Form create = NewForm("新进人员", "emp_id*:人员编号", "emp_name:姓名", "dept_id:单位", "sec_id:部门", "etype_id:人员类型", "post_level:岗位级别");
 			create.SaveAsNew(context);
+			string aliasError;
+			posts.SaveAlias(new string[] { "调资" }, context, out aliasError);
 			context.Commit();
+			foreach (Form f in FormDataAccess.SearchFormByEtypesAndAlias(new Salary.Common.Etype.EtypeCollection(new int[] { 2 }), "调资", context))
+				Console.WriteLine("  found by employee type 2 and alias 调资: {0}", f.Name);
 			foreach (Form f in FormDataAccess.SearchByID(create.ID, context))
 				Console.WriteLine("  saved: {0} ({1})", f.Name, f.Display);
 			Form loaded = FormDataAccess.SearchByInstanceID(create.InstanceId, context);
@@ -613,6 +617,7 @@ namespace Salary.Example
 			row["sec_id"] = 200;
 			row["post_level"] = 2;
 			Console.WriteLine("  {0} adds 赵六: {1}, new emp_id {2}", loaded.Name, creator.AcceptData(blank, log), row["emp_id"]);
+			Console.WriteLine("  {0} adds a row without a name: {1} {2}", loaded.Name, creator.AcceptData(creator.PrepareData(), log), string.Join(",", creator.ErrorMessages));
 
 			Console.Write("  before:\n" + Employees(context));
 			Form edit = FormDataAccess.SearchByInstanceID(posts.InstanceId, context);

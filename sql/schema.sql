@@ -366,6 +366,11 @@ create table FormItem (
 	item_inorder int
 );
 
+create table FormEtypeDetail (
+	form_id varchar(36) not null,
+	etype_id int not null
+);
+
 create table FormAlias (
 	form_id varchar(36) not null,
 	form_alias varchar(100)

@@ -140,6 +140,7 @@ namespace Salary.Tests
 			ds = creator.PrepareData();
 			Assert.False(creator.AcceptData(ds, log));
 			Assert.Equal(new[] { "增加人员必须添加姓名" }, creator.ErrorMessages);
+			Assert.Null(context.Transaction);
 		}
 
 		[Fact]
@@ -195,6 +196,7 @@ namespace Salary.Tests
 				Program.Sheet(new[] { "姓名", "单位", "部门", "类型", "岗位" }, new object[] { "孙七", "财务部", "核算科", "合同工", 2 }, new object[] { "周八", "无此单位", "核算科", "临时工", 1 }), new XmlDocument().CreateElement("Log"), context);
 			Assert.False(creator.Execute());
 			Assert.Equal(new[] { "第2行列单位值:无此单位不合法", "第2行列部门值:核算科不合法", "第2行列人员类型值:临时工不合法" }, creator.ErrorMessages);
+			Assert.Null(context.Transaction);
 
 			ImportDataAccess.Delete(loaded, context);
 			Assert.Empty(ImportDataAccess.List(context));
@@ -222,6 +224,13 @@ namespace Salary.Tests
 			importer = new ImportNormalExecutor(ImportDataAccess.SearchByID(import.ID, context), Host.Runtime(context, 2), march,
 				Program.Sheet(new[] { "姓名", "基本工资" }, new object[] { "王五", 5300 }), new XmlDocument().CreateElement("Log"), context);
 			Assert.True(importer.Execute());
+			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 5300m }, RuleExecutionTests.Column(context, "base_pay"));
+
+			// A row that fails as it is written takes the rows before it back.
+			context.ExecuteNonQuery("create trigger no_base_pay_1 before update on EmployeeUnFix when new.base_pay=1 begin select raise(abort,'base_pay 1'); end");
+			importer = new ImportNormalExecutor(ImportDataAccess.SearchByID(import.ID, context), Host.Runtime(context, 2), march,
+				Program.Sheet(new[] { "姓名", "基本工资" }, new object[] { "王五", 5400 }, new object[] { "王五", 1 }), new XmlDocument().CreateElement("Log"), context);
+			Assert.False(importer.Execute());
 			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, 5300m }, RuleExecutionTests.Column(context, "base_pay"));
 		}
 	}

@@ -148,8 +148,7 @@ namespace Salary.DataConfig.Field
 		public ExtTable(string tableName, Context context)
 		{
 			_TableName = tableName;
-			context.ExecuteReader("select phy_table_name,key_field from ExtTable where table_name=" + context.db.DBString(tableName));
-			IDataReader idr = context.Reader;
+			IDataReader idr = context.GetCommand("select phy_table_name,key_field from ExtTable where table_name=@p0", tableName).ExecuteReader();
 			if (idr.Read())
 			{
 				_PhyTableName = idr.GetString(0);

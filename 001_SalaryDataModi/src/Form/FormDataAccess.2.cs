@@ -224,6 +224,7 @@ namespace Salary.DataModi.Form
 				context.ExecuteNonQuery(sqlTemp);
 			}
 			form.ES.SaveToDB(form,context);
+			SaveEtypeDetail(form,context);
 
 			return true;
 		}
@@ -257,7 +258,17 @@ namespace Salary.DataModi.Form
 				context.ExecuteNonQuery(sqlTemp);
 			}
 			form.ES.SaveToDB(form,context);
+			SaveEtypeDetail(form,context);
 			return true;
+		}
+		/// <summary>
+		/// FormEtypeDetail holds the employee types of the form's selection, one to a row.
+		/// </summary>
+		private static void SaveEtypeDetail(Form form,Context context)
+		{
+			context.GetCommand("delete from FormEtypeDetail where form_id=@p0", form.ID.ToString()).ExecuteNonQuery();
+			foreach(int id in form.ES.AllEtypes.IDs)
+				context.GetCommand("insert into FormEtypeDetail(form_id,etype_id) values(@p0,@p1)", form.ID.ToString(), id).ExecuteNonQuery();
 		}
 		/// <summary>
 		/// The shared Form row is removed only when this is its last remaining instance. The

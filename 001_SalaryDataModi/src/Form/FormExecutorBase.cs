@@ -197,10 +197,12 @@ namespace Salary.DataModi.Form
 			bool ret = false;
 			try
 			{
-				// This return happens after BeginUpdate without cancelling the update. The base
-				// version always passes.
+				// The base version always passes.
 				if (CheckData(ds) == false)
+				{
+					update.CancelUpdate();
 					return false;
+				}
 					
 				ret = AcceptData(ds, update, exeInfoContainer);
 				if (ret)

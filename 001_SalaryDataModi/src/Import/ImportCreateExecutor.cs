@@ -279,9 +279,11 @@ namespace Salary.DataModi.Import
 				}
 				else //如果有错误信息
 				{
-					// With errors, the loop never runs and the task is reported failed with all
-					// messages joined by line breaks. Returning false keeps Run from calling
-					// TaskFinished.
+					// With errors, the loop never runs, a local transaction is cancelled and the task
+					// is reported failed with all messages joined by line breaks. Returning false
+					// keeps Run from calling TaskFinished.
+					if (this._LocalUpdate)
+						this._Update.CancelUpdate();
 					Exception mExp = new Exception("数据有以下错误:\r\n"+string.Join("\r\n",this.ErrorMessages));
 					BackgroundTaskContainer.TaskException(this._BackgroundTaskID,mExp);
 					return false;	

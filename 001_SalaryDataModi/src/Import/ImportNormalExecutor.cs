@@ -119,6 +119,8 @@ namespace Salary.DataModi.Import
 
             try
             {
+                if (this._LocalUpdate)
+                    this._Update.BeginUpdate();
                 // The returned count goes to Normal, so 0 gives the "no data changed" message.
                 long cnt = Command.ExecuteWithBatchMode();
                 this.ExeInfo.Normal(cnt);
@@ -191,6 +193,8 @@ namespace Salary.DataModi.Import
 			try
 			{
 				//执行导入，有可能错误
+                if (_LocalUpdate)
+                    this._Update.BeginUpdate();
                 BackgroundTaskContainer.SetMessage(this._BackgroundTaskID, "开始导入数据");
 				long cnt = Command.Execute();
 				this.ExeInfo.Normal(cnt);
