@@ -535,8 +535,8 @@ namespace Salary.Example
 		}
 
 		/// <summary>
-		/// Extended-property batch modification: every employee gets a degree of level 2 where he has
-		/// none, its pay by post level; saved to its file, loaded back and run on the degrees of the
+		/// Extended-property batch modification: every employee of type 1 gets a degree of level 2
+		/// where he has none, its pay by post level; saved to its file, loaded back and run on the degrees of the
 		/// employees.
 		/// </summary>
 		public static void ExtPropertyBatchJob(Context context)
@@ -545,7 +545,8 @@ namespace Salary.Example
 			context.GetCommand("insert into ExtTable(table_name,phy_table_name,key_field) select @p0,@p1,@p2 where not exists(select * from ExtTable where table_name=@p0)", "学历", "EmpDegree", "edu_degree_level").ExecuteNonQuery();
 			ExtTable degree = new ExtTable("学历", context);
 			ExtPropBatchModi modi = new ExtPropBatchModi(degree, "补录学历", context);
-			modi.Description = "没有二级学历的补录";
+			modi.Description = "正式员工没有二级学历的补录";
+			modi.SetEtype(new Salary.Common.Etype.EtypeSelection("1"));
 			modi.SetCommonItem("学历等级", "2");
 			modi.SetFormulaItem("post_level=1", "学历津贴", "300");
 			modi.SetFormulaItem("post_level=2", "学历津贴", "200");

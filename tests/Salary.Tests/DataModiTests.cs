@@ -82,16 +82,17 @@ namespace Salary.Tests
 			Assert.False(modi.Execute(Host.Runtime(context, 2), context));
 			modi.SetFormulaItem("post_level=1", "学历津贴", "300");
 			modi.SetFormulaItem("post_level=2", "学历津贴", "250");
+			modi.SetEtype(new EtypeSelection("1"));
 			modi.Save(context);
 
 			ExtPropBatchModi loaded = new ExtPropBatchModi(degree, name, context);
 			Assert.Single(loaded.CommonItems);
 			Assert.Equal(2, loaded.Formulas.Length);
 			Assert.True(loaded.Execute(Host.Runtime(context, 2), context));
-			Assert.Equal("1:3:300,1:4:500,1:2:300,2:2:200,3:2:300", Rows(context));
+			Assert.Equal("1:3:300,1:4:500,1:2:300,2:2:200", Rows(context));
 			loaded.SupplementMode = false;
 			loaded.Execute(Host.Runtime(context, 2), context);
-			Assert.Equal("1:3:300,1:4:500,1:2:300,2:2:250,3:2:300", Rows(context));
+			Assert.Equal("1:3:300,1:4:500,1:2:300,2:2:250", Rows(context));
 		}
 
 		static string Rows(Context context)

@@ -36,12 +36,16 @@ namespace Salary.DataAccess
 		}
 
 		/// <summary>
-		/// 附加条件的 SQL 文本，没有条件时为空
+		/// 附加条件和可以修改的人员类别（不是全部类别时）的 SQL 文本，没有条件时为空
 		/// </summary>
 		public string Clause(Salary.Common.Context.Context context)
 		{
 			string where = AddtionalCondition.Exp.Trim();
-			return where.Replace(" ", "") == "1=1" ? "" : where;
+			Fetch.Common.WhereBuilder clause = new Fetch.Common.WhereBuilder();
+			clause.AddAnd(where.Replace(" ", "") == "1=1" ? "" : where);
+			if (!EC.IsAll)
+				clause.AddAnd("etype_id in (" + EC + ")");
+			return clause.ToString();
 		}
 
 		/// <summary>
@@ -69,8 +73,6 @@ namespace Salary.DataAccess
 		{
 			Fetch.Common.WhereBuilder where = new Fetch.Common.WhereBuilder();
 			where.AddAnd(Clause(context));
-			if (!EC.IsAll)
-				where.AddAnd("etype_id in (" + EC + ")");
 			tc.AddTable(where.ToString());
 			where.AddAnd(tc.BuildRelationSql());
 			where.AddAnd(tc.BuildTimeSql(Time, context));
