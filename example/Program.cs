@@ -241,20 +241,19 @@ namespace Salary.Example
 			code.WriteFields.Add(new DataField("tax", ""));
 			SetDates(code, context);
 			code.SaveAsNew(context);
-			QueryRule query = new QueryRule();
-			query.Name = "基本工资修改";
-			query.Rule = NewRule("调整基本工资", RuleTypeEnum.Query, null, context);
-			query.Items = new QueryRuleItemCollection("ID", "1", "emp_id|base_pay");
-			query.QuerySQL = "select emp_id,base_pay+300 from EmployeeUnFix where post_level=1";
-			SetDates(query, context);
-			query.SaveAsNew(context);
-			QueryRule wrongQuery = new QueryRule();
-			wrongQuery.Name = "错误查询";
-			wrongQuery.Rule = NewRule("错误查询", RuleTypeEnum.Query, null, context);
-			wrongQuery.Items = new QueryRuleItemCollection("ID", "1", "emp_id|base_pay");
-			wrongQuery.QuerySQL = "select emp_id,no_such_pay from EmployeeUnFix";
-			SetDates(wrongQuery, context);
-			wrongQuery.SaveAsNew(context);
+			QueryRule query = null;
+			string[,] queries = { { "基本工资修改", "调整基本工资", "select emp_id,base_pay+300 from EmployeeUnFix where post_level=1" }, { "错误查询", "错误查询", "select emp_id,no_such_pay from EmployeeUnFix" } };
+			// Saved last to first, so that query is 基本工资修改, which is loaded and printed below.
+			for (int i = queries.GetLength(0) - 1; i >= 0; i--)
+			{
+				query = new QueryRule();
+				query.Name = queries[i, 0];
+				query.Rule = NewRule(queries[i, 1], RuleTypeEnum.Query, null, context);
+				query.Items = new QueryRuleItemCollection("ID", "1", "emp_id|base_pay");
+				query.QuerySQL = queries[i, 2];
+				SetDates(query, context);
+				query.SaveAsNew(context);
+			}
 			context.GetCommand("insert into ExtTable(table_name,phy_table_name,key_field) values(@p0,@p1,@p2)", "学历", "EmpDegree", "edu_degree_level").ExecuteNonQuery();
 			ExtPropertyRule ext = new ExtPropertyRule();
 			ext.Name = "最高学历";
