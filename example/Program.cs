@@ -299,13 +299,22 @@ namespace Salary.Example
 		}
 
 		/// <summary>
+		/// The rule of that name, with execute purview granted to the scope of the login.
+		/// </summary>
+		public static RuleData Grant(string name, Context context)
+		{
+			RuleData rule = Find(name, context);
+			context.GetCommand("insert into RulePurview(rule_id,scope_id,execute_purview) values(@p0,1,1)", rule.ID.ToString()).ExecuteNonQuery();
+			return rule;
+		}
+
+		/// <summary>
 		/// Runs a rule as the host runs it: for a month, in the runtime of the login, with execute
 		/// purview granted to its scope.
 		/// </summary>
 		public static long Run(string name, DateTime month, Context context)
 		{
-			RuleData rule = Find(name, context);
-			context.GetCommand("insert into RulePurview(rule_id,scope_id,execute_purview) values(@p0,1,1)", rule.ID.ToString()).ExecuteNonQuery();
+			RuleData rule = Grant(name, context);
 			return new RuleExecutor(rule, month, Host.Runtime(context, 2), context, (System.Xml.XmlElement)null).Execute();
 		}
 
@@ -421,8 +430,7 @@ namespace Salary.Example
 				Console.WriteLine("  无值列标准: " + e.InnerException.Message);
 			}
 			System.Xml.XmlElement queryLog = new System.Xml.XmlDocument().CreateElement("Log");
-			RuleData wrongQuery = Find("错误查询", context);
-			context.GetCommand("insert into RulePurview(rule_id,scope_id,execute_purview) values(@p0,1,1)", wrongQuery.ID.ToString()).ExecuteNonQuery();
+			RuleData wrongQuery = Grant("错误查询", context);
 			try
 			{
 				new RuleExecutor(wrongQuery, march, Host.Runtime(context, 2), context, queryLog).Execute();

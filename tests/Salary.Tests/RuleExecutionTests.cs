@@ -45,8 +45,7 @@ namespace Salary.Tests
 		public void RuleRunsInARuntimeOfAllEmployeeTypes()
 		{
 			Context context = Prepared();
-			RuleData rule = Program.Find("岗位工资", context);
-			context.GetCommand("insert into RulePurview(rule_id,scope_id,execute_purview) values(@p0,1,1)", rule.ID.ToString()).ExecuteNonQuery();
+			RuleData rule = Program.Grant("岗位工资", context);
 			Salary.DataAccess.RuntimeInfo all = Host.Runtime(context, 2);
 			all.EC = Salary.Common.Etype.EtypeCollection.All;
 			Assert.Equal(2, new RuleExecutor(rule, March, all, context, (XmlElement)null).Execute());
@@ -137,7 +136,7 @@ namespace Salary.Tests
 			tax.RuleRunTimeMode = RuleData.RuleRunTimeModeEnum.Period;
 			tax.SetRunMonth("1,7");
 			log = new XmlDocument().CreateElement("Log");
-			context.GetCommand("insert into RulePurview(rule_id,scope_id,execute_purview) values(@p0,1,1)", tax.ID.ToString()).ExecuteNonQuery();
+			Program.Grant("个人所得税", context);
 			Assert.Equal(0, new RuleExecutor(tax, March, Host.Runtime(context, 2), context, log).Execute());
 			Assert.Equal("时间不符", ((XmlElement)log.FirstChild).GetAttribute("State"));
 			Assert.Equal(new object[] { DBNull.Value, DBNull.Value, DBNull.Value }, Column(context, "tax"));

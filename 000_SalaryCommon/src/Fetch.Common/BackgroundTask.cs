@@ -51,6 +51,12 @@ namespace Fetch.Common
 			return State(taskID).Message;
 		}
 
+		// 当前（子）任务在整个任务中的范围
+		private static int[] Range(TaskState state)
+		{
+			return state.Ranges.Count > 0 ? (int[])state.Ranges.Peek() : new int[] { 0, 100 };
+		}
+
 		/// <summary>
 		/// 设置当前（子）任务的完成百分比
 		/// </summary>
@@ -58,14 +64,8 @@ namespace Fetch.Common
 		public static void SetPercent(Guid taskID, int percent)
 		{
 			TaskState state = State(taskID);
-			int from = 0, to = 100;
-			foreach (int[] range in state.Ranges)
-			{
-				from = range[0];
-				to = range[1];
-				break;
-			}
-			state.Percent = from + (to - from) * percent / 100;
+			int[] range = Range(state);
+			state.Percent = range[0] + (range[1] - range[0]) * percent / 100;
 		}
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
@@ -81,14 +81,8 @@ namespace Fetch.Common
 		public static void EnterSubTask(Guid taskID, int from, int to)
 		{
 			TaskState state = State(taskID);
-			int pFrom = 0, pTo = 100;
-			foreach (int[] range in state.Ranges)
-			{
-				pFrom = range[0];
-				pTo = range[1];
-				break;
-			}
-			state.Ranges.Push(new int[] { pFrom + (pTo - pFrom) * from / 100, pFrom + (pTo - pFrom) * to / 100 });
+			int[] range = Range(state);
+			state.Ranges.Push(new int[] { range[0] + (range[1] - range[0]) * from / 100, range[0] + (range[1] - range[0]) * to / 100 });
 			state.Percent = ((int[])state.Ranges.Peek())[0];
 		}
 

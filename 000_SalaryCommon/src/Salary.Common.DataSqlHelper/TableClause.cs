@@ -24,7 +24,7 @@ namespace Salary.Common.DataSqlHelper
 		/// </summary>
 		public void AddTable(string sql)
 		{
-			Scan(sql, false);
+			Scan(sql, null);
 		}
 
 		private void Add(DataTable table)
@@ -124,28 +124,30 @@ namespace Salary.Common.DataSqlHelper
 		/// </summary>
 		public string AttechFieldPrefix(string sql)
 		{
-			_Named = new ArrayList();
+			ArrayList named = new ArrayList();
 			foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(sql, @"\w+"))
-				if (DataTable.GetTable(m.Value) != null) _Named.Add(DataTable.GetTable(m.Value));
-			return Scan(sql, true);
+			{
+				DataTable t = DataTable.GetTable(m.Value);
+				if (t != null) named.Add(t);
+			}
+			return Scan(sql, named);
 		}
 
-		// AttechFieldPrefix 的语句中出现的表
-		private ArrayList _Named = new ArrayList();
-
-		private DataTable Holder(DataTable table, string fieldName)
+		// 字段所在的表：字典中的表不在 named（语句中出现的表）中时，取 named 中以它为主键的表
+		private static DataTable Holder(DataTable table, string fieldName, ArrayList named)
 		{
-			if (table == null || _Named.Contains(table)) return table;
-			foreach (DataTable t in _Named)
+			if (table == null || named.Contains(table)) return table;
+			foreach (DataTable t in named)
 				if (string.Compare(t.KeyFields[0].FieldName, fieldName, true) == 0) return t;
 			return table;
 		}
 
 		/// <summary>
-		/// 逐个读出文本中的名称，跳过字符串常量、函数名和已限定的字段名。
+		/// 逐个读出文本中的名称，跳过字符串常量、函数名和已限定的字段名；named 不为 null 时给字段加表名。
 		/// </summary>
-		private string Scan(string sql, bool prefix)
+		private string Scan(string sql, ArrayList named)
 		{
+			bool prefix = named != null;
 			StringBuilder sb = new StringBuilder();
 			int i = 0;
 			while (i < sql.Length)
@@ -172,7 +174,7 @@ namespace Salary.Common.DataSqlHelper
 						Add(DataTable.GetTable(name));
 					else if (!qualified && (next >= sql.Length || sql[next] != '('))
 					{
-						DataTable t = prefix ? Holder(DataTable.TableOfField(name), name) : DataTable.TableOfField(name);
+						DataTable t = prefix ? Holder(DataTable.TableOfField(name), name, named) : DataTable.TableOfField(name);
 						Add(t);
 						if (prefix && t != null)
 							sb.Append(t.TableName).Append('.');
