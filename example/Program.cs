@@ -82,7 +82,7 @@ namespace Salary.Example
 			Print("saved:", RuleDataAccess.RuleDatas(context));
 
 			RuleData loaded = RuleDataAccess.GetRuleDataByID(proxy.ID, context);
-			Console.WriteLine("loaded by id: {0}, agent {1}", loaded.RuleName, loaded.RuleAgentName);
+			Console.WriteLine("loaded by id: {0}, agent {1}, details found: {2}", loaded.RuleName, loaded.RuleAgentName, loaded.GetPurvIewObjectDetail(context));
 
 			context.BeginTransaction();
 			basic.RuleDesc = "按标准表计算（修改）";
@@ -93,7 +93,7 @@ namespace Salary.Example
 		}
 
 		/// <summary>
-		/// Keywords: define two, link one to the rules, list, delete.
+		/// Keywords: define two, link both to the rules, list, unlink, delete.
 		/// </summary>
 		public static void KeywordJob(Context context)
 		{
@@ -103,9 +103,14 @@ namespace Salary.Example
 			KeywordDataAccess.SaveToDb(tax, context);
 			KeywordDataAccess.SaveToDb(bonus, context);
 			foreach (RuleData rule in RuleDataAccess.RuleDatas(context))
+			{
 				KeywordDataAccess.AddRelatRule(tax, rule, context);
+				KeywordDataAccess.AddRelatRule(bonus, rule, context);
+			}
 			foreach (Keyword k in KeywordDataAccess.LoadFromDb(context))
 				Console.WriteLine("  {0} {1} {2}: {3} rule(s)", k.ID, k.Key, k.KeyDesc, KeywordDataAccess.RelateRules(k, context).Count);
+			foreach (RuleData rule in RuleDataAccess.RuleDatas(context))
+				Console.WriteLine("  remove the 2 links of {0}: {1}", rule.RuleName, KeywordDataAccess.DelRelatRule(rule, context));
 			Console.WriteLine("  delete of a keyword that does not exist: " + KeywordDataAccess.Delete(new Keyword(99, "无", ""), context));
 			Console.WriteLine("  delete 奖金: " + KeywordDataAccess.Delete(bonus, context) + ", left: " + KeywordDataAccess.LoadFromDb(context).Count);
 		}
@@ -345,9 +350,9 @@ namespace Salary.Example
 
 		/// <summary>
 		/// The parameter-table rule 基本工资标准 (base_pay by post_level from a standard table) and the
-		/// complex rule 应发工资 (gross_pay from the paid items and the same table, for type 1).
+		/// complex rule 应发工资 (gross_pay from the paid items and the same table, for type 1); returns whether 基本工资标准 was saved as new.
 		/// </summary>
-		public static void DefineTableRules(Context context)
+		public static bool DefineTableRules(Context context)
 		{
 			context.BeginTransaction();
 			ParamDiv level = new ParamDiv();
@@ -380,7 +385,7 @@ namespace Salary.Example
 			basePay.Divs[0] = new Expression("post_level");
 			basePay.Vals[0] = new DataField("base_pay", "");
 			SetDates(basePay, context);
-			basePay.SaveAsNew(context);
+			bool saved = basePay.SaveAsNew(context);
 			ParamRule noValue = new ParamRule();
 			noValue.Rule = NewRule("无值列标准", RuleTypeEnum.Parameter, null, context);
 			noValue.Param = table;
@@ -403,6 +408,7 @@ namespace Salary.Example
 			SetDates(gross, context);
 			gross.SaveAsNew(context);
 			context.Commit();
+			return saved;
 		}
 
 		/// <summary>
@@ -413,7 +419,7 @@ namespace Salary.Example
 		{
 			Console.WriteLine("== Rule execution");
 			InsertEmployees(context);
-			DefineTableRules(context);
+			Console.WriteLine("  基本工资标准 saved as new: " + DefineTableRules(context));
 			DateTime march = new DateTime(2026, 3, 1);
 			foreach (string name in new string[] { "月末计算", "学历津贴", "基本工资标准", "应发工资", "调整基本工资" })
 			{

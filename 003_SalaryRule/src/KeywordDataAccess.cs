@@ -188,19 +188,16 @@ namespace Salary.Rule
         }
         public static bool DelRelatRule(RuleData rule,Context context)
         {
-            // Removes all links of the rule; true only when exactly one row was deleted, so
-            // several links report false despite succeeding.
             int iResult = context.ExecuteNonQuery(string.Format("delete from RuleKeyword where rule_id={0} ", context.db.DBString(rule.ID)));
-            if (iResult == 1)
+            if (iResult >= 1)
                 return true;
             else
                 return false;
         }
          public static bool DelRelatRule(Keyword key,Context context)
         {
-            // Same as above for a keyword: more than one removed link returns false.
             int iResult = context.ExecuteNonQuery(string.Format("delete from RuleKeyword where key_id={0} ", key.ID.ToString()));
-            if(iResult == 1)
+            if(iResult >= 1)
                 return true;
             else
                 return false;

@@ -474,8 +474,7 @@ namespace Salary.Rule
         /// </summary>
         public bool GetPurvIewObjectDetail(Context context)
         {
-            // Returns true when the rule was not found, the reverse of what the name suggests.
-            return Common.RuleDataAccess.GetRuleDataByID(this.ID, context) == null;
+            return Common.RuleDataAccess.GetRuleDataByID(this.ID, context) != null;
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace Salary.Tests
 		public void ParameterRuleLooksUpTheStandardTable()
 		{
 			Context context = Prepared();
-			Program.DefineTableRules(context);
+			Assert.True(Program.DefineTableRules(context));
 			Assert.Equal(3, Program.Run("基本工资标准", March, context));
 			Assert.Equal(new object[] { 5000m, 4000m, 5000m }, Column(context, "base_pay"));
 			Exception e = Assert.Throws<Exception>(() => Program.Run("无值列标准", March, context));

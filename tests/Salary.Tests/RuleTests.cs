@@ -29,6 +29,7 @@ namespace Salary.Tests
 			Assert.Equal("月度计算", loaded.RuleName);
 			Assert.Same(RuleDataAccess.GetRuleDataByID(basic.ID, context), loaded.RuleAgent);
 			Assert.Equal("3,5", loaded.RuleRunMonth);
+			Assert.True(loaded.GetPurvIewObjectDetail(context));
 
 			context.BeginTransaction();
 			RuleDataAccess.DeleteRule(proxy, context);
@@ -54,6 +55,9 @@ namespace Salary.Tests
 			KeywordDataAccess.AddRelatRule(bonus, rule, context);
 			Assert.Equal("奖金", KeywordDataAccess.RelateKeywords(rule, context)[0].Key);
 			Assert.Equal(rule.RuleName, ((RuleData)KeywordDataAccess.RelateRules(bonus, context)[0]).RuleName);
+			KeywordDataAccess.AddRelatRule(tax, rule, context);
+			Assert.True(KeywordDataAccess.DelRelatRule(rule, context));
+			Assert.Empty(KeywordDataAccess.RelateKeywords(rule, context));
 			Assert.True(KeywordDataAccess.Delete(tax, context));
 			Assert.Single(KeywordDataAccess.LoadFromDb(context));
 		}

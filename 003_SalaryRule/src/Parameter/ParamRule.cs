@@ -282,8 +282,7 @@ namespace Salary.Rule.Parameter
 
         public bool SaveAsNew(Context context)
         {
-            ParamRuleDataAccess.Insert(this, context);
-            return false;
+            return ParamRuleDataAccess.Insert(this, context);
         }
 
         public ITime CloneAsNew(Context context)
