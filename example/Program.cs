@@ -102,14 +102,15 @@ namespace Salary.Example
 			Keyword bonus = new Keyword(0, "奖金", "");
 			KeywordDataAccess.SaveToDb(tax, context);
 			KeywordDataAccess.SaveToDb(bonus, context);
-			foreach (RuleData rule in RuleDataAccess.RuleDatas(context))
+			RuleData[] rules = RuleDataAccess.RuleDatas(context);
+			foreach (RuleData rule in rules)
 			{
 				KeywordDataAccess.AddRelatRule(tax, rule, context);
 				KeywordDataAccess.AddRelatRule(bonus, rule, context);
 			}
 			foreach (Keyword k in KeywordDataAccess.LoadFromDb(context))
 				Console.WriteLine("  {0} {1} {2}: {3} rule(s)", k.ID, k.Key, k.KeyDesc, KeywordDataAccess.RelateRules(k, context).Count);
-			foreach (RuleData rule in RuleDataAccess.RuleDatas(context))
+			foreach (RuleData rule in rules)
 				Console.WriteLine("  remove the 2 links of {0}: {1}", rule.RuleName, KeywordDataAccess.DelRelatRule(rule, context));
 			Console.WriteLine("  delete of a keyword that does not exist: " + KeywordDataAccess.Delete(new Keyword(99, "无", ""), context));
 			Console.WriteLine("  delete 奖金: " + KeywordDataAccess.Delete(bonus, context) + ", left: " + KeywordDataAccess.LoadFromDb(context).Count);
