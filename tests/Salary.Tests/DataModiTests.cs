@@ -95,6 +95,31 @@ namespace Salary.Tests
 			Assert.Equal("1:3:300,1:4:500,1:2:300,2:2:250", Rows(context));
 		}
 
+		[Fact]
+		public void ExtPropertyBatchTakesAParameterValueForTheEmployeesOfItsDivisionOnly()
+		{
+			Context context = Host.Open("admin");
+			Program.InsertEmployees(context);
+			Program.DefineTableRules(context);
+			context.ExecuteNonQuery("insert into ExtTable(table_name,phy_table_name,key_field) values('学历','EmpDegree','edu_degree_level')");
+			ExtPropBatchModi modi = new ExtPropBatchModi(new ExtTable("学历", context), "标准" + Guid.NewGuid(), context);
+			modi.SetEtype(new EtypeSelection("1"));
+			modi.SupplementMode = false;
+			modi.SetCommonItem("学历等级", "2");
+			modi.SetParameter(Salary.Rule.Parameter.ParameterDataAccess.List(context)[0].ID, "etype_id=1", "post_level", "", "", "", "");
+			modi.SetParameterItem("etype_id=1", "学历津贴", "无此值");
+			modi.SetParameterItem("etype_id=1", "学历津贴", "基本工资");
+			Assert.Single(modi.GetParameterItems("etype_id=1"));
+			Assert.True(modi.Execute(Host.Runtime(context, 2), context));
+			Assert.Equal("1:3:300,1:4:500,1:2:5000,2:2:4000", Rows(context));
+
+			// A value that the parameter does not have leaves the column as it is.
+			modi.SetCommonItem("学历等级", "3");
+			modi.SetParameterItem("etype_id=1", "学历津贴", "无此值");
+			Assert.True(modi.Execute(Host.Runtime(context, 2), context));
+			Assert.Equal("1:3:300,1:4:500,1:2:5000,2:2:4000,2:3:", Rows(context));
+		}
+
 		static string Rows(Context context)
 		{
 			System.Data.DataSet ds = new System.Data.DataSet();

@@ -395,7 +395,7 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 
 		/// <summary>
 		/// 添加或修改对应的参数中的项目
-		/// 在已有的项目中按值查找，找到则设置新的属性名称，否则增加
+		/// 在已有的项目中按属性名称查找，找到则设置新的值，否则增加
 		/// </summary>
 		/// <param name="condition"></param>
 		/// <param name="item_name"></param>
@@ -412,9 +412,9 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 				{					
 					DSExtBatchModi.ParameterItemRow[] itemlist=paralist[i].GetParameterItemRows();	
 					for(int j=0;j<itemlist.Length;j++)
-						if(itemlist[j].col_value==item_value)   //在已有的项目中找到
+						if(itemlist[j].col_name==item_name)   //在已有的项目中找到
 						{
-							itemlist[j].col_name=item_name;
+							itemlist[j].col_value=item_value;
 							return;
 						}
 					ds.ParameterItem.AddParameterItemRow(item_name,item_value,paralist[i]);
@@ -690,6 +690,9 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 					TableClause tc=new TableClause();
 					tc.AddTable(wb.ToString());
 					tc.AddTable(select_sql1);
+					wb.AddAnd(tc.BuildRelationSql());
+					wb.AddAnd(tc.BuildTimeSql(info.Time,context));
+					wb.AddAnd(tc.BuildVersionSql(info.Time,context));
 
 					string sql=tc.AttechFieldPrefix("select "+select_sql1+" from "+tc.FromTableString(info.Time,context)+","+param_ins.TblName+wb.EndString());
 
@@ -700,8 +703,8 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 						datarow["emp_id"]=context.Reader.GetInt32(0);
 						for(int j=0;j<comlist.Length;j++)
 							datarow[comlist[j].col_name]=context.Reader[j+1];
-						for(int k=0;k<paritemlist.Length;k++)
-							datarow[paritemlist[k].col_name]=context.Reader[k+comlist.Length+1];
+						for(int k=comlist.Length+1;k<context.Reader.FieldCount;k++)
+							datarow[context.Reader.GetName(k)]=context.Reader[k];
 						assign_list.Add(datarow);
 					}
 					context.Reader.Close();

@@ -596,9 +596,9 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 					DSExtBatchModi.ParameterItemRow[] items=rows[i].GetParameterItemRows();
 					for(int j=0;j<items.Length;j++)
 					{
-						if (items[j].col_value==item_value)
+						if (items[j].col_name==item_name)
 						{
-							items[j].col_name=item_name;
+							items[j].col_value=item_value;
 							return;
 						}
 					}
@@ -928,6 +928,9 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 						TableClause tc=new TableClause();
 						tc.AddTable(wb.ToString());
 						tc.AddTable(tp);
+						wb.AddAnd(tc.BuildRelationSql());
+						wb.AddAnd(tc.BuildTimeSql(ci.Time,context));
+						wb.AddAnd(tc.BuildVersionSql(ci.Time,context));
 						string sql=tc.AttechFieldPrefix("select "+tp+" from "+tc.FromTableString(ci.Time,context)+","+paramins.TblName+wb.EndString());			
 						context.ExecuteReader(sql);
 						while(context.Reader.Read())
@@ -938,9 +941,9 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 							{
 								ld[items[j].col_name]=context.Reader.GetValue(j+1);
 							}
-							for(int j=0;j<pis.Length;j++)
+							for(int j=items.Length+1;j<context.Reader.FieldCount;j++)
 							{
-								ld[pis[j].col_name]=context.Reader.GetValue(j+items.Length+1);
+								ld[context.Reader.GetName(j)]=context.Reader.GetValue(j);
 							}
 							al.Add(ld);
 						}
