@@ -174,11 +174,24 @@ namespace Salary.Tests
 		{
 			Context context = FormContext();
 			Form form = Program.NewForm("岗位调整", "emp_id*:人员编号", "emp_name!:姓名", "post_level:岗位级别", "post_pay:岗位工资");
+			form[1].ItemLength = 8;
 			context.BeginTransaction();
 			form.SaveAsNew(context);
+			string error;
+			form.SaveAlias(new[] { "调资" }, context, out error);
 			context.Commit();
+			Assert.Equal(new[] { "调资" }, FormDataAccess.AliasList(context));
+			Assert.True(context.Reader.IsClosed);
 			Form loaded = FormDataAccess.SearchByInstanceID(form.InstanceId, context);
 			FormDataAccess.LoadDetail(loaded, context);
+			Assert.True(loaded.SaveAsOld(context));
+			FormDataAccess.LoadDetail(loaded, context);
+			Assert.Equal(8, loaded[1].ItemLength);
+			Form copy = (Form)loaded.CloneAsNew(context);
+			Assert.Equal(form.InstanceId, loaded.InstanceId);
+			copy.SaveAsNew(context);
+			Assert.Equal(2, FormDataAccess.SearchByID(form.ID, context).Length);
+			copy.Delete(context);
 			FormNormalExecutor editor = loaded.BuildNormalExecutor(Host.Runtime(context, 2), new Salary.Common.Time.TimeScope(new DateTime(2026, 3, 1), context), context);
 			System.Data.DataSet ds = editor.PrepareData();
 			Assert.Equal(3, ds.Tables[0].Rows.Count);

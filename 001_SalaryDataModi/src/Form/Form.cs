@@ -295,8 +295,9 @@ namespace Salary.DataModi.Form
 		/// <returns></returns>
         public ITime CloneAsNew(Context context)
 		{
-			((Form) this)._instanceId = Guid.Empty.ToString();
-			return this;
+			Form fm = (Form)this.MemberwiseClone();
+			fm._instanceId = Guid.Empty.ToString();
+			return fm;
 		}
 
         /// <summary>

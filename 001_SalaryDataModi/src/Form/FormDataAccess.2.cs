@@ -216,11 +216,10 @@ namespace Salary.DataModi.Form
 			context.ExecuteNonQuery(sql);
 			sql = "delete from FormItem where item_form_id=" + context.db.DBString(form.InstanceId);
 			context.ExecuteNonQuery(sql);
-			// item_length is not written back, so it does not survive a save.
-			sql = "insert into FormItem(item_form_id,item_name,item_format,item_inorder,item_readonly,item_expression,item_title,item_iskey)" + "values({0},{1},{2},{3},{4},{5},{6},{7})";
+			sql = "insert into FormItem(item_form_id,item_name,item_format,item_inorder,item_readonly,item_expression,item_title,item_iskey,item_length)" + "values({0},{1},{2},{3},{4},{5},{6},{7},{8})";
 			for(int i = 0 ; i<form.Items.Count ; i++)
 			{
-				string sqlTemp = string.Format(sql,context.db.DBString(form.InstanceId),context.db.DBString(form[i].ItemField.FieldName),context.db.DBString(form[i].ItemFormat),context.db.DBString(i),context.db.DBString(form[i].ItemReadOnly),context.db.DBString(form[i].ItemExpression.ToSql(context)),context.db.DBString(form[i].ItemTitle),context.db.DBString(form[i].ItemIsKey));
+				string sqlTemp = string.Format(sql,context.db.DBString(form.InstanceId),context.db.DBString(form[i].ItemField.FieldName),context.db.DBString(form[i].ItemFormat),context.db.DBString(i),context.db.DBString(form[i].ItemReadOnly),context.db.DBString(form[i].ItemExpression.ToSql(context)),context.db.DBString(form[i].ItemTitle),context.db.DBString(form[i].ItemIsKey),context.db.DBString(form[i].ItemLength));
 				context.ExecuteNonQuery(sqlTemp);
 			}
 			form.ES.SaveToDB(form,context);
@@ -251,10 +250,10 @@ namespace Salary.DataModi.Form
 			sql = "delete from FormItem where item_form_id=" + context.db.DBString(form.InstanceId);
 			context.ExecuteNonQuery(sql);
 
-			sql = "insert into FormItem(item_form_id,item_name,item_format,item_inorder,item_readonly,item_expression,item_title,item_iskey)" + "values({0},{1},{2},{3},{4},{5},{6},{7})";
+			sql = "insert into FormItem(item_form_id,item_name,item_format,item_inorder,item_readonly,item_expression,item_title,item_iskey,item_length)" + "values({0},{1},{2},{3},{4},{5},{6},{7},{8})";
 			for(int i = 0 ; i<form.Items.Count ; i++)
 			{
-				string sqlTemp = string.Format(sql,context.db.DBString(form.InstanceId),context.db.DBString(form[i].ItemField.FieldName),context.db.DBString(form[i].ItemFormat),context.db.DBString(i),context.db.DBString(form[i].ItemReadOnly),context.db.DBString(form[i].ItemExpression.ToSql(context)),context.db.DBString(form[i].ItemTitle),context.db.DBString(form[i].ItemIsKey));
+				string sqlTemp = string.Format(sql,context.db.DBString(form.InstanceId),context.db.DBString(form[i].ItemField.FieldName),context.db.DBString(form[i].ItemFormat),context.db.DBString(i),context.db.DBString(form[i].ItemReadOnly),context.db.DBString(form[i].ItemExpression.ToSql(context)),context.db.DBString(form[i].ItemTitle),context.db.DBString(form[i].ItemIsKey),context.db.DBString(form[i].ItemLength));
 				context.ExecuteNonQuery(sqlTemp);
 			}
 			form.ES.SaveToDB(form,context);
@@ -369,6 +368,7 @@ namespace Salary.DataModi.Form
 			ArrayList lst = new ArrayList();
 			while(dr.Read())
 				lst.Add(dr.GetString(0));
+			dr.Close();
 			return (string[])lst.ToArray(typeof(string));
 		}
 		/// <summary>

@@ -365,8 +365,9 @@ namespace Salary.DataModi.Form
 				"item_readonly,"+
 				"item_expression,"+
 				"item_title,"+
-				"item_iskey)"+
-				"values({0},{1},{2},{3},{4},{5},{6},{7})";
+				"item_iskey,"+
+				"item_length)"+
+				"values({0},{1},{2},{3},{4},{5},{6},{7},{8})";
 			for(int i=0;i<form.Items.Count;i++)
 			{
 				// The expression is stored as the text returned by ToSql, and the loader reads
@@ -379,7 +380,8 @@ namespace Salary.DataModi.Form
 					context.db.DBString(form[i].ItemReadOnly),
 					context.db.DBString(form[i].ItemExpression.ToSql(context)),
 					context.db.DBString(form[i].ItemTitle),
-					context.db.DBString(form[i].ItemIsKey));
+					context.db.DBString(form[i].ItemIsKey),
+					context.db.DBString(form[i].ItemLength));
 				context.ExecuteNonQuery(exeSql);
 			}
 
@@ -445,8 +447,9 @@ namespace Salary.DataModi.Form
 				"item_readonly,"+
 				"item_expression,"+
 				"item_title,"+
-				"item_iskey)"+
-				"values({0},{1},{2},{3},{4},{5},{6},{7})";
+				"item_iskey,"+
+				"item_length)"+
+				"values({0},{1},{2},{3},{4},{5},{6},{7},{8})";
 			// Items are written with item_inorder equal to their list position, as in Update.
 			for(int i=0;i<form.Items.Count;i++)
 			{
@@ -458,7 +461,8 @@ namespace Salary.DataModi.Form
 					context.db.DBString(form[i].ItemReadOnly),
 					context.db.DBString(form[i].ItemExpression.ToSql(context)),
 					context.db.DBString(form[i].ItemTitle),
-					context.db.DBString(form[i].ItemIsKey));
+					context.db.DBString(form[i].ItemIsKey),
+					context.db.DBString(form[i].ItemLength));
 				context.ExecuteNonQuery(exeSql);
 			}
 
@@ -630,6 +634,7 @@ namespace Salary.DataModi.Form
 			{
 				ret.Add(idr.GetString(0));
 			}
+			idr.Close();
 
 			return (string[])ret.ToArray(typeof(string));
 		}

@@ -122,7 +122,7 @@ namespace Salary.DataModi.Form
 					{
 						if (_Form.Items[j].ItemField.FieldName == _Form.PurviewLack[i].Field.FieldName)
 						{
-							if (Salary.Purview.PurviewManager.CanRead(info.Scope, _Form.Items[j].ItemField, info.EC, context) == false)
+							if (Salary.Purview.PurviewManager.CanRead(info.Scope, _Form.Items[j].ItemField, _Info.EC, context) == false)
 							{
 								_Form.Items[j].ItemTitle = "";	//无读权限则将标题清空
 							}
@@ -274,10 +274,6 @@ namespace Salary.DataModi.Form
 					return -1; 
 				return ret;
 			}
-			// Throws when the employee variable table has no match, so the department and section
-			// searches after it are never reached.
-			if (EMfields.Count < 1)		//字段不存在!
-				throw new Exception("根据标题:\""+fld+"\"无法得到项目。");
 
 			//部门固定子集
 			FieldCollection DPfields = FieldDictionary.GetFields(DataTable.DepartmentFix, fld, etypeData, new TimeScope(_context), this._context);
@@ -301,9 +297,6 @@ namespace Salary.DataModi.Form
 					return -1; 
 				return ret;
 			}
-
-			if (DPfields.Count < 1)		//字段不存在!
-				throw new Exception("根据标题:\""+fld+"\"无法得到项目。");
 
 			//SECTION
 			FieldCollection SCfields = FieldDictionary.GetFields(DataTable.Section, fld, etypeData, new TimeScope(_context), this._context);

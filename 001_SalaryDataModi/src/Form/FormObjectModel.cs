@@ -374,10 +374,10 @@ namespace Salary.DataModi.Form
 
 		public ITime CloneAsNew( Context.Context context )
 		{
-			Form fm = this;
+			Form fm = (Form)this.MemberwiseClone();
 			// 生成一个新的实例
 			fm._instanceId = Guid.Empty.ToString();
-			return this;
+			return fm;
 		}
 
 		public bool SameWith( ITime obj )
@@ -905,7 +905,7 @@ namespace Salary.DataModi.Form
 						if( this._Form.Items[j].ItemField.FieldName == 
 							this._Form.PurviewLack[i].Field.FieldName)
 						{
-							if(!Salary.Purview.PurviewManager.CanRead(info.Scope, this._Form.Items[j].ItemField,info.EC,context))
+							if(!Salary.Purview.PurviewManager.CanRead(info.Scope, this._Form.Items[j].ItemField,this._Info.EC,context))
 								this._Form.Items[j].ItemTitle = "";
 							this._Form.Items[j].ItemReadOnly = true;
 							break;
@@ -965,7 +965,10 @@ namespace Salary.DataModi.Form
 			try
 			{
 				if(!this.CheckData(ds))
+				{
+					update.CancelUpdate();
 					return false;
+				}
 				result = this.AcceptData(ds,update,exeInfoContainer);
 				if(result)				
 					update.EndUpdate();
