@@ -232,9 +232,9 @@ namespace Salary.Tests
 			Assert.Equal(2, context.ExecuteScalar("select post_level from EmployeeUnFix u, EmployeeFix f where u.emp_id=f.emp_id and emp_name='孙七'"));
 
 			creator = new ImportCreateExecutor(ImportDataAccess.SearchByID(import.ID, context), Host.Runtime(context, 2), march,
-				Program.Sheet(new[] { "姓名", "单位", "部门", "类型", "岗位" }, new object[] { "孙七", "财务部", "核算科", "合同工", 2 }, new object[] { "周八", "无此单位", "核算科", "临时工", 1 }), new XmlDocument().CreateElement("Log"), context);
+				Program.Sheet(new[] { "姓名", "单位", "部门", "类型", "岗位" }, new object[] { "孙七", "财务部", "核算科", "合同工", 2 }, new object[] { "周八", "无此单位", "核算科", "临时工", 1 }, new object[] { "吴九", null, "核算科", "合同工", 1 }), new XmlDocument().CreateElement("Log"), context);
 			Assert.False(creator.Execute());
-			Assert.Equal(new[] { "第2行列单位值:无此单位不合法", "第2行列部门值:核算科不合法", "第2行列人员类型值:临时工不合法" }, creator.ErrorMessages);
+			Assert.Equal(new[] { "第2行列单位值:无此单位不合法", "第3行缺少列单位", "第2行列部门值:核算科不合法", "第3行列部门值:核算科不合法", "第2行列人员类型值:临时工不合法" }, creator.ErrorMessages);
 			Assert.Null(context.Transaction);
 
 			ImportDataAccess.Delete(loaded, context);

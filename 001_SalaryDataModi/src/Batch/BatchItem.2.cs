@@ -113,7 +113,6 @@ namespace Salary.DataModi.Batch
             if(index <= 0) i = 0;
             else i = index ;
             if(index >= Count) i = Count;
-            else i = index ;
 
             // Duplicate field names are rejected here as in Add, after clamping.
             for (int j = 0; j < Count; j ++) if (this[j].ItemField.FieldName == batchItem.ItemField.FieldName) return ; //如果有重名，则跳出。

@@ -23,8 +23,7 @@ namespace Salary.DataModi.Batch
 		}
 		/// <summary>
 		/// Returns the index of the first batch with the same ID, or of the first null entry when
-		/// the argument is null. It returns 0 when nothing matches, so 0 is also the result for a
-		/// match at index 0.
+		/// the argument is null. It returns -1 when nothing matches.
 		/// </summary>
 		public int Find(Batch batch)
 		{
@@ -33,27 +32,27 @@ namespace Salary.DataModi.Batch
 				if(batch==null && List[i]==null) return i;
 				if(batch!=null && List[i]!=null && batch.ID == ((Batch)List[i]).ID) return i;	
 			}
-			return 0;
+			return -1;
 		}
 		/// <summary>
 		/// Returns the new index when the batch is added and 0 otherwise.
 		/// </summary>
 		public int Add(Batch batch)
 		{
-			if (Find(batch) == 0)
+			if (Find(batch) < 0)
 				return  List.Add(batch);
 			else
 				return 0;				
 		}
 		public void Remove ( Batch batch )
 		{
-			if(Find(batch)>0)
+			if(Find(batch)>=0)
 				List.Remove(batch);
 		}
 		public void Insert ( int index , Batch batch)
 		{
 
-			if(Find(batch)==0)
+			if(Find(batch)<0)
 				List.Insert(index , batch);
 		}
 	

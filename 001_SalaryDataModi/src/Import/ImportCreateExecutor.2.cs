@@ -194,6 +194,8 @@ namespace Salary.DataModi.Import
 				{
 					// The task is marked failed here and false is returned, so Run does not also
 					// call TaskFinished.
+					if(this._LocalUpdate)
+						this._Update.CancelUpdate();
 					Exception ex=new Exception("数据有以下错误:\r\n"+string.Join("\r\n",this.ErrorMessages));
 					BackgroundTaskContainer.TaskException(this._BackgroundTaskID,ex);
 					return false;

@@ -317,7 +317,7 @@ namespace Salary.DataModi.Import
 							// Each row is looked up against the section list of its own
 							// department. For example, a department given as "12" is used as ID
 							// 12, while a name is first turned into an ID.
-							string deptVal=((object)this._Matrix[row,colDept]).ToString();
+							string deptVal=Convert.ToString(this._Matrix[row,colDept]);
 							int deptID=0;
 							if(PowerTools.IsInteger(deptVal))
 								deptID=int.Parse(deptVal);

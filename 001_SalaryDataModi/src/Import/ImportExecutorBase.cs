@@ -447,7 +447,7 @@ namespace Salary.DataModi.Import
 							{
 								string strValue = value.ToString().Trim();
 								//区别ID和名称
-								string strSecID = _Matrix[row,secIDname].ToString();
+								string strSecID = Convert.ToString(_Matrix[row,secIDname]);
 								int secid = 0;
 								if(PowerTools.IsInteger(strSecID))
 									secid = int.Parse(strSecID);
