@@ -57,9 +57,7 @@ namespace Salary.Rule
         public static ArrayList NotRelateRules(Keyword key,Context context)
         {
             ArrayList alRules = new ArrayList();
-            // Only rules that have at least one keyword link appear; rules with no keywords at all
-            // are not returned.
-            string strsql = "select distinct rule_id from RuleKeyword where rule_id not in (select rule_id from RuleKeyword where key_id =" + key.ID.ToString() + ")";
+            string strsql = "select rule_id from [Rule] where rule_id not in (select rule_id from RuleKeyword where key_id =" + key.ID.ToString() + ")";
             
             context.ExecuteReader(strsql);
             IDataReader idr = context.Reader;

@@ -51,7 +51,7 @@ namespace Salary.Rule
 							_ExecuteInfo=new RuleExeInfo(this._XML,this._Rule,this._workingDate.FromDate);
 					}
 					else
-						_ExecuteInfo=new RuleExeInfo(this._Rule,this._ParentExecutor._ExecuteInfo,this._workingDate.FromDate);					
+						_ExecuteInfo=new RuleExeInfo(this._Rule,this._ParentExecutor.ExecuteInfo,this._workingDate.FromDate);					
 				}
 				return _ExecuteInfo;
 			}

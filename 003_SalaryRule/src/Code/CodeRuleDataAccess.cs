@@ -126,10 +126,10 @@ namespace Salary.Rule.Code
             if (code == null)
                 return;
 
-            // The field lists are cleared before reload so a second call does not add duplicates.
-            // RefRules is not cleared, so each call adds to it.
+            // The field lists and RefRules are cleared before reload so a second call does not add duplicates.
             code.ReadFields.Clear();
             code.WriteFields.Clear();
+            code.RefRules.Clear();
             code.Rule = RuleDataAccess.GetRuleDataByID(code.RuleID, context);
             // The first reader is closed before the next query because both use the same context
             // reader.
@@ -355,7 +355,6 @@ namespace Salary.Rule.Code
         #endregion
         public static bool Delete(CodeRule code, Context context)
         {
-            // CodeRefRule rows for this code are not deleted here.
             if (context.Transaction == null) throw new ArgumentException("删除代码计算方法必须提供支持事务的数据库联接");
 
             IDbCommand cmd = context.GetCommand();
@@ -364,6 +363,7 @@ namespace Salary.Rule.Code
             
             cmd.CommandText = "Delete from CodeField where code_id=" + context.db.DBString(code.ID);
             cmd.ExecuteNonQuery();
+            context.GetCommand("delete from CodeRefRule where code_id=@p0", code.ID).ExecuteNonQuery();
 
             return true;
         }

@@ -64,6 +64,7 @@ namespace Salary.Rule.Code
 
 		public override void AttetchParameter(string paramName, string paramValue)
 		{
+			if (!_NeedExecute) return;
 			_Code.Parameters[paramName] = paramValue;
 		}
 		public override long Execute()

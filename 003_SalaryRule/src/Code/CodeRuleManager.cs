@@ -29,8 +29,9 @@ namespace Salary.Rule.Code
 		public static CodeEntry LoadEntry(CodeRule code, TimeScope time, RuntimeInfo info,RuleExecutor rootExecutor)
 		{
 			CodeEntry e = null;
-			// On a cache miss the assembly or type is stored before the instance is created.
-			if (ht[code.ID.ToString()] == null)
+			// On a cache miss, or when the cached kind no longer fits the DllFile setting, the
+			// assembly or type is stored before the instance is created.
+			if (ht[code.ID.ToString()] == null || (ht[code.ID.ToString()] is Assembly) != (code.DllFile != "" && code.DllFile!=null))
 			{
 				if (code.DllFile != "" && code.DllFile!=null)
 				{
@@ -57,8 +58,7 @@ namespace Salary.Rule.Code
 			else
 			{
 				object co = ht[code.ID.ToString()];
-				// Reads the cache by the current DllFile setting. If DllFile changed after
-				// caching, the cast gives null.
+				// Reads the cache by the current DllFile setting.
 				if (code.DllFile != "" && code.DllFile!=null)
 				{
 					Assembly ass = co as Assembly;

@@ -40,7 +40,7 @@ namespace Salary.Rule.Common
 			{
 				for(int i=0;i<base.List.Count;i++)
 				{
-					if(this[i].Field==value.Field)
+					if(i!=index && this[i].Field==value.Field)
 						return;
 				}				
 				base.List[index]=value;
@@ -60,16 +60,13 @@ namespace Salary.Rule.Common
 			else
 				return -1;
 		}
-		/// <summary>
-		/// Insert rejects an item whose Exp matches an existing entry's Exp, not its Field.
-		/// </summary>
 		public void Insert(int index,Object value)
 		{			
 			if(value is SetItem)
 			{
 				for(int i=0;i<base.List.Count;i++)
 				{
-					if(this[i].Exp==((SetItem)value).Exp)
+					if(this[i].Field==((SetItem)value).Field)
 						return;
 				}				
 				List.Insert(index,value);

@@ -69,13 +69,14 @@ namespace Salary.Rule.Complex
             for (int i = 0; i < _CR.Tables.Count; ++i)
             {
                 // Each parameter table needs exactly one instance valid at the run time, because
-                // its physical table name goes into the FROM list. If there are several, the error
-                // is logged but execution goes on without a table name.
+                // its physical table name goes into the FROM list. Several are a time overlap and
+                // stop the run.
                 ParameterInstance[] enums = Rule.Parameter.ParameterInstanceDataAccess.SearchByParameter(_CR.Tables[i].Table, _RunTimeInfo.Time, _Context);
                 if (enums.Length > 1)
                 {
                     TimeOverlapException exception = new TimeOverlapException(enums);
                     ExecuteInfo.Error(exception, String.Empty);
+                    throw exception;
                 }
                 if (enums.Length < 1)
                 {

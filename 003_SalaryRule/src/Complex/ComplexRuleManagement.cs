@@ -283,7 +283,7 @@ namespace Salary.Rule.Complex
 
 		/// <summary>
 		/// Two versions are the same only if every item matches. That covers the ID, rule,
-		/// condition, all four dates, the tables in order (with the alias compared
+		/// condition, where clause, access mode, all four dates, the tables in order (with the alias compared
 		/// case-insensitively) and the value settings in order.
 		/// </summary>
 		public bool SameWith(ITime obj)
@@ -295,6 +295,10 @@ namespace Salary.Rule.Complex
 				if(((ComplexRule)obj).RuleID!=this.RuleID)
 					return false;
 				if(((ComplexRule)obj).Condition.Exp!=this.Condition.Exp)
+					return false;
+				if(((ComplexRule)obj).WhereClause.Exp!=this.WhereClause.Exp)
+					return false;
+				if(((ComplexRule)obj).AccessMode!=this.AccessMode)
 					return false;
 
 				if(obj.Bgn_Date!=this.Bgn_Date)
@@ -359,11 +363,10 @@ namespace Salary.Rule.Complex
 			}
 			set
 			{
-				// The indexer setter skips the assignment even when the matching ID is the entry
-				// already at index.
+				// The indexer setter skips the assignment when another entry has the same ID.
 				for(int i=0;i<base.List.Count;i++)
 				{
-					if(this[i].ID==value.ID)
+					if(i!=index && this[i].ID==value.ID)
 						return;
 				}				
 				base.List[index]=value;

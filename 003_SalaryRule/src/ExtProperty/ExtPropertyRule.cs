@@ -311,11 +311,10 @@ namespace Salary.Rule.ExtProperty
 			}
             set
             {
-                // If any entry already has the new value's ID, including the one at index, the
-                // assignment is silently skipped. Reassigning the same rule therefore does
-                // nothing.
+                // If another entry already has the new value's ID, the assignment is silently
+                // skipped.
                 for(int i = 0;i < List.Count;++i)
-                    if(((ExtPropertyRule)(this[i])).ID == value.ID)
+                    if(i != index && ((ExtPropertyRule)(this[i])).ID == value.ID)
                         return;
 
                 List[index] = value;

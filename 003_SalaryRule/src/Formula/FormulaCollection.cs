@@ -12,10 +12,9 @@ namespace Salary.Rule.Formula
 			get{return (FormulaRule)List[index];}
 			set
 			{
-				// The setter skips the assignment whenever any item, including the one at index,
-				// already has the same ID.
+				// The setter skips the assignment when another item already has the same ID.
 				for (int i=0;i<List.Count;i++)
-					if (this[i].ID==value.ID) return;
+					if (i!=index && this[i].ID==value.ID) return;
 				List[index]=value;
 			}
 		}

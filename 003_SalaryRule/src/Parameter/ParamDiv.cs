@@ -17,7 +17,6 @@ namespace Salary.Rule.Parameter
 	{
 		#region 字段
 		private string _Name ;
-		[NonSerialized]
 		private ParamDivScaleList _scales ;
 		private int _ID = 0 ;
 		private SupportedType _DataType = SupportedType.String ;

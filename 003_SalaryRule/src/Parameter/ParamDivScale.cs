@@ -25,7 +25,7 @@ namespace Salary.Rule.Parameter
 		/// </summary>
 		public string Disp
 		{
-			get{ if( this._Disp == "" ) this._Disp = this.Value ;
+			get{ if( this._Disp == null || this._Disp == "" ) this._Disp = this.Value ;
 				return this._Disp ;}
 			set{ if( value != "" ) this._Disp = value ;
 				else
@@ -114,7 +114,7 @@ namespace Salary.Rule.Parameter
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return this.Value == null ? 0 : this.Value.GetHashCode ();
 		}
 		public int ExpressionValue1
 		{

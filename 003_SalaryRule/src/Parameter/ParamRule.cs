@@ -312,8 +312,7 @@ namespace Salary.Rule.Parameter
                 return false;
             else
             {
-                // Assumes each division is non-null, since LoadFromReader can store null entries
-                // and Exp is read directly.
+                // Exp is read directly; LoadFromReader gives a blank division an empty expression.
                 for (int i = 0; i < DivCount; i++)
                     if (Divs[i].Exp != ((ParamRule)obj).Divs[i].Exp)
                         return false;

@@ -92,7 +92,7 @@ namespace Salary.Rule.Parameter
                     pr.Divs[i] = div;
                 }
                 else
-                    pr.Divs[i] = null;
+                    pr.Divs[i] = new Expression("");
             // The value count is capped at 3, but the Vals array is sized from the split string,
             // not from this count.
             n = idr.GetInt32(10);

@@ -69,14 +69,14 @@ namespace Salary.Rule.Parameter
 
 			ParamRuleDataAccess.LoadDetail(_ParamRule,_Context);
 
-			// The table instance is looked up by the runtime time, not by _workingDate. An overlap
-			// here is only recorded and does not throw, so with several instances _Table stays
-			// null and later steps fail.
+			// The table instance is looked up by the runtime time, not by _workingDate. Several
+			// instances are a time overlap and stop the run, as for the settings above.
 			ParameterInstance[] tbs = ParameterInstanceDataAccess.SearchByParameter(_ParamRule.Param,_RunTimeInfo.Time, _Context);
 			if(tbs.Length>1)
 			{
                 TimeOverlapException ex = new TimeOverlapException(tbs);
                 ExecuteInfo.Error(ex, string.Empty);
+                throw ex;
             }
 
 			if(tbs.Length<1)
@@ -189,14 +189,12 @@ namespace Salary.Rule.Parameter
                     for (i = 0; i < _ParamRule.Vals.Length; i++)
                         if (_ParamRule.Vals[i]!=null && _ParamRule.Vals[i].Table!=null)
                         {
-                            // Takes the category of the first value column that has a table, and
+                            // Takes the lowest category of the value columns that have a table, and
                             // stops early at Employee.
                             if (lowest_table_category == DataTableCategoryEnum.Unknown)
                                 lowest_table_category=_ParamRule.Vals[i].Table.Category;
 
-                            // This test holds for every known category, so each later column
-                            // overwrites the choice until an Employee column is reached.
-                            if (lowest_table_category > DataTableCategoryEnum.Unknown)
+                            if (lowest_table_category > _ParamRule.Vals[i].Table.Category)
                                 lowest_table_category = _ParamRule.Vals[i].Table.Category;
 
                             if (lowest_table_category == DataTableCategoryEnum.Employee)
@@ -390,10 +388,11 @@ namespace Salary.Rule.Parameter
                                 );
                             }
                             // These joins are added even when the placeholder condition was
-                            // skipped. Since they start with " and ", an empty s gives a condition
-                            // that begins with "and".
+                            // skipped.
+                            if (s != "")
+                                s = s + " and ";
                             s = s
-                                + " and ParamDivScale" + i + ".param_div_id=" 
+                                + "ParamDivScale" + i + ".param_div_id=" 
                                     + this._ParamRule.Param.Divs[i].ID;
                             s = s + " and "
                                 + "ParamDivScale" + i;

@@ -108,6 +108,7 @@ namespace Salary.Rule.Parameter
                     string ct = context.Reader.GetString(0).Trim();
                     ret.Add(ct);
                 }
+            context.Reader.Close();
             return (string[])ret.ToArray(typeof(string));
         }
         static public Parameter[] List(Salary.Common.Context.Context context)

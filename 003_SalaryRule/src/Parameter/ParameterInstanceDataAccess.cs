@@ -226,10 +226,7 @@ namespace Salary.Rule.Parameter
 				context.db.DBString( parameter.ID)
 				);
 
-			idc.ExecuteNonQuery() ;
-			// Always reports success; a statement that matches no row or fails with an exception
-			// is not turned into false.
-			return true ;
+			return idc.ExecuteNonQuery() > 0 ;
 		}
 
 		/// <summary>
