@@ -9,6 +9,7 @@ using Salary.Rule.Formula;
 using Salary.Rule.Line;
 using Salary.Rule.Code;
 using Salary.Rule.Query;
+using Salary.Rule.Complex;
 using Salary.Common.Field;
 using Xunit;
 
@@ -105,14 +106,46 @@ namespace Salary.Tests
 			SetDates(code, new DateTime(2026, 1, 1), TimeController.MaxDate());
 			code.SaveAsNew(context);
 			code.ReadFields.Add(new DataField("deduction", ""));
+			code.RefRules.Add(NewRule("应发工资", RuleTypeEnum.Formula, null, context));
 			code.SaveAsOld(context);
 			context.Commit();
 			Salary.Rule.Code.CodeRule loaded = CodeRuleDataAccess.SearchByID(code.ID, context);
 			CodeRuleDataAccess.LoadDetail(loaded, context);
+			CodeRuleDataAccess.LoadDetail(loaded, context);
 			Assert.Equal("threshold=5000&rate=0.03", loaded.ParametersString);
 			Assert.Equal(2, loaded.ReadFields.Count);
 			Assert.Equal("tax", loaded.WriteFields[0].FieldName);
+			Assert.Single(loaded.RefRules);
 			Assert.Throws<ArgumentException>(() => code.SaveAsNew(context));
+			context.BeginTransaction();
+			CodeRuleDataAccess.Delete(loaded, context);
+			context.Commit();
+			Assert.Equal(0L, Convert.ToInt64(context.ExecuteScalar("select count(*) from CodeRefRule")));
+		}
+
+		[Fact]
+		public void ComplexVersionsDifferByWhereClauseAndAccessModeAndKeepOneSettingAField()
+		{
+			ComplexRule version = new ComplexRule();
+			ComplexRule other = new ComplexRule();
+			Assert.True(version.SameWith(other));
+			other.WhereClause = new Expression("etype_id=1");
+			Assert.False(version.SameWith(other));
+			other = new ComplexRule();
+			other.AccessMode = 2;
+			Assert.False(version.SameWith(other));
+
+			SetItem gross = new SetItem();
+			gross.Field = new DataField("gross_pay", "");
+			gross.Exp = new Expression("post_pay");
+			version.ValueSettings.Add(gross);
+			SetItem changed = new SetItem();
+			changed.Field = gross.Field;
+			changed.Exp = new Expression("post_pay+base_pay");
+			version.ValueSettings.Insert(0, changed);
+			Assert.Single(version.ValueSettings);
+			version.ValueSettings[0] = changed;
+			Assert.Same(changed, version.ValueSettings[0]);
 		}
 
 		[Fact]

@@ -52,7 +52,9 @@ namespace Salary.Tests
 			Assert.True(KeywordDataAccess.SaveToDb(tax, context));
 			Assert.True(KeywordDataAccess.SaveToDb(bonus, context));
 			Assert.Equal(2, bonus.ID);
+			Assert.Equal(rule.RuleName, ((RuleData)Assert.Single(KeywordDataAccess.NotRelateRules(bonus, context))).RuleName);
 			KeywordDataAccess.AddRelatRule(bonus, rule, context);
+			Assert.Empty(KeywordDataAccess.NotRelateRules(bonus, context));
 			Assert.Equal("奖金", KeywordDataAccess.RelateKeywords(rule, context)[0].Key);
 			Assert.Equal(rule.RuleName, ((RuleData)KeywordDataAccess.RelateRules(bonus, context)[0]).RuleName);
 			KeywordDataAccess.AddRelatRule(tax, rule, context);

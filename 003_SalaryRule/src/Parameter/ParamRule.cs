@@ -276,8 +276,7 @@ namespace Salary.Rule.Parameter
 
         public bool SaveAsOld(Context context)
         {
-            ParamRuleDataAccess.Update(this, context);
-            return false;
+            return ParamRuleDataAccess.Update(this, context);
         }
 
         public bool SaveAsNew(Context context)

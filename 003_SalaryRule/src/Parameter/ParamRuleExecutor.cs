@@ -305,12 +305,10 @@ namespace Salary.Rule.Parameter
                             +" as Val_"+(i+1);
             #endregion
 
-            // This assumes the where text is not empty and starts with its own keyword, because "
-            // and " is appended straight after it.
-            s = "select " + g + " from " + tbl + where
-                + " and " + tables.BuildRelationSql()
-                + " and " + tables.BuildTimeSql(_workingDate,_Update.Context)
-                + " and " + tables.BuildVersionSql(_workingDate, _Update.Context)
+            where_builder.AddAnd(tables.BuildRelationSql());
+            where_builder.AddAnd(tables.BuildTimeSql(_workingDate,_Update.Context));
+            where_builder.AddAnd(tables.BuildVersionSql(_workingDate, _Update.Context));
+            s = "select " + g + " from " + tbl + where_builder.EndString()
                 + " group by emp_id";
             // Field prefixes are added after the whole statement is built, so they also reach the
             // value sums and the group by.
