@@ -7,6 +7,7 @@ using Salary.Example;
 using Salary.Rule;
 using Salary.Rule.Common;
 using Salary.Rule.Formula;
+using Salary.Rule.Parameter;
 using Xunit;
 
 namespace Salary.Tests
@@ -103,24 +104,24 @@ namespace Salary.Tests
 		{
 			Context context = Prepared();
 			Program.DefineTableRules(context);
-			Salary.Rule.Parameter.ParameterDataAccess.Categorys(context);
+			ParameterDataAccess.Categorys(context);
 			Assert.True(context.Reader.IsClosed);
 			context.BeginTransaction();
-			Salary.Rule.Parameter.ParamDiv level = new Salary.Rule.Parameter.ParamDiv();
+			ParamDiv level = new ParamDiv();
 			level.LoadFromDB(1, context);
 			level.LoadDetailFromDB(context);
 			level.MatchExpression = new Expression("{0}.param_expression_value1<{1}");
 			level.SaveDiv(context);
-			Salary.Rule.Parameter.ParamRule rule = Salary.Rule.Parameter.ParamRuleDataAccess.SearchFirstByRule(Program.Find("基本工资标准", context), context);
+			ParamRule rule = ParamRuleDataAccess.SearchFirstByRule(Program.Find("基本工资标准", context), context);
 			rule.Divs[0] = new Expression("");
 			rule.SaveAsOld(context);
-			Assert.True(Salary.Rule.Parameter.ParamRuleDataAccess.SearchByID(rule.ID, context).SaveAsOld(context));
+			Assert.True(ParamRuleDataAccess.SearchByID(rule.ID, context).SaveAsOld(context));
 			context.Commit();
 			Assert.Equal(3, Program.Run("基本工资标准", March, context));
 			Assert.Equal(new object[] { 9000m, 9000m, 9000m }, Column(context, "base_pay"));
 
-			Salary.Rule.Parameter.Parameter table = Salary.Rule.Parameter.ParameterDataAccess.List(context)[0];
-			Salary.Rule.Parameter.ParameterInstanceDataAccess.Insert(Salary.Rule.Parameter.ParameterInstanceDataAccess.SearchFirstByParameter(table, context), context);
+			Parameter table = ParameterDataAccess.List(context)[0];
+			ParameterInstanceDataAccess.Insert(ParameterInstanceDataAccess.SearchFirstByParameter(table, context), context);
 			foreach (string name in new[] { "基本工资标准", "应发工资" })
 				Assert.IsType<TimeOverlapException>(Assert.Throws<Exception>(() => Program.Run(name, March, context)).InnerException);
 		}
