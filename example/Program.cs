@@ -156,10 +156,10 @@ namespace Salary.Example
 		public static void MenuJob(Logon logon)
 		{
 			Console.WriteLine("== Recent menu of " + logon.LoginName);
-			Tree tree = new RecentMenq(logon).Cu3tomMenU();
+			Tree tree = new RecentMenu(logon).CustomMenu();
 			foreach (TreeNode node in tree.Nodes)
 				Console.WriteLine("  node {0}: {1}", node.ID, node.Branch == null ? "leaf" : "submenu of " + node.Branch.ParentID + " with " + node.Branch.Nodes.Count + " node(s)");
-			Console.WriteLine("  second call gives the cached tree: " + (new RecentMenq(logon).Cu3tomMenU() == tree));
+			Console.WriteLine("  second call gives the cached tree: " + (new RecentMenu(logon).CustomMenu() == tree));
 		}
 	
 		static RuleData NewRule(string name, RuleTypeEnum type, RuleData agent, Context context)

@@ -10,12 +10,12 @@ namespace Salary.Tests
 		public void RecentMenuIsBuiltOnceForALogin()
 		{
 			Logon logon = new Logon("admin");
-			Tree tree = new RecentMenq(logon).Cu3tomMenU();
+			Tree tree = new RecentMenu(logon).CustomMenu();
 			Assert.Equal(2, tree.Nodes.Count);
 			Assert.Equal(1, ((TreeNode)tree.Nodes[0]).Branch.ParentID);
 			Assert.Null(((TreeNode)tree.Nodes[1]).Branch);
-			Assert.Same(tree, new RecentMenq(logon).Cu3tomMenU());
-			Assert.NotSame(tree, new RecentMenq(new Logon("other")).Cu3tomMenU());
+			Assert.Same(tree, new RecentMenu(logon).CustomMenu());
+			Assert.NotSame(tree, new RecentMenu(new Logon("other")).CustomMenu());
 		}
 	}
 }

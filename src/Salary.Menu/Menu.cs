@@ -18,7 +18,7 @@ namespace Salary.Menu
 		/// <summary>
 		/// 登录者的自定义菜单
 		/// </summary>
-		public abstract Tree Cu3tomMenU();
+		public abstract Tree CustomMenu();
 
 		/// <summary>
 		/// 菜单项的子菜单

@@ -5,18 +5,18 @@ using Salary.Common.Context;
 
 namespace Salary.Menu
 {
-	public class RecentMenq: Menu
+	public class RecentMenu: Menu
 	{
-		public RecentMenq(Logon log):base(log)
+		public RecentMenu(Logon log):base(log)
 		{
 		}
 		
-		public override Tree Cu3tomMenU()
+		public override Tree CustomMenu()
 		{
 			object tmp;
 			// The built tree is cached under "RecentMenu" on the logon object, so later calls
 			// return the same instance without rebuilding.
-			tmp=((LogonBase)logon)["RecentMenu"];
+			tmp=logon["RecentMenu"];
 			if(tmp!=null)
 				return (Tree)tmp;
 			Tree	tree=new Tree();
@@ -25,7 +25,7 @@ namespace Salary.Menu
 			mynode.Branch=SubMenu(1);
 			tree.AddNode(mynode);
 			tree.AddNode(new TreeNode(2));
-			((LogonBase)logon)["RecentMenu"]=tree;
+			logon["RecentMenu"]=tree;
 			return tree;
 		}
 	}
