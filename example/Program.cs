@@ -82,7 +82,7 @@ namespace Salary.Example
 			Print("saved:", RuleDataAccess.RuleDatas(context));
 
 			RuleData loaded = RuleDataAccess.GetRuleDataByID(proxy.ID, context);
-			Console.WriteLine("loaded by id: {0}, agent {1}, details found: {2}", loaded.RuleName, loaded.RuleAgentName, loaded.GetPurvIewObjectDetail(context));
+			Console.WriteLine("loaded by id: {0}, agent {1}, details found: {2}", loaded.RuleName, loaded.RuleAgentName, loaded.GetPurviewObjectDetail(context));
 
 			context.BeginTransaction();
 			basic.RuleDesc = "按标准表计算（修改）";
@@ -464,7 +464,7 @@ namespace Salary.Example
 			// As a background task: Run reports the end to the task container instead of throwing, and
 			// the execution records go to their file.
 			string logFile = System.IO.Path.Combine(AppContext.BaseDirectory, "rule-execution.xml");
-			RuleExecutor task = new RuleExecutor(Find("应发工资", context), march, Host.Runtime(context, 2), context, new Salary.Common.ExecuteInfo.ExceuteInformation(logFile));
+			RuleExecutor task = new RuleExecutor(Find("应发工资", context), march, Host.Runtime(context, 2), context, new Salary.Common.ExecuteInfo.ExecuteInformation(logFile));
 			task.BackgroundTaskID = Guid.NewGuid();
 			task.Run();
 			Console.WriteLine("  应发工资 as a background task: {0}%, {1}; records in {2}: {3}", Fetch.Common.BackgroundTaskContainer.GetPercent(task.BackgroundTaskID),

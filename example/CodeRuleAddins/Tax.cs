@@ -20,7 +20,7 @@ namespace Salary.CodeRule
 			UpdateCommand command = new UpdateCommand(CommandCaller, "个税", _workingDate, _Update);
 			command.Set(_CodeRule.WriteFields[0], new Expression(string.Format(CultureInfo.InvariantCulture,
 				"case when {0}>{1} then ({0}-{1})*{2} else 0 end", income, threshold, rate)));
-			command.Where = _RuntimeInfo.AddtionalCondition;
+			command.Where = _RuntimeInfo.AdditionalCondition;
 			return command.Execute();
 		}
 	}

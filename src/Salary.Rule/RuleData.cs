@@ -48,14 +48,14 @@ namespace Salary.Rule
         /// <summary>
         /// 规则执行方式
         /// </summary>
-        private RulePurviewTypeEnum _RulePurivewType = RulePurviewTypeEnum.Auto;
+        private RulePurviewTypeEnum _RulePurviewType = RulePurviewTypeEnum.Auto;
         /// <summary>
         /// 规则执行方式
         /// </summary>
         public RulePurviewTypeEnum RulePurviewType
         {
-            get { return _RulePurivewType; }
-            set { _RulePurivewType = value; }
+            get { return _RulePurviewType; }
+            set { _RulePurviewType = value; }
         }
 
 
@@ -272,7 +272,7 @@ namespace Salary.Rule
 			}
 		}
 
-		private RuleData _RuleAGent = null;
+		private RuleData _RuleAgent = null;
 
         /// <summary>
         /// 模块初始化
@@ -295,8 +295,8 @@ namespace Salary.Rule
         /// </summary>
         public RuleData RuleAgent
 		{
-			get { return _RuleAGent; }
-			set { _RuleAGent = value; }
+			get { return _RuleAgent; }
+			set { _RuleAgent = value; }
 		}
 
         /// <summary>
@@ -306,8 +306,8 @@ namespace Salary.Rule
         {
             get 
             { 
-                if(_RuleAGent!=null)
-                    return _RuleAGent.ID;
+                if(_RuleAgent!=null)
+                    return _RuleAgent.ID;
                 else
                     return Guid.Empty;
             }
@@ -319,8 +319,8 @@ namespace Salary.Rule
         {
             get 
             { 
-                if(_RuleAGent!=null)
-                    return _RuleAGent.RuleName;
+                if(_RuleAgent!=null)
+                    return _RuleAgent.RuleName;
                 else
                     return "";
             }
@@ -350,7 +350,7 @@ namespace Salary.Rule
         /// <summary>
         /// Static, so all rules share one permission attribute list built on first use.
         /// </summary>
-        private static Fetch.Common.NameValueCollection _PurviewAttriB5te;
+        private static Fetch.Common.NameValueCollection _PurviewAttribute;
 
         #region 附属宏参数实现
         /// <summary>
@@ -426,14 +426,14 @@ namespace Salary.Rule
             {
                 // Unsynchronised lazy set-up; two threads may each build the list, the last one
                 // wins.
-                if (_PurviewAttriB5te == null)
+                if (_PurviewAttribute == null)
                 {
-                    _PurviewAttriB5te = new NameValueCollection();
+                    _PurviewAttribute = new NameValueCollection();
                     NameValue purv = new NameValue("执行", "execute_purview");
-                    _PurviewAttriB5te.Add(purv);
+                    _PurviewAttribute.Add(purv);
                 }
 
-                return _PurviewAttriB5te;
+                return _PurviewAttribute;
             }
         }
 
@@ -456,7 +456,7 @@ namespace Salary.Rule
         /// <summary>
         /// 返回对象的唯一标识字段名
         /// </summary>
-        public string PurviewObjectIDFiled
+        public string PurviewObjectIDField
         {
             get { return "rule_id"; }
         }
@@ -472,7 +472,7 @@ namespace Salary.Rule
         /// <summary>
         /// 取得权限对象的详细资料
         /// </summary>
-        public bool GetPurvIewObjectDetail(Context context)
+        public bool GetPurviewObjectDetail(Context context)
         {
             return Common.RuleDataAccess.GetRuleDataByID(this.ID, context) != null;
         }
@@ -480,7 +480,7 @@ namespace Salary.Rule
         /// <summary>
         /// 创建权限对象的授权分配容器
         /// </summary>
-        public ObjectPurview CreATeObjectPurview()
+        public ObjectPurview CreateObjectPurview()
         {
             return new RulePurview(this);
         }

@@ -26,7 +26,7 @@ namespace Salary.Rule
 	/// </summary>
 	public class RuleExecutor:IBackgroundTask
 	{
-		Salary.Common.ExecuteInfo.ExceuteInformation _Eif=null;
+		Salary.Common.ExecuteInfo.ExecuteInformation _Eif=null;
 		bool _UpdateBeginner;
 		RuleExecutor _ParentExecutor;
 		RuleExeInfo _ExecuteInfo=null;
@@ -69,13 +69,13 @@ namespace Salary.Rule
 		/// Keeps the execution-information object so Execute can save it to file after the run,
 		/// whether the run succeeded or failed.
 		/// </summary>
-		public RuleExecutor(RuleData rule,DateTime workingDate,RuntimeInfo info,Context context,Salary.Common.ExecuteInfo.ExceuteInformation eif)
+		public RuleExecutor(RuleData rule,DateTime workingDate,RuntimeInfo info,Context context,Salary.Common.ExecuteInfo.ExecuteInformation eif)
 		{
 			this._Info=info;
 			this._Rule=rule;
 			// The update covers only the employee types that are in both the runtime scope and the
 			// rule's own type selection.
-			this._Update=new Update(context,this._Info.EC.And(new EtypeSeleCtion(rule,context).AllEtypes));
+			this._Update=new Update(context,this._Info.EC.And(new EtypeSelection(rule,context).AllEtypes));
 			// True only for executors that create their own Update. The three constructors that
 			// receive an Update or a parent set it false.
 			this._UpdateBeginner=true;
@@ -89,7 +89,7 @@ namespace Salary.Rule
 		{
 			this._Info=info;
 			this._Rule=rule;
-			this._Update=new Update(context,this._Info.EC.And(new EtypeSeleCtion(rule,context).AllEtypes));
+			this._Update=new Update(context,this._Info.EC.And(new EtypeSelection(rule,context).AllEtypes));
 			this._UpdateBeginner=true;
 			this._workingDate=new Salary.Common.Time.TimeScope(workingDate,context);
 			this._ParentExecutor=this;
@@ -223,27 +223,27 @@ namespace Salary.Rule
 				// leaves _RE null, so the run yields 0.
 				if(this._RE==null)
 				{
-					if(this._Rule.RuleType==2)					
+					if(this._Rule.RuleType==(int)RuleTypeEnum.Parameter)					
 						this._RE=new Salary.Rule.Parameter.ParamRuleExecutor(this._Info,this._workingDate,this._Rule,this);	
 					
-					if(this._Rule.RuleType==3)					
+					if(this._Rule.RuleType==(int)RuleTypeEnum.Formula)					
 						this._RE=new Salary.Rule.Formula.FormulaRuleExecutor(this._Info,this._workingDate,this._Rule,this);
 					
-					if(this._Rule.RuleType==1)					
+					if(this._Rule.RuleType==(int)RuleTypeEnum.Code)					
 						this._RE=new Salary.Rule.Code.CodeRuleExecutor(this._Info,this._workingDate,this._Rule,this);	
 										
-					if(this._Rule.RuleType==5)					
+					if(this._Rule.RuleType==(int)RuleTypeEnum.Query)					
 						this._RE=new Salary.Rule.Query.ParamRuleExecutor(this._Info,this._workingDate,this._Rule,this);	
 					
-					if(this._Rule.RuleType==4)					
+					if(this._Rule.RuleType==(int)RuleTypeEnum.Line)					
 						this._RE=new Salary.Rule.Line.LineRuleExecutor(this._Info,this._workingDate,this._Rule,this);	
 
-					if(this._Rule.RuleType==0)					
+					if(this._Rule.RuleType==(int)RuleTypeEnum.Agent)					
 						this._RE=new ProxyRuleExecutor(this._Info,this._workingDate,this._Rule,this);
 
-					if(this._Rule.RuleType==6)					
+					if(this._Rule.RuleType==(int)RuleTypeEnum.ExtProperty)					
 						this._RE=new Salary.Rule.ExtProperty.ExtPropertyRuleExecutor(this._Info,this._workingDate,this._Rule,this);	
-					if(this._Rule.RuleType==7)					
+					if(this._Rule.RuleType==(int)RuleTypeEnum.Complex)					
 						this._RE=new Salary.Rule.Complex.ComplexRuleExecutor(this._Info,this._workingDate,this._Rule,this);	
 
 				}

@@ -32,7 +32,7 @@ namespace Salary.Rule
 			// The runtime info is cloned so that narrowing the employee types and conditions does
 			// not change the caller's copy.
 			_RunTimeInfo = info.Clone();
-			EtypeSeleCtion selection = new EtypeSeleCtion(_Rule, _Context);
+			EtypeSelection selection = new EtypeSelection(_Rule, _Context);
 			_RunTimeInfo.EC = _RunTimeInfo.EC.And(selection.AllEtypes);
 		}
 
@@ -72,7 +72,7 @@ namespace Salary.Rule
 			}
 		}
 
-		public virtual void AttetchParameter(string paramName, string paramValue)
+		public virtual void AttachParameter(string paramName, string paramValue)
 		{
 		}
 
@@ -80,9 +80,9 @@ namespace Salary.Rule
 		/// 人员类别条件
 		/// </summary>
 		/// <returns></returns>
-		protected string EtyeSQL()
+		protected string EtypeSQL()
 		{
-			EtypeSeleCtion selection = new EtypeSeleCtion(_Rule, _Context);
+			EtypeSelection selection = new EtypeSelection(_Rule, _Context);
 			return "etype_id in (" + selection.AllEtypes.ToString() + ")";
 		}
 
@@ -93,7 +93,7 @@ namespace Salary.Rule
 		{
 			set
 			{
-				string where = _RunTimeInfo.AddtionalCondition.Exp.Trim();
+				string where = _RunTimeInfo.AdditionalCondition.Exp.Trim();
 				// Empty and "1=1" count as no condition. Example: "a=1" and "b=2" become "(a=1)
 				// and (b=2)".
 				if (value.Exp != "" && value.Exp.Replace(" ", "") != "1=1")
@@ -103,7 +103,7 @@ namespace Salary.Rule
 					else
 						where = value.Exp;
 				}
-				_RunTimeInfo.AddtionalCondition = new Expression(where);
+				_RunTimeInfo.AdditionalCondition = new Expression(where);
 			}
 		}
 
@@ -121,7 +121,7 @@ namespace Salary.Rule
 			{
 				// Only types 1, 2, 3 and 5 map to a caller style; any other type gives the default
 				// value.
-				if (_Rule.RuleType == 1 || _Rule.RuleType == 3 || _Rule.RuleType == 2 || _Rule.RuleType == 5)
+				if (_Rule.RuleType == (int)RuleTypeEnum.Code || _Rule.RuleType == (int)RuleTypeEnum.Formula || _Rule.RuleType == (int)RuleTypeEnum.Parameter || _Rule.RuleType == (int)RuleTypeEnum.Query)
 					return (ICommandCallerStyle)_Rule.RuleType;
 				else
 					return default(ICommandCallerStyle);

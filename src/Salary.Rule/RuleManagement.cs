@@ -280,7 +280,7 @@ namespace Salary.Rule
         /// The required execution right is looked up by the name in the rule's first purview
         /// attribute.
         /// </summary>
-        public Salary.Purview.Purview ExceutePurview
+        public Salary.Purview.Purview ExecutePurview
         {
             get
             {
@@ -295,7 +295,7 @@ namespace Salary.Rule
         {
             get
             {
-                Salary.Purview.Purview pvl = this.ExceutePurview;
+                Salary.Purview.Purview pvl = this.ExecutePurview;
                 if (pvl != null)
                     return pvl.Name;
                 else

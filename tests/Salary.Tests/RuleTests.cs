@@ -29,7 +29,7 @@ namespace Salary.Tests
 			Assert.Equal("月度计算", loaded.RuleName);
 			Assert.Same(RuleDataAccess.GetRuleDataByID(basic.ID, context), loaded.RuleAgent);
 			Assert.Equal("3,5", loaded.RuleRunMonth);
-			Assert.True(loaded.GetPurvIewObjectDetail(context));
+			Assert.True(loaded.GetPurviewObjectDetail(context));
 
 			context.BeginTransaction();
 			RuleDataAccess.DeleteRule(proxy, context);

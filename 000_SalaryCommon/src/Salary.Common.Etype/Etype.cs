@@ -157,17 +157,6 @@ namespace Salary.Common.Etype
 	}
 
 	/// <summary>
-	/// EtypeSelection 的另一种写法，部分调用者以此名称使用它
-	/// </summary>
-	[Serializable]
-	public class EtypeSeleCtion : EtypeSelection
-	{
-		public EtypeSeleCtion(IEtypeObject obj, Salary.Common.Context.Context context) : base(obj, context)
-		{
-		}
-	}
-
-	/// <summary>
 	/// 一个人员类别
 	/// </summary>
 	[Serializable]

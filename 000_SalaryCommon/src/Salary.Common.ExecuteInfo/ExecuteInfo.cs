@@ -108,11 +108,11 @@ namespace Salary.Common.ExecuteInfo
 	/// <summary>
 	/// 保存到文件的执行记录文档
 	/// </summary>
-	public class ExceuteInformation : XmlDocument
+	public class ExecuteInformation : XmlDocument
 	{
 		private string _FileName;
 
-		public ExceuteInformation(string fileName)
+		public ExecuteInformation(string fileName)
 		{
 			_FileName = fileName;
 			AppendChild(CreateElement("ExecuteInfo"));

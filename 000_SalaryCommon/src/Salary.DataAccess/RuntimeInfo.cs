@@ -21,7 +21,7 @@ namespace Salary.DataAccess
 		/// </summary>
 		public int DeptID;
 		public int SecID;
-		public Salary.Common.Expression.Expression AddtionalCondition = new Salary.Common.Expression.Expression("");
+		public Salary.Common.Expression.Expression AdditionalCondition = new Salary.Common.Expression.Expression("");
 
 		public RuntimeInfo(Scope scope, EtypeCollection ec, TimeScope time)
 		{
@@ -40,7 +40,7 @@ namespace Salary.DataAccess
 		/// </summary>
 		public string Clause(Salary.Common.Context.Context context)
 		{
-			string where = AddtionalCondition.Exp.Trim();
+			string where = AdditionalCondition.Exp.Trim();
 			Fetch.Common.WhereBuilder clause = new Fetch.Common.WhereBuilder();
 			clause.AddAnd(where.Replace(" ", "") == "1=1" ? "" : where);
 			if (!EC.IsAll)

@@ -12,7 +12,7 @@ namespace Salary.Purview
 	{
 		string PurviewTableName { get; }
 		object PurviewObjectID { get; }
-		string PurviewObjectIDFiled { get; }
+		string PurviewObjectIDField { get; }
 		NameValueCollection PurviewAttribute { get; }
 	}
 
@@ -108,7 +108,7 @@ namespace Salary.Purview
 		public static Purview[] HasPurview(IPurviewObject obj, Scope scope, string purviewName, Context context)
 		{
 			object granted = context.GetCommand(String.Format("select {0} from {1} where {2}=@p0 and scope_id=@p1",
-				purviewName, obj.PurviewTableName, obj.PurviewObjectIDFiled), obj.PurviewObjectID.ToString(), scope.ID).ExecuteScalar();
+				purviewName, obj.PurviewTableName, obj.PurviewObjectIDField), obj.PurviewObjectID.ToString(), scope.ID).ExecuteScalar();
 			if (granted == null)
 				return null;
 			if (granted is DBNull || Convert.ToInt32(granted) == 0)

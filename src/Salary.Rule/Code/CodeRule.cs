@@ -65,7 +65,7 @@ namespace Salary.Rule.Code
                 // Only type 1 (code) rules are accepted; a non-null value of any other type
                 // throws. Null clears the rule but keeps RuleID.
                 if (value != null)
-                    if (value.RuleType == 1)
+                    if (value.RuleType == (int)RuleTypeEnum.Code)
                         _RuleID = value.ID;
                     else
                         throw new Exception("错误的计算方法类型");

@@ -62,7 +62,7 @@ namespace Salary.Rule.Code
 			return true;
 		}
 
-		public override void AttetchParameter(string paramName, string paramValue)
+		public override void AttachParameter(string paramName, string paramValue)
 		{
 			if (!_NeedExecute) return;
 			_Code.Parameters[paramName] = paramValue;

@@ -18,12 +18,12 @@ namespace Salary.Rule.Common
 		/// <summary>
 		/// 规则执行过程所依据的字段集合
 		/// </summary>
-		DataFieldCollection DependOnFieldS { get;}
+		DataFieldCollection DependOnFields { get;}
 
 		/// <summary>
 		/// 规则执行过程会改变的字段集合
 		/// </summary>
-		DataFieldCollection ModifiedFieldS { get;}
+		DataFieldCollection ModifiedFields { get;}
 
 	}
 }

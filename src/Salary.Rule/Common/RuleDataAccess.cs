@@ -178,7 +178,7 @@ namespace Salary.Rule.Common
             }
 
             // 创建数据集合
-            EtypeSeleCtion seleConditions = new EtypeSeleCtion(rd, context);
+            new EtypeSelection(rd, context);
 
             return rd;
         }

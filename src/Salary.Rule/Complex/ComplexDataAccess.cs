@@ -72,7 +72,7 @@ namespace Salary.Rule.Complex
         /// </summary>
         private static void LoadDetailTran(ComplexRule obj,Context context)
         {
-            EtypeSeleCtion eSel = new EtypeSeleCtion(obj.Rule,context);
+            EtypeSelection eSel = new EtypeSelection(obj.Rule,context);
             if (eSel.AllEtypes.Count > 0)
             {
                 Salary.Common.Etype.EtypeData etype = eSel.AllEtypes[0];
@@ -169,7 +169,7 @@ namespace Salary.Rule.Complex
         public static ComplexRule SearchByID(string id, Context context)
         {
             // The rule is passed as null here. LoadDetail then sets Rule from the stored rule_id.
-            ComplexRule rv = new ComplexRule((RuleData)null);
+            ComplexRule rv = new ComplexRule(null);
             context.ExecuteReader("SELECT * FROM ComplexRule WHERE complex_id=" + context.db.DBString(id));
             IDataReader idr = context.Reader;
             if(idr.Read())
@@ -286,9 +286,9 @@ namespace Salary.Rule.Complex
             for (int i = 0; i < Complex.Tables.Count; ++i)
                 context.ExecuteNonQuery(string.Format(
                     insertSQL
-                    , context.db.DBString((object)Complex.ID)
-                    , context.db.DBString((object)i)
-                    , context.db.DBString((object)Complex.Tables[i].Table.ID)
+                    , context.db.DBString(Complex.ID)
+                    , context.db.DBString(i)
+                    , context.db.DBString(Complex.Tables[i].Table.ID)
                     , context.db.DBString(Complex.Tables[i].Alias)
                     , context.db.DBString(Complex.Tables[i].Relation.Exp)));
             insertSQL = "INSERT INTO ComplexRuleSetItem(complex_id,set_target,set_expression,item_index)VALUES({0},{1},{2},{3})";
@@ -327,9 +327,9 @@ namespace Salary.Rule.Complex
             for (int i = 0; i < Complex.Tables.Count; ++i)
                 context.ExecuteNonQuery(string.Format(
                     insertSQL
-                    , context.db.DBString((object)Complex.ID)
-                    , context.db.DBString((object)i)
-                    , context.db.DBString((object)Complex.Tables[i].Table.ID)
+                    , context.db.DBString(Complex.ID)
+                    , context.db.DBString(i)
+                    , context.db.DBString(Complex.Tables[i].Table.ID)
                     , context.db.DBString(Complex.Tables[i].Alias)
                     , context.db.DBString(Complex.Tables[i].Relation.Exp)));
             insertSQL = "INSERT INTO ComplexRuleSetItem(complex_id,set_target,set_expression,item_index)VALUES({0},{1},{2},{3})";

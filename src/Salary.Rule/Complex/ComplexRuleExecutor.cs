@@ -53,7 +53,7 @@ namespace Salary.Rule.Complex
 
             if (comps.Length == 1)
             {
-                this._CR = (ComplexRule)comps[0];
+                this._CR = comps[0];
                 // The version's Condition becomes the RuleWhere the base executor uses to filter.
                 this.RuleWhere = this._CR.Condition;
             }
@@ -88,9 +88,9 @@ namespace Salary.Rule.Complex
             }
             return true;
         }
-        public override void AttetchParameter(string paramName, string paramValue)
+        public override void AttachParameter(string paramName, string paramValue)
         {   
-            base.AttetchParameter(paramName, paramValue);
+            base.AttachParameter(paramName, paramValue);
         }
         public override long Execute()
         {

@@ -39,13 +39,13 @@ namespace Salary.Rule.ExtProperty
 		private static void LoadDetailTran(ExtPropertyRule obj,Context context)
 		{
 			obj.Rule = RuleDataAccess.GetRuleDataByID(obj.RuleID,context);
-			EtypeSeleCtion seletion = new EtypeSeleCtion(obj.Rule,context);
+			EtypeSelection selection = new EtypeSelection(obj.Rule,context);
 			// Field names are resolved against the first employee type only; with no types, or
 			// when a lookup returns null, the setting keeps the plain DataField built from its
 			// stored name.
-			if(seletion.AllEtypes.Count>0)
+			if(selection.AllEtypes.Count>0)
 			{
-				EtypeData ety = seletion.AllEtypes[0];
+				EtypeData ety = selection.AllEtypes[0];
 				for(int i=0;i<obj.ValueSettings.Count;i++)
 				{
 					Salary.DataConfig.Field.Field f = FieldDictionary.GetField(obj.ValueSettings[i].Field,ety,new TimeScope(context),context);

@@ -314,7 +314,7 @@ namespace Salary.Rule.ExtProperty
                 // If another entry already has the new value's ID, the assignment is silently
                 // skipped.
                 for(int i = 0;i < List.Count;++i)
-                    if(i != index && ((ExtPropertyRule)(this[i])).ID == value.ID)
+                    if(i != index && this[i].ID == value.ID)
                         return;
 
                 List[index] = value;
@@ -329,7 +329,7 @@ namespace Salary.Rule.ExtProperty
             if (value is ExtPropertyRule)
             {
                 for (int i = 0; i < List.Count;++i )
-                    if (((ExtPropertyRule)(this[i])).ID == ((ExtPropertyRule)value).ID)
+                    if (this[i].ID == ((ExtPropertyRule)value).ID)
                         return -1;
                 
                 return (List.Add(value));
@@ -342,7 +342,7 @@ namespace Salary.Rule.ExtProperty
             if (value is ExtPropertyRule)
             {
                 for (int i = 0; i < List.Count;++i)
-                    if (((ExtPropertyRule)(this[i])).ID == ((ExtPropertyRule)value).ID)
+                    if (this[i].ID == ((ExtPropertyRule)value).ID)
                         return;
 
                 List.Insert(index, value);
@@ -357,7 +357,7 @@ namespace Salary.Rule.ExtProperty
                 return;
 
 			for (int i = 0; i < List.Count; i++)
-                if (((ExtPropertyRule)(this[i])).ID == ((ExtPropertyRule)obj).ID)
+                if (this[i].ID == ((ExtPropertyRule)obj).ID)
             {
 				List.RemoveAt(i);
                 break;

@@ -62,7 +62,7 @@ namespace Salary.Rule.ExtProperty
 		/// AddFilter is ANDed onto the stored filter, so repeated calls narrow the selection
 		/// together.
 		/// </summary>
-		public override void AttetchParameter(string paramName, string paramValue)
+		public override void AttachParameter(string paramName, string paramValue)
 		{
 			if(paramName=="AddFilter")
 			{
@@ -72,7 +72,7 @@ namespace Salary.Rule.ExtProperty
 				_EP.Filter= new Expression(wb.ToString());
 			}
 			else
-				base.AttetchParameter(paramName,paramValue);
+				base.AttachParameter(paramName,paramValue);
 		}
 		public override long Execute()
 		{

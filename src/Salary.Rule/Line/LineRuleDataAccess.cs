@@ -91,7 +91,6 @@ namespace Salary.Rule.Line
 			idr.Close() ;
 			for( int i = 0 ; i < line.Items.Count ; i ++ )
 			{
-				string s = ((RuleData)line.Items[i]).ID.ToString() ;
 				RuleData item = RuleDataAccess.GetRuleDataByID( ((RuleData)line.Items[i]).ID , context ) ;
 				if( item != null )
 					line.Items[i] = item ;

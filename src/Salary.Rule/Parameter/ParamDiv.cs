@@ -207,8 +207,7 @@ namespace Salary.Rule.Parameter
 			if( newPosition < 0 ||  newPosition >= scales.Count )
 				return false ;
 			
-			ParamDivScale tempscale = new ParamDivScale(DataType) ;
-			tempscale = scales[ newPosition ] ;
+			ParamDivScale tempscale = scales[ newPosition ] ;
 			scales[newPosition] = scales[oldPosition] ;
 			scales[oldPosition] = tempscale ;
 			return true ;

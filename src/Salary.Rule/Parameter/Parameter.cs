@@ -280,9 +280,9 @@ namespace Salary.Rule.Parameter
 		}
 		public static bool operator != ( Parameter a , Parameter b )
 		{
-			if( a == (Parameter)null && b == (Parameter)null)
+			if( a == null && b == null)
 				return false ;
-			if( a == (Parameter)null || b == (Parameter)null )
+			if( a == null || b == null )
 				return true ;
 			else
 				return !a.ID.Equals( b.ID ) ;

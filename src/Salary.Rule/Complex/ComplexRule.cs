@@ -143,7 +143,7 @@ namespace Salary.Rule.Complex
 			{
 				if(value!=null)
 				{
-					if(value.RuleType==7)
+					if(value.RuleType==(int)RuleTypeEnum.Complex)
 						_RuleID=value.ID;
 					else
 						throw new Exception("错误的计算方法类型");
