@@ -213,7 +213,7 @@ namespace Salary.Rule
         /// <summary>
         /// 计算方法类型
         /// </summary>
-        private int _RuleType = 3;
+        private int _RuleType = (int)RuleTypeEnum.Formula;
         /// <summary>
         /// 计算方法类型
         /// </summary>
@@ -223,7 +223,7 @@ namespace Salary.Rule
 			set 
 			{
 				// This condition can never be true, so every value is stored unchanged.
-				if(value <0 && value>6) value =3;
+				if(value <0 && value>6) value =(int)RuleTypeEnum.Formula;
 				_RuleType = value;
 			}
 		}
