@@ -1,60 +1,72 @@
-/*
- * A list of Batch objects matched by ID through Find; GetAllBatch uses it to return the listing of
- * every batch.
- */
+using System.Collections ;
+using Salary.Common.Context;
+using Fetch.Common;
+
+
 namespace Salary.DataModi.Batch
 {
-	using Salary.Common.Expression;
-	using Salary.Common.Data;
-	using System.Collections;
+    /// <summary>
+    /// Batch类的集合对象
+    /// </summary>
+    public class BatchList : CollectionBase
+    {
+        public BatchList()
+        {
+        }
+        public Batch this[int index]
+        {
+            get{return(Batch)List[index];}
+            set{List[index] = value;}
+        }
+        //查找
+        public int Find(Batch batch)
+        {
+            // Matches by ID, and null matches null; two unsaved batches both with an empty ID
+            // count as equal.
+            int iter;
+            for(iter=0;iter<List.Count;iter++)
+            {
+                if(batch == null && List[iter]==null)
+                    return iter;
+                else
+                {
+                    if(batch == null || List[iter]==null)
+                    {
+                        continue;
+                    }
+                    else
+                    {
+                        if(batch.ID ==((Batch)List[iter]).ID)
+                            return iter;
+                    }
+                }
+            }
+            return -1;
+        }
+        //增加对象
+        public int Add(Batch batch)
+        {
+            // Returns 0 for a batch already present by ID, which cannot be told apart from a
+            // successful add at index 0.
+            if(Find(batch) < 0 )
+                return List.Add(batch);
+            else
+                return 0;
+        }
+        //删除对象
+        public void Remove(Batch batch)
+        {
+            // List.Remove acts on the instance given; a different object with the same ID passes
+            // Find and is still not removed.
+            if(Find(batch)>=0)
+                List.Remove(batch);
+        }
+        //将batch按照指定位置插入
+        public void Insert(int index,Batch batch)
+        {
+            if(Find(batch) < 0 )
+                List.Insert(index,batch);
+        }
 
-	/// <summary>
-	/// BatchList 的摘要说明。
-	/// </summary>
-	public class BatchList:CollectionBase
-	{
-		public BatchList()
-		{
-		}
-		public Batch this[int index]
-		{
-			get{return (Batch)List[index];}
-			set{List[index] = value;}
-		}
-		/// <summary>
-		/// Returns the index of the first batch with the same ID, or of the first null entry when
-		/// the argument is null. It returns -1 when nothing matches.
-		/// </summary>
-		public int Find(Batch batch)
-		{
-			for(int i=0;i<List.Count;i++)
-			{
-				if(batch==null && List[i]==null) return i;
-				if(batch!=null && List[i]!=null && batch.ID == ((Batch)List[i]).ID) return i;	
-			}
-			return -1;
-		}
-		/// <summary>
-		/// Returns the new index when the batch is added and 0 otherwise.
-		/// </summary>
-		public int Add(Batch batch)
-		{
-			if (Find(batch) < 0)
-				return  List.Add(batch);
-			else
-				return 0;				
-		}
-		public void Remove ( Batch batch )
-		{
-			if(Find(batch)>=0)
-				List.Remove(batch);
-		}
-		public void Insert ( int index , Batch batch)
-		{
-
-			if(Find(batch)<0)
-				List.Insert(index , batch);
-		}
-	
-	}
+    }
 }

@@ -1,44 +1,129 @@
 using System;
-using System.IO;
-using System.Collections;
+using System.Data;
 using System.Xml;
+using System.Collections;
 using System.Collections.Specialized;
-using Fetch.DatabaseAccess;
+using System.IO;
+
 using Fetch.Common;
 using Salary.Common;
-using Salary.Common.DataSqlHelper;
-using Salary.DataAccess;
-using Salary.DataConfig.Field;
 using Salary.Common.Field;
+using Salary.Common.Context;
+using Salary.Common.DataSqlHelper;
+using Salary.Common.Expression;
 using Salary.Common.Etype;
 using Salary.Common.Time;
-using Salary.Common.Output;
-using Salary.Common.Context;
-using Salary.Rule.Parameter;
-using Salary.Formula;
-using Salary.Common.Expression;
+using Salary.DataAccess;
+using Salary.DataConfig.Field;
+
 using Salary.SystemFramework;
+using Salary.Rule.Parameter;
 
 namespace Salary.DataModi.ExtPropertyBatchModi
 {
-	#region ExtPropBatchModi类
-	[Serializable]
-	/// <summary>
-	/// 扩展属性批量修改类
-	/// </summary>
+	[Serializable()]
 	public class ExtPropBatchModi:ICommandCaller
 	{
-		#region 构造函数&析构函数
+		public EtypeSelection ES
+		{
+			get
+			{
+				return new EtypeSelection(EPBM.batch_etype);
+			}
+			set
+			{
+				if(value!=null)
+					EPBM.batch_etype=value.ToString();
+				else
+					EPBM.batch_etype="*0";
+			}
+		}
+
+		public DSExtBatchModi.EPBMRow EPBM
+		{
+			get
+			{
+				if(ds.EPBM.Rows.Count>0)
+					return ds.EPBM[0];
+				else return null;
+			}
+		}
+	
+		public string Description
+		{
+			get{return EPBM.description;}
+			set{EPBM.description=value;}
+		}
+
+		public DSExtBatchModi.FormulaRow[] Formulas
+		{
+			get
+			{
+				return EPBM.GetFormulaRows();
+			}
+		}
+
+		public DSExtBatchModi.ParameterRow[] Parameters
+		{
+			get
+			{
+				return EPBM.GetParameterRows();
+			}
+		}
+
+		public DSExtBatchModi.CommonItemRow[] CommonItems
+		{
+			get
+			{
+				return EPBM.GetCommonItemRows();
+			}
+		}
+
+	
+		public DSExtBatchModi.ParameterItemRow[] GetParameterItems(string condition)
+		{
+			DSExtBatchModi.ParameterRow[] list=EPBM.GetParameterRows();
+			for(int i=0;i<list.Length;i++)
+				if(list[i].condition==condition)
+					return list[i].GetParameterItemRows();
+			return new DSExtBatchModi.ParameterItemRow[0];
+		}
+
+		public DSExtBatchModi.FormulaItemRow[] GetFormulaItems(string condition)
+		{
+			DSExtBatchModi.FormulaRow[] list=EPBM.GetFormulaRows();
+			for(int i=0;i<list.Length;i++)
+				if(list[i].condition==condition)
+					return list[i].GetFormulaItemRows();
+			return new DSExtBatchModi.FormulaItemRow[0];
+		}
+
+
+		/// <summary>
+		/// 对应的扩展属性
+		/// </summary>
+		public ExtTable table=new ExtTable();
+
+		/// <summary>
+		/// 批量修改条目
+		/// </summary>
+		public string item_name="";		
+
+		private DSExtBatchModi ds=new DSExtBatchModi();
+		private ArrayList errMsg=new ArrayList();
+
+		/// <summary>
+		/// 批量修改时的补充模式，否则为直接修改模式
+		/// 补充模式一在员工该扩展属性存在时为其赋值，否则忽略
+		/// 直接模式是未存在的扩展属性项也赋值
+		/// </summary>
+		public bool SupplementMode=true;		
+
 		public ExtPropBatchModi()
 		{
 			
 		}
-
-		/// <summary>
-		/// 构造扩展属性批量修改对象
-		/// </summary>
-		/// <param name="_table"></param>
-		/// <param name="_item_name"></param>
+	
 		public ExtPropBatchModi(ExtTable _table,string _item_name)
 		{
 			table=_table;
@@ -52,727 +137,413 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 			item_name=_item_name;
 			Load(context);
 		}
-		#endregion
-		#region 公共属性
-		/// <summary>
-		/// 获取当前批量修改的扩展属性表对象
-		/// </summary>
-		public ExtTable table=new ExtTable();
 
-		/// <summary>
-		/// 批量修改项目名称
-		/// </summary>
-		public string item_name = "";
-
-		/// <summary>
-		/// 是否只补充不存在的数据
-		/// </summary>
-		public bool SupplementMode = true;
-
-		/// <summary>
-		/// 保存人员范围
-		/// </summary>
-		public EtypeSelection ES
-		{
-			get
-			{
-				return new EtypeSelection(EPBM.batch_etype);
-			}
-			set
-			{
-				if (value!=null)
-				{
-					EPBM.batch_etype=value.ToString();
-				}
-				else
-				{
-					EPBM.batch_etype="*0";
-				}
-			}
-
-		}
-		#endregion
-		#region 内部属性
-		/// <summary>
-		/// 内部数据集对象
-		/// </summary>
-		DSExtBatchModi ds=new DSExtBatchModi();
-
-		/// <summary>
-		/// 获取当前对象对象的表示
-		/// </summary>
-		public DSExtBatchModi.EPBMRow EPBM
-		{
-			get
-			{
-				if(ds.EPBM.Count>0)
-				return ds.EPBM[0];
-				else
-				return null;
-			}
-		}
-
-		/// <summary>
-		/// 扩展属性批量修改说明
-		/// </summary>
-		public string Description
-		{
-			get
-			{
-				return EPBM.description;
-			}
-			set
-			{
-				EPBM.description=value;
-			}
-		}
-
-		/// <summary>
-		/// 获取批量修改公式集合
-		/// </summary>
-		public DSExtBatchModi.FormulaRow[] Formulas
-		{
-			get
-			{
-				return EPBM.GetFormulaRows();
-			}
-		}
-
-		/// <summary>
-		/// 获取批量修改参数集合
-		/// </summary>
-		public DSExtBatchModi.ParameterRow[] Parameters
-		{
-			get
-			{
-				return EPBM.GetParameterRows();
-			}
-		}
-
-		/// <summary>
-		/// 获取默认修改公式集合
-		/// </summary>
-		public DSExtBatchModi.CommonItemRow[] CommonItems
-		{
-			get
-			{
-				return EPBM.GetCommonItemRows();
-			}
-		}
-
-		/// <summary>
-		/// 获取某个参数的定义集合
-		/// </summary>
-		/// <param name="condition">参数的条件</param>
-		/// <returns></returns>
-		public DSExtBatchModi.ParameterItemRow[] GetParameterItems(string condition)
-		{
-			DSExtBatchModi.ParameterRow[] rows=EPBM.GetParameterRows();
-			for(int i=0;i<rows.Length;i++)
-			{
-				if (rows[i].condition==condition)
-				{
-					return rows[i].GetParameterItemRows();
-				}
-			}
-			return new DSExtBatchModi.ParameterItemRow[0];
-
-		}
-
-		/// <summary>
-		/// 获取某个公式的定义集合
-		/// </summary>
-		/// <param name="condition">公式的条件</param>
-		/// <returns></returns>
-		public DSExtBatchModi.FormulaItemRow[] GetFormulaItems(string condition)
-		{
-			DSExtBatchModi.FormulaRow[] rows=EPBM.GetFormulaRows();
-			for(int i=0;i<rows.Length;i++)
-			{
-				if (rows[i].condition==condition)
-				{
-					return rows[i].GetFormulaItemRows();
-				}
-			}
-			return new DSExtBatchModi.FormulaItemRow[0];
-		}
-
-
-		ArrayList errMsg=new ArrayList();
-		/// <summary>
-		/// 检查当前定义的批量修改设置是否合法
-		/// 合法的定义要求：
-		/// 1。所有列名都在当前的扩展属性表中存在的合法字段
-		/// 2。同一个修改公式/条件中不能出现重复的列定义
-		/// 3。当只有默认公式时，默认公式必须为当前表的所有字段定义取值公式
-		/// 4。当使用条件公式或参数配置时，每一个公式或参数集合要满足第2条规定，同时各个几何的并集必须为当前表的所有字段
-		/// </summary>
-		/// <returns></returns>
 		public bool Validate()
 		{
-			DSExtBatchModi.CommonItemRow[] items=EPBM.GetCommonItemRows();
-			DSExtBatchModi.FormulaRow[] formulas=EPBM.GetFormulaRows();
-			DSExtBatchModi.ParameterRow[] parameters=EPBM.GetParameterRows();
-			// 检查默认公式
-			bool[] passed=new bool[table.Fields.Count];
-			for(int i=0;i<passed.Length;i++)
-			{
-				passed[i]=false;
-			}
-			for(int i=0;i<items.Length;i++)
+			DSExtBatchModi.CommonItemRow[] cms=EPBM.GetCommonItemRows();
+			DSExtBatchModi.FormulaRow[] fms=EPBM.GetFormulaRows();
+			DSExtBatchModi.ParameterRow[] pms=EPBM.GetParameterRows();
+
+			bool[] flag=new bool[table.Fields.Count];
+			for(int i=0;i<flag.Length;i++)
+				flag[i]=false;
+			for(int i=0;i<cms.Length;i++)
 			{
 				for(int j=0;j<table.Fields.Count;j++)
-				{
-					if (table.Fields[j].Desc==items[i].col_name)
-					{						
-						// 检查此列是否已经被定义过
-						if (passed[j])
-						{
+					if(table.Fields[j].Desc==cms[i].col_name)
+					{
+						if(flag[j]) //重复
 							return false;
-						}
-						passed[j]=true;
+						flag[j]=true;
 						break;
 					}
-				}
 			}
-
-			// 检查条件公式
-			for(int i=0;i<formulas.Length;i++)
+			for(int i=0;i<fms.Length;i++)
 			{
-				// 复制一个全新的passed
-				bool[] tp=new bool[table.Fields.Count];
+				bool []flag1=new bool[table.Fields.Count];
 				for(int j=0;j<table.Fields.Count;j++)
+					flag1[j]=flag[j];
+				DSExtBatchModi.FormulaItemRow[] list=fms[i].GetFormulaItemRows();
+				for(int j=0;j<list.Length;j++)
 				{
-					tp[j]=passed[j];
-				}
-
-				// 检查此条件的公式的所有项目
-				DSExtBatchModi.FormulaItemRow[] fd=formulas[i].GetFormulaItemRows();
-				for(int j=0;j<fd.Length;j++)
-				{
-					
 					for(int k=0;k<table.Fields.Count;k++)
-					{
-						if (table.Fields[k].Desc==fd[j].col_name)
-						{						
-							// 检查此列是否已经被定义过
-							if (tp[k])
-							{
+						if(table.Fields[k].Desc==list[j].col_name)
+						{
+							if(flag1[k]) //重复
 								return false;
-							}
-							tp[k]=true;
+							flag1[k]=true;
 							break;
 						}
-					}
 				}
-
-				// 检查是否所有列获得了公式定义
 				for(int j=0;j<table.Fields.Count;j++)
-				{
-					if (tp[j]==false)
-					{
+					if(flag1[j]==false)  //没有全部包含
 						return false;
-					}
-				}
 			}
-
-			// 检查参数配置
-			for(int i=0;i<parameters.Length;i++)
+			for(int i=0;i<pms.Length;i++)    //参数
 			{
-				// 复制一个全新的passed
-				bool[] tp=new bool[table.Fields.Count];
-				int j;
-				for(j=0;j<table.Fields.Count;j++)
-				{
-					tp[j]=passed[j];
-				}
+				bool []flag1=new bool[table.Fields.Count];
+				for(int j=0;j<table.Fields.Count;j++)
+					flag1[j]=flag[j];
 
-				// 检查此条件的参数的所有项目
-				DSExtBatchModi.ParameterItemRow[] pm=parameters[i].GetParameterItemRows();
-				for(j=0;j<pm.Length;j++)
+				DSExtBatchModi.ParameterItemRow[] list=pms[i].GetParameterItemRows();
+				for(int j=0;j<list.Length;j++)
 				{
-					
 					for(int k=0;k<table.Fields.Count;k++)
-					{
-						if (table.Fields[k].Desc==pm[j].col_name)
-						{						
-							// 检查此列是否已经被定义过
-							if (tp[k])
-							{
+						if(table.Fields[k].Desc==list[j].col_name)
+						{
+							if(flag1[k]) //重复
 								return false;
-							}
-							tp[k]=true;
+							flag1[k]=true;
 							break;
 						}
-					}
 				}
+				for(int j=0;j<table.Fields.Count;j++)
+					if(flag1[j]==false)  //没有全部包含
+						return false;
+			}
 
-				// 检查是否所有列获得了公式定义
-				for(j=0;j<table.Fields.Count;j++)
-				{
-					if (tp[j]==false)
-					{
-						return false;
-					}
-				}
-			}
-			// 如果没有任何特例公式存在的话那么所有字段都必须被默认公式配置
-			if (parameters.Length==0 && formulas.Length==0)
+			if(pms.Length==0 && fms.Length==0)
 			{
-				for(int i=0;i<passed.Length;i++)
-				{
-					if (passed[i]==false)
-					{
-						return false;
-					}
-				}
+				for(int i=0;i<flag.Length;i++)
+					if(flag[i]==false)
+						return false;			
 			}
-			
 			return true;
 		}
-		#endregion
-		#region 持久化操作
+
 		private void Load()
 		{
-			if (this.item_name!="")
+			if(item_name!="")
 			{
-				string fileName="扩展属性批量修改\\"+this.table.TableName+"\\"+this.item_name+".xml";
-				string fullName=ApplicationConfiguration.FindResourceFile("",fileName);
-				if (fullName!="")
-				{
-					ds.ReadXml(fullName);
-				}
+                string strRelativeName = "扩展属性批量修改\\" + table.TableName + "\\" + item_name + ".xml";
+                string strFileName = ApplicationConfiguration.FindResourceFile("", strRelativeName);
+				if(strFileName!="")
+					ds.ReadXml(strFileName);
 				else
-				{
-					ds.EPBM.AddEPBMRow(table.TableName,item_name,"","*0","");
-				}
+					ds.EPBM.AddEPBMRow(table.TableName,item_name,"","*0","");			
 			}
 		}
-
-
 
 		private void Load(Context context)
 		{
-			if (this.item_name!="")
+			if(item_name!="")
 			{
-				string fileName="扩展属性批量修改\\"+this.table.TableName+"\\"+this.item_name+".xml";
-				string fullName=ApplicationConfiguration.FindResourceFile(context.Logon.LoginName,fileName);
-				if (fullName!="")
-				{
-					ds.ReadXml(fullName);
-				}
+                string strRelativeName = "扩展属性批量修改\\" + table.TableName + "\\" + item_name + ".xml";
+                string strFileName = ApplicationConfiguration.FindResourceFile(context.Logon.LoginName, strRelativeName);
+				if(strFileName != "")	
+					ds.ReadXml(strFileName);
 				else
-				{
-					ds.EPBM.AddEPBMRow(table.TableName,item_name,"","*0","");
-				}
+					ds.EPBM.AddEPBMRow(table.TableName,item_name,"","*0","");			
 			}
 		}
-
-		/// <summary>
-		/// 保存设定
-		/// </summary>
+		
 		public void Save()
 		{
-			if (item_name.Trim()!="")
+			if(item_name.Trim()!="")
 			{
-				string fileName="扩展属性批量修改\\"+this.table.TableName+"\\"+this.item_name+".xml";
-				string fullName=ApplicationConfiguration.GetResourceFileName(fileName);
-				ds.WriteXml(fullName);
+                string strRelativeName = "扩展属性批量修改\\" + table.TableName + "\\" + item_name + ".xml";
+                string strFileName = ApplicationConfiguration.GetResourceFileName(strRelativeName);
+
+				ds.WriteXml(strFileName);
 			}
 		}
 
-		/// <summary>
-		/// 保存设定
-		/// </summary>
 		public void Save(Context context)
 		{
-			if (item_name.Trim()!="")
+			if(item_name.Trim()!="")
 			{
-				string fileName="扩展属性批量修改\\"+this.table.TableName+"\\"+this.item_name+".xml";
-				string fullName=ApplicationConfiguration.GetResourceFileName(context.Logon.LoginName,fileName);
-				ds.WriteXml(fullName);
+                string strRelativeName = "扩展属性批量修改\\" + table.TableName + "\\" + item_name + ".xml";
+                string strFileName = ApplicationConfiguration.GetResourceFileName(context.Logon.LoginName, strRelativeName);
+
+				ds.WriteXml(strFileName);
 			}
 		}
 
-		/// <summary>
-		/// 改变当前批量修改项目的名称
-		/// </summary>
-		/// <param name="name"></param>
 		public void ReName(string name)
 		{
-			string fileName=ApplicationConfiguration.ApplicationFilePath+"\\扩展属性批量修改\\"+this.table.TableName+"\\";
-			if (System.IO.Directory.Exists(fileName)==false)
-			{
-				System.IO.Directory.CreateDirectory(fileName);
-			}
-			if (System.IO.File.Exists(fileName+this.item_name+".xml"))
-			{
-				File.Delete(fileName+this.item_name+".xml");
-			}
-			this.item_name=name;
+			string path=ApplicationConfiguration.ApplicationFilePath+"\\扩展属性批量修改\\"+table.TableName;
+			if(!Directory.Exists(path))
+				Directory.CreateDirectory(path);
+			if(System.IO.File.Exists(path+"\\"+item_name+".xml"))
+				System.IO.File.Delete(path+"\\"+item_name+".xml");
+
+			item_name=name;
 			EPBM.batch_name=name;
+
 			Save();
 		}
-		#endregion
-		#region 扩充方法
 
-		/// <summary>
-		/// 设置当前批量修改的过滤条件
-		/// </summary>
-		/// <param name="condition"></param>
 		public void SetCondition(string condition)
 		{
 			EPBM.batch_condition=condition;
 		}
 
-		/// <summary>
-		/// 设置人员范围
-		/// </summary>
-		/// <param name="es"></param>
-		public void SetEtype(EtypeSelection es)
+		public void SetEtype(Salary.Common.Etype.EtypeSelection es)
 		{
 			EPBM.batch_etype=es.ToString();
 		}
 
-		#region 默认取值列表
-		/// <summary>
-		/// 删除全部默认取值设置
-		/// </summary>
 		public void ClearCommonItems()
 		{
-			DSExtBatchModi.CommonItemRow[] items=this.EPBM.GetCommonItemRows();
-			for(int i=items.Length-1;i>=0;i--)
-			{
-				items[i].Delete();
-			}
+			DSExtBatchModi.CommonItemRow[] list=EPBM.GetCommonItemRows();
+			for(int i=list.Length-1;i>=0;i--)
+				list[i].Delete();
 		}
 
 		/// <summary>
-		/// 设置默认取值
+		/// 添加或修改公用项目
 		/// </summary>
 		/// <param name="item_name"></param>
 		/// <param name="item_value"></param>
 		public void SetCommonItem(string item_name,string item_value)
 		{
-			// 检查当前列是否为合法的扩展属性列
-			if (!IsValidExtColumn(item_name))
-			{
+			if(!IsValidExtColumn(item_name))
 				return;
-			}
-			DSExtBatchModi.CommonItemRow[] items=this.EPBM.GetCommonItemRows();
-			for(int i=0;i<items.Length;i++)
+			DSExtBatchModi.CommonItemRow[] comlist=EPBM.GetCommonItemRows();
+			for(int i=0;i<comlist.Length;i++)
 			{
-				if (items[i].col_name==item_name)
+				if(comlist[i].col_name==item_name)
 				{
-					items[i].col_value=item_value;
+					comlist[i].col_value=item_value;
 					return;
 				}
 			}
-			this.ds.CommonItem.AddCommonItemRow(item_name,item_value,EPBM);	
+			ds.CommonItem.AddCommonItemRow(item_name,item_value,EPBM);
 		}
-
+		
 		/// <summary>
-		/// 删除某一个补默认值
+		/// 移除一个公用项目
 		/// </summary>
 		/// <param name="item_name"></param>
 		public void DelCommonItem(string item_name)
 		{
-			DSExtBatchModi.CommonItemRow[] items=this.EPBM.GetCommonItemRows();
-			for(int i=0;i<items.Length;i++)
+			DSExtBatchModi.CommonItemRow[] comlist=EPBM.GetCommonItemRows();
+			for(int i=0;i<comlist.Length;i++)
 			{
-				if (items[i].col_name==item_name)
+				if(comlist[i].col_name==item_name)
 				{
-					this.ds.CommonItem.RemoveCommonItemRow(items[i]);
-                    return;
+					ds.CommonItem.RemoveCommonItemRow(comlist[i]);
+					break;
 				}
 			}
-
 		}
-		#endregion
-
-		#region 参数批量修改定义
-		/// <summary>
-		/// 清除所有批量修改参数条件
-		/// </summary>
+	
 		public void ClearParameterItems()
 		{
-			DSExtBatchModi.ParameterRow[] rows=this.EPBM.GetParameterRows();
-			for(int i=rows.Length-1;i>=0;i--)
-			{
-				rows[i].Delete();
-			}
+			DSExtBatchModi.ParameterRow[] list=EPBM.GetParameterRows();
+			for(int i=list.Length-1;i>=0;i--)
+				list[i].Delete();
 		}
 
-
 		/// <summary>
-		/// 删除一般定义
+		/// 移除其中的一组参数
 		/// </summary>
 		/// <param name="condition"></param>
 		public void DelParameter(string condition)
 		{
-			DSExtBatchModi.ParameterRow[] rows=this.EPBM.GetParameterRows();
-			for(int i=0;i<rows.Length;i++)
+			DSExtBatchModi.ParameterRow[] paralist=EPBM.GetParameterRows();
+			for(int i=0;i<paralist.Length;i++)
 			{
-				if (rows[i].condition==condition)
-				{
-					ds.Parameter.RemoveParameterRow(rows[i]);
-					return;
+				if(paralist[i].condition==condition)
+				{					
+					ds.Parameter.RemoveParameterRow(paralist[i]);
+					break;
 				}
 			}
 		}
 
-
-
 		/// <summary>
-		/// 设置参数修改
+		/// 添加或修改其中的一组参数
 		/// </summary>
 		/// <param name="param_id"></param>
 		/// <param name="condition"></param>
-		/// <param name="div1"></param>
-		/// <param name="div2"></param>
-		/// <param name="div3"></param>
-		/// <param name="div4"></param>
 		/// <param name="desc"></param>
-		public void SetParameter(int param_id,string condition,string div1,string div2,string div3,string div4,string desc)
-		{
-			DSExtBatchModi.ParameterRow[] rows=this.EPBM.GetParameterRows();
-			for(int i=0;i<rows.Length;i++)
+		public void SetParameter(int param_id,string condition,string div1,string div2,
+			string div3,string div4,string desc)
+		{			
+			DSExtBatchModi.ParameterRow[] paralist=EPBM.GetParameterRows();
+			for(int i=0;i<paralist.Length;i++)
 			{
-				if (rows[i].condition==condition)
-				{
-					rows[i].param_id=param_id;
-					rows[i].condition=condition;
-					rows[i].decsription=desc;
-					rows[i].div1=div1;
-					rows[i].div2=div2;
-					rows[i].div3=div3;
-					rows[i].div4=div4;
+				if(paralist[i].condition==condition)
+				{					
+					paralist[i].param_id=param_id;
+					paralist[i].condition=condition;
+					paralist[i].decsription=desc;
+
+					paralist[i].div1=div1;
+					paralist[i].div2=div2;
+					paralist[i].div3=div3;
+					paralist[i].div4=div4;
 					return;
 				}
 			}
 			ds.Parameter.AddParameterRow(param_id,condition,div1,div2,div3,div4,desc,EPBM);
-
 		}
 
-
-		/// <summary>
-		/// 改变某个参数批量修改定义的参数
-		/// </summary>
-		/// <param name="condition"></param>
-		/// <param name="new_id"></param>
 		public void ChangeParameter(string condition,int new_id)
 		{
-			DSExtBatchModi.ParameterRow[] rows=this.EPBM.GetParameterRows();
-			for(int i=0;i<rows.Length;i++)
+			DSExtBatchModi.ParameterRow[] paralist=EPBM.GetParameterRows();
+			for(int i=0;i<paralist.Length;i++)
 			{
-				if (rows[i].condition==condition)
-				{
-					rows[i].param_id=new_id;
-					return;
+				if(paralist[i].condition==condition)
+				{					
+					paralist[i].param_id=new_id;
+					break;
 				}
 			}
-
 		}
 
-
 		/// <summary>
-		/// 设置参数修改项目的取值
+		/// 添加或修改对应的参数中的项目
+		/// 在已有的项目中按属性名称查找，找到则设置新的值，否则增加
 		/// </summary>
 		/// <param name="condition"></param>
 		/// <param name="item_name"></param>
 		/// <param name="item_value"></param>
 		public void SetParameterItem(string condition,string item_name,string item_value)
-		{
-			// 检查当前列是否为合法的扩展属性列
-			if (!IsValidExtColumn(item_name))
-			{
+		{			
+			if(!IsValidExtColumn(item_name))
 				return;
-			}
-			DSExtBatchModi.ParameterRow[] rows=this.EPBM.GetParameterRows();
-			for(int i=0;i<rows.Length;i++)
-			{
-				if (rows[i].condition==condition)
-				{
-					DSExtBatchModi.ParameterItemRow[] items=rows[i].GetParameterItemRows();
-					for(int j=0;j<items.Length;j++)
-					{
-						if (items[j].col_name==item_name)
+
+			DSExtBatchModi.ParameterRow[] paralist=EPBM.GetParameterRows();
+			for(int i=0;i<paralist.Length;i++)
+			{				
+				if(paralist[i].condition==condition)
+				{					
+					DSExtBatchModi.ParameterItemRow[] itemlist=paralist[i].GetParameterItemRows();	
+					for(int j=0;j<itemlist.Length;j++)
+						if(itemlist[j].col_name==item_name)   //在已有的项目中找到
 						{
-							items[j].col_value=item_value;
+							itemlist[j].col_value=item_value;
 							return;
 						}
-					}
-					ds.ParameterItem.AddParameterItemRow(item_name,item_value,rows[i]);
-					return;
+					ds.ParameterItem.AddParameterItemRow(item_name,item_value,paralist[i]);
+					break;
 				}
 			}
 		}
 
-
-		/// <summary>
-		/// 删除某个参数修改的特例项目
-		/// </summary>
-		/// <param name="condition"></param>
-		/// <param name="item_name"></param>
 		public void DelParameterItem(string condition,string item_name)
 		{
-			DSExtBatchModi.ParameterRow[] rows=this.EPBM.GetParameterRows();
-			for(int i=0;i<rows.Length;i++)
-			{
-				if (rows[i].condition==condition)
-				{
-					DSExtBatchModi.ParameterItemRow[] items=rows[i].GetParameterItemRows();
-					for(int j=0;j<items.Length;j++)
-					{
-						if (items[j].col_name==item_name)
+			DSExtBatchModi.ParameterRow[] paralist=EPBM.GetParameterRows();
+			for(int i=0;i<paralist.Length;i++)
+			{				
+				if(paralist[i].condition==condition)
+				{					
+					DSExtBatchModi.ParameterItemRow[] itemlist=paralist[i].GetParameterItemRows();	
+					for(int j=0;j<itemlist.Length;j++)
+						if(itemlist[j].col_name==item_name)   //在已有的项目中找到
 						{
-							this.ds.ParameterItem.RemoveParameterItemRow(items[j]);
+							ds.ParameterItem.RemoveParameterItemRow(itemlist[j]);
 							return;
 						}
-					}
 				}
 			}
 		}
-		#endregion
 
-		#region 带等式的批量修改定义
-		/// <summary>
-		/// 清除所有带等式的批量修改定义
-		/// </summary>
 		public void ClearFormulaItems()
 		{
-			DSExtBatchModi.FormulaRow[] rows=this.EPBM.GetFormulaRows();
-			for(int i=rows.Length-1;i>=0;i--)
-			{
-				rows[i].Delete();
-			}
-		}
-
+			DSExtBatchModi.FormulaRow[] list=EPBM.GetFormulaRows();
+			for(int i=list.Length-1;i>=0;i--)
+				list[i].Delete();
+		}	
 
 		/// <summary>
-		/// 删除某个带等式的批量定义
+		/// 移除一条计算公式
 		/// </summary>
 		/// <param name="condition"></param>
 		public void DelFormula(string condition)
 		{
-			DSExtBatchModi.FormulaRow[] rows=this.EPBM.GetFormulaRows();
-			for(int i=0;i<rows.Length;i++)
+			DSExtBatchModi.FormulaRow[] list=EPBM.GetFormulaRows();
+			for(int i=0;i<list.Length;i++)
 			{
-				if (rows[i].condition==condition)
+				if(list[i].condition==condition)
 				{
-					ds.Formula.RemoveFormulaRow(rows[i]);
-					return ;
+					ds.Formula.RemoveFormulaRow(list[i]);
+					break;
 				}
 			}
 		}
 
-		/// <summary>
-		/// 更改或添加带公式的批量定义
-		/// </summary>
-		/// <param name="condition"></param>
-		/// <param name="desc"></param>
 		public void AddFormula(string condition,string desc)
 		{
-			DSExtBatchModi.FormulaRow[] rows=this.EPBM.GetFormulaRows();
-			for(int i=0;i<rows.Length;i++)
+			DSExtBatchModi.FormulaRow[] list=EPBM.GetFormulaRows();
+			for(int i=0;i<list.Length;i++)
 			{
-				if (rows[i].condition==condition)
+				if(list[i].condition==condition)
 				{
-					rows[i].decsription=desc;
+					list[i].decsription=desc;
 					return;
 				}
 			}
-			this.ds.Formula.AddFormulaRow(condition,desc,this.EPBM);
+			ds.Formula.AddFormulaRow(condition,desc,EPBM);
 		}
 
-
-		/// <summary>
-		/// 改变带公式的批量修改定义的名称
-		/// </summary>
-		/// <param name="oldC"></param>
-		/// <param name="newC"></param>
 		public void ChangeFormula(string oldC,string newC)
 		{
-			DSExtBatchModi.FormulaRow[] rows=EPBM.GetFormulaRows();
-			for(int i=0;i<rows.Length;i++)
+			DSExtBatchModi.FormulaRow[] list=EPBM.GetFormulaRows();
+			for(int i=0;i<list.Length;i++)
 			{
-				if (rows[i].condition==oldC)
+				if(list[i].condition==oldC)
 				{
-					rows[i].condition=newC;
-					return;
+					list[i].condition=newC;
+					break;
 				}
-			}
+			}		
 		}
 
 		/// <summary>
-		/// 设置带有公式的批量修改定义
+		/// 设置公式项目
 		/// </summary>
 		/// <param name="condition"></param>
 		/// <param name="item_name"></param>
 		/// <param name="item_value"></param>
 		public void SetFormulaItem(string condition,string item_name,string item_value)
 		{
-			// 检查当前列是否为合法的扩展属性列
-			if (!IsValidExtColumn(item_name))
-			{
+			if(!IsValidExtColumn(item_name))
 				return;
-			}
-			DSExtBatchModi.FormulaRow[] rows=this.EPBM.GetFormulaRows();
-			for(int i=0;i<rows.Length;i++)
+
+			DSExtBatchModi.FormulaRow[] list=EPBM.GetFormulaRows();
+			for(int i=0;i<list.Length;i++)
 			{
-				if (rows[i].condition==condition)
+				if(list[i].condition==condition)
 				{
-					DSExtBatchModi.FormulaItemRow[] items=rows[i].GetFormulaItemRows();
-					for(int j=0;j<items.Length;j++)
-					{
-						if (items[j].col_name==item_name)
+					DSExtBatchModi.FormulaItemRow[] rows=list[i].GetFormulaItemRows();
+					for(int j=0;j<rows.Length;j++)
+						if(rows[j].col_name==item_name)
 						{
-							items[j].col_value=item_value;
+							rows[j].col_value=item_value;
 							return;
 						}
-					}
-					ds.FormulaItem.AddFormulaItemRow(item_name,item_value,rows[i]);
+					ds.FormulaItem.AddFormulaItemRow(item_name,item_value,list[i]);
 					return;
 				}
 			}
-			DSExtBatchModi.FormulaRow aa=ds.Formula.AddFormulaRow(condition,"",EPBM);
-			ds.FormulaItem.AddFormulaItemRow(item_name,item_value,aa);
-		}
 
-		/// <summary>
-		/// 删除一个带有公式的批量修改定义的取值
-		/// </summary>
-		/// <param name="condition"></param>
-		/// <param name="item_name"></param>
+			//如果没有找到
+			DSExtBatchModi.FormulaRow row=ds.Formula.AddFormulaRow(condition,"",EPBM);
+			ds.FormulaItem.AddFormulaItemRow(item_name,item_value,row);
+		}
 		public void DelFormulaItem(string condition,string item_name)
 		{
-			DSExtBatchModi.FormulaRow[] rows=this.EPBM.GetFormulaRows();
-			for(int i=0;i<rows.Length;i++)
+			DSExtBatchModi.FormulaRow[] list=EPBM.GetFormulaRows();
+			for(int i=0;i<list.Length;i++)
 			{
-				if (rows[i].condition==condition)
+				if(list[i].condition==condition)
 				{
-					DSExtBatchModi.FormulaItemRow[] items=rows[i].GetFormulaItemRows();
-					for(int j=0;j<items.Length;j++)
-					{
-						if (items[j].col_name==item_name)
+					DSExtBatchModi.FormulaItemRow[] rows=list[i].GetFormulaItemRows();
+					for(int j=0;j<rows.Length;j++)
+						if(rows[j].col_name==item_name)
 						{
-							this.ds.FormulaItem.RemoveFormulaItemRow(items[j]);
+							ds.FormulaItem.RemoveFormulaItemRow(rows[j]);
 							return;
 						}
-					}
-					return;
+					break;
 				}
 			}
 		}
-		#endregion
+	
 
-
-		#endregion
-		#region ICommandCaller 成员
-
-		/// <summary>
-		/// 获取调用者的错误信息
-		/// </summary>
 		public string[] ErrorMessage
 		{
 			get
@@ -781,272 +552,242 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 			}
 		}
 
-		/// <summary>
-		/// 批量修改定义
-		/// </summary>
-		/// <param name="info"></param>
-		/// <param name="context"></param>
-		/// <returns></returns>
 		public bool Execute(RuntimeInfo info, Context context)
 		{
-			
-			if (!Validate())
+			if(!Validate())
 			{
 				errMsg.Add("定义错误");
 				return false;
 			}
-			ArrayList al=new ArrayList();
 
-			RuntimeInfo ci=(RuntimeInfo)info.Clone();
-			ci.EC=ci.EC.And(this.ES.AllEtypes);
+			ArrayList assign_list=new ArrayList();
 
-			if (ci.DeptID!=0 || ci.DeptIDs.Length>0)
-			{
-				int [][] vals=ci.QuickIDs(DataTable.EmployeeFix,context);
-				ArrayList t1=new ArrayList();
-				for(int i=0;i<vals.Length;i++)
-				{
-					if (!t1.Contains(vals[i][0]))
-					{
-						t1.Add(vals[i][0]);
-					}
-				}
-				ci.EmpIDs=(int[])t1.ToArray(typeof(int));
-				ci.DeptID=0;
-				ci.DeptIDs=new int[0];
-			}
-
+			//首先确定约束条件
+			info=info.Clone();
+			info.EC=info.EC.And(ES.AllEtypes);
 			WhereBuilder wb=new WhereBuilder();
-			wb.AddAnd(ci.Clause(context));
-			wb.AddAnd(new Salary.Common.Expression.Expression(this.EPBM.batch_condition).ToSql(context));
-			DSExtBatchModi.CommonItemRow[] items=this.EPBM.GetCommonItemRows();
-			DSExtBatchModi.FormulaRow[] formulas=this.EPBM.GetFormulaRows();
-			DSExtBatchModi.ParameterRow[] parameters=this.EPBM.GetParameterRows();
-			string t=wb.ToString();
-			//
-			// 执行默认值导入
-			string default_line="distinct emp_id";
-			for(int i=0;i<items.Length;i++)
+			wb.AddAnd(info.Clause(context));
+			wb.AddAnd(new Expression(EPBM.batch_condition).ToSql(context));
+
+			//公共项目
+			DSExtBatchModi.CommonItemRow[] comlist=EPBM.GetCommonItemRows();
+			//公式项目
+			DSExtBatchModi.FormulaRow[] fmlist=EPBM.GetFormulaRows();
+			//参数项目
+			DSExtBatchModi.ParameterRow[] paralist=EPBM.GetParameterRows();
+
+			//构建查询条件
+			string where_prefix=wb.ToString();
+
+			//首先获得通用的select语句的值
+			string select_sql="distinct emp_id";
+
+			for(int i=0;i<comlist.Length;i++)
 			{
-				Expression ex=new Salary.Common.Expression.Expression(items[i].col_value);
-				default_line+=","+ex.ToSql(context)+" as "+items[i].col_name+" ";
+				Expression ex=new Expression(comlist[i].col_value);
+				select_sql+=","+ex.ToSql(context)+" as "+comlist[i].col_name+" ";
 			}
-			if (formulas.Length>0)
+
+			//如果有公式
+			if(fmlist.Length>0)
 			{
-				for(int i=0;i<formulas.Length;i++)
+				for(int i=0;i<fmlist.Length;i++)
 				{
-					string tp=default_line;
+					string select_sql1=select_sql;
 					wb.Clear();
-					wb.AddAnd(t);
-					wb.AddAnd(new Expression(formulas[i].condition).ToSql(context));
-					DSExtBatchModi.FormulaItemRow[] t1=formulas[i].GetFormulaItemRows();
-					for(int j=0;j<t1.Length;j++)
+					wb.AddAnd(where_prefix);
+					wb.AddAnd(new Expression(fmlist[i].condition).ToSql(context));
+					
+					//加入公式项目
+					DSExtBatchModi.FormulaItemRow[] fmitemlist=fmlist[i].GetFormulaItemRows();
+					for(int j=0;j<fmitemlist.Length;j++)
 					{
-						Expression ex=new Salary.Common.Expression.Expression(t1[j].col_value);
-						tp+=","+ex.ToSql(context)+" as "+t1[j].col_name+" ";
+						Expression ex=new Expression(fmitemlist[j].col_value);
+						select_sql1+=","+ex.ToSql(context)+" as "+fmitemlist[j].col_name+" ";
 					}
+					
+					//形成关联
 					TableClause tc=new TableClause();
 					tc.AddTable(wb.ToString());
-					tc.AddTable(tp);
+					tc.AddTable(select_sql1);
 					wb.AddAnd(tc.BuildRelationSql());
-					wb.AddAnd(tc.BuildTimeSql(ci.Time,context));
-					wb.AddAnd(tc.BuildVersionSql(ci.Time,context));
-					string sql=tc.AttechFieldPrefix("select "+tp+" from "+tc.FromTableString(ci.Time,context)+wb.EndString());			
+					wb.AddAnd(tc.BuildTimeSql(info.Time,context));
+					wb.AddAnd(tc.BuildVersionSql(info.Time,context));
+
+					string sql=tc.AttechFieldPrefix("select "+select_sql1+" from "+tc.FromTableString(info.Time,context)+wb.EndString());
+
 					context.ExecuteReader(sql);
 					while(context.Reader.Read())
 					{
-						ListDictionary ld=new ListDictionary();
-						ld["emp_id"]=context.Reader.GetInt32(0);
-						for(int j=0;j<items.Length;j++)
-						{
-							ld[items[j].col_name]=context.Reader.GetValue(j+1);
-						}
-						for(int j=0;j<t1.Length;j++)
-						{
-							ld[t1[j].col_name]=context.Reader.GetValue(j+items.Length+1);
-						}
-						al.Add(ld);
+						ListDictionary datarow=new ListDictionary();
+						datarow["emp_id"]=context.Reader.GetInt32(0);
+						for(int j=0;j<comlist.Length;j++)
+							datarow[comlist[j].col_name]=context.Reader[j+1];
+						for(int k=0;k<fmitemlist.Length;k++)
+							datarow[fmitemlist[k].col_name]=context.Reader[k+comlist.Length+1];
+						assign_list.Add(datarow);
 					}
 					context.Reader.Close();
 				}
 			}
 
-			if (parameters.Length>0)
+			//如果有参数
+			if(paralist.Length>0)
 			{
-				for(int i=0;i<parameters.Length;i++)
+				for(int i=0;i<paralist.Length;i++)
 				{
-					Parameter param=ParameterDataAccess.SearchByID(parameters[i].param_id,context);
-					ParameterInstance paramins=null;
-					if (param!=null)
-					{
-						ParameterInstance [] pis=ParameterInstanceDataAccess.SearchByParameter(param,new TimeScope(context),context);
-						if (pis.Length>0)
-						{
-							paramins=pis[0];
-						}
-					}
-					if (paramins!=null)
-					{
-						string tp=default_line;
-						wb.Clear();
-						wb.AddAnd(t);
-						wb.AddAnd(new Expression(parameters[i].condition).ToSql(context));
-						if (parameters[i].div1!="")
-						{
-							wb.AddAnd("div_1="+parameters[i].div1);
-							if (parameters[i].div2!="")
-							{
-								wb.AddAnd("div_2="+parameters[i].div2);
-								if (parameters[i].div3!="")
-								{
-									wb.AddAnd("div_3="+parameters[i].div3);
-									if (parameters[i].div4!="")
-									{
-										wb.AddAnd("div_4="+parameters[i].div4);
-									}
-								}
-							}
-						}
-						DSExtBatchModi.ParameterItemRow[] pis=parameters[i].GetParameterItemRows();
-						for(int j=0;j<pis.Length;j++)
-						{
-							string val_column="";
-							for(int k=0;k<param.Vals.Count;k++)
-							{
-								if (param.Vals[k].Name==pis[j].col_value)
-								{
-									val_column="val_"+(k+1);
-									break;
-								}
-							}
-							if (val_column!="")
-							{
-								tp+=","+val_column+" as "+pis[j].col_name+" ";
-							}
-						}
+					Parameter param=ParameterDataAccess.SearchByID(paralist[i].param_id,context);
+					if(param==null)
+						continue;
+					ParameterInstance param_ins=null;
+					ParameterInstance[] inslist=ParameterInstanceDataAccess.SearchByParameter(param,new TimeScope(context),context);
+					if(inslist.Length>0)
+						param_ins=inslist[0];
+					if(param_ins==null)
+						continue;	
 
-						TableClause tc=new TableClause();
-						tc.AddTable(wb.ToString());
-						tc.AddTable(tp);
-						wb.AddAnd(tc.BuildRelationSql());
-						wb.AddAnd(tc.BuildTimeSql(ci.Time,context));
-						wb.AddAnd(tc.BuildVersionSql(ci.Time,context));
-						string sql=tc.AttechFieldPrefix("select "+tp+" from "+tc.FromTableString(ci.Time,context)+","+paramins.TblName+wb.EndString());			
-						context.ExecuteReader(sql);
-						while(context.Reader.Read())
+					string select_sql1=select_sql;
+
+					wb.Clear();
+					wb.AddAnd(where_prefix);
+					wb.AddAnd(new Expression(paralist[i].condition).ToSql(context));
+
+					//构建 div 条件
+					if(paralist[i].div1!="")
+					{
+						wb.AddAnd("div_1="+paralist[i].div1);
+						if(paralist[i].div2!="")
 						{
-							ListDictionary ld=new ListDictionary();
-							ld["emp_id"]=context.Reader.GetInt32(0);
-							for(int j=0;j<items.Length;j++)
+							wb.AddAnd("div_2="+paralist[i].div2);
+							if(paralist[i].div3!="")
 							{
-								ld[items[j].col_name]=context.Reader.GetValue(j+1);
+								wb.AddAnd("div_3="+paralist[i].div3);
+								if(paralist[i].div4!="")
+									wb.AddAnd("div_4="+paralist[i].div4);
 							}
-							for(int j=items.Length+1;j<context.Reader.FieldCount;j++)
-							{
-								ld[context.Reader.GetName(j)]=context.Reader.GetValue(j);
-							}
-							al.Add(ld);
 						}
-						context.Reader.Close();
 					}
+
+					//加入参数项目
+					DSExtBatchModi.ParameterItemRow[] paritemlist=paralist[i].GetParameterItemRows();
+					for(int j=0;j<paritemlist.Length;j++)
+					{
+						string val_name="";
+						for(int k=0;k<param.Vals.Count;k++)
+							if(param.Vals[k].Name==paritemlist[j].col_value)
+							{
+								val_name="val_"+(k+1);
+								break;
+							}
+							
+						if(val_name!="")
+						{							
+							select_sql1+=","+val_name+" as "+paritemlist[j].col_name+" ";
+						}
+					}
+					
+					//形成关联
+					TableClause tc=new TableClause();
+					tc.AddTable(wb.ToString());
+					tc.AddTable(select_sql1);
+					wb.AddAnd(tc.BuildRelationSql());
+					wb.AddAnd(tc.BuildTimeSql(info.Time,context));
+					wb.AddAnd(tc.BuildVersionSql(info.Time,context));
+
+					string sql=tc.AttechFieldPrefix("select "+select_sql1+" from "+tc.FromTableString(info.Time,context)+","+param_ins.TblName+wb.EndString());
+
+					context.ExecuteReader(sql);
+					while(context.Reader.Read())
+					{
+						ListDictionary datarow=new ListDictionary();
+						datarow["emp_id"]=context.Reader.GetInt32(0);
+						for(int j=0;j<comlist.Length;j++)
+							datarow[comlist[j].col_name]=context.Reader[j+1];
+						for(int k=comlist.Length+1;k<context.Reader.FieldCount;k++)
+							datarow[context.Reader.GetName(k)]=context.Reader[k];
+						assign_list.Add(datarow);
+					}
+					context.Reader.Close();
 				}
 			}
-			//
-			// 执行什么都没有定义的情况
-			if (parameters.Length==0 && formulas.Length==0)
+
+			//如果既没有参数也没有公式
+			if(paralist.Length==0 && fmlist.Length==0)
 			{
-				string tp=default_line;
+				string select_sql1=select_sql;
+
 				TableClause tc=new TableClause();
-				tc.AddTable(wb.ToString());
-				tc.AddTable(tp);
+				tc.AddTable(where_prefix);
+				tc.AddTable(select_sql1);
 				wb.AddAnd(tc.BuildRelationSql());
-				wb.AddAnd(tc.BuildTimeSql(ci.Time,context));
-				wb.AddAnd(tc.BuildVersionSql(ci.Time,context));
-				string sql=tc.AttechFieldPrefix("select "+tp+" from "+tc.FromTableString(ci.Time,context)+wb.EndString());			
+				wb.AddAnd(tc.BuildTimeSql(info.Time,context));
+				wb.AddAnd(tc.BuildVersionSql(info.Time,context));
+
+				string sql=tc.AttechFieldPrefix("select "+select_sql1+" from "+tc.FromTableString(info.Time,context)+wb.EndString());
+
 				context.ExecuteReader(sql);
 				while(context.Reader.Read())
 				{
-					ListDictionary ld=new ListDictionary();
-					ld["emp_id"]=context.Reader.GetInt32(0);
-					for(int j=0;j<items.Length;j++)
-					{
-						ld[items[j].col_name]=context.Reader.GetValue(j+1);
-					}
-					al.Add(ld);
+					ListDictionary datarow=new ListDictionary();
+					datarow["emp_id"]=context.Reader.GetInt32(0);
+					for(int j=0;j<comlist.Length;j++)
+						datarow[comlist[j].col_name]=context.Reader[j+1];
+					assign_list.Add(datarow);
 				}
 				context.Reader.Close();
 			}
 
-			//
-			// 保存
-			for(int i=0;i<al.Count;i++)
-			{
-				ListDictionary ld=(ListDictionary)al[i];
-				ExtProperties ep=new ExtProperties((int)ld["emp_id"],context);
-				ExtProperty ex=new ExtProperty(ep,this.table,context);
-				if (ExeInfoContainer!=null)
-				{
-					ex.SetExeInfo(ExeInfoContainer);
-				}
-				int sindex=ex.getSortIndex(ld);
-				if (ex.Select("sort_index ="+sindex)>0)
-				{
-					ex.First();
-					for(int j=0;j<ex.ExtTable.Fields.Count;j++)
-					{
-						if (!ld.Contains(ex.ExtTable.Fields[j].Name) && !ld.Contains(ex.ExtTable.Fields[j].Desc))
-						{
-							ld[ex.ExtTable.Fields[j].Name]=ex[ex.ExtTable.Fields[j].Name];
-						}
-					}
-				}
-				if (this.SupplementMode)
-				{
-					// 输出赋值
-					ex.AcceptSingleListDictionaryIfNotExist(ld,context);
-				}
-				else
-				{
-					// 输出赋值
-					ex.AcceptSingleListDictionary(ld,context);
-				}
-					
-				ex.SaveDirect(context);
-			}
+			//获得了原始数据
+			//所有的select  语句已经完成
 
+			//将所有的数据都写入到相应员工的扩展属性
+			for(int i=0;i<assign_list.Count;i++)
+			{
+				ListDictionary dictionary=(ListDictionary)assign_list[i];
+
+				ExtProperties ext=new ExtProperties((int)dictionary["emp_id"],context);
+				ExtProperty prop=new ExtProperty(ext,table,context);
+				if(ExeInfoContainer!=null)
+					prop.SetExeInfo(ExeInfoContainer);
+
+				//排序检索
+				int sort_index=prop.getSortIndex(dictionary);
+
+				if(prop.Select("sort_index ="+sort_index) > 0 )
+				{
+					prop.First();
+					for(int j=0;j<prop.ExtTable.Fields.Count;j++)
+						if(!dictionary.Contains(prop.ExtTable.Fields[j].Name) &&
+							!dictionary.Contains(prop.ExtTable.Fields[j].Desc))  //修改的是名称
+							dictionary[prop.ExtTable.Fields[j].Name]=prop[prop.ExtTable.Fields[j].Name];  //得到原始值
+				}
+				if(SupplementMode)
+					prop.AcceptSingleListDictionaryIfNotExist(dictionary,context);
+				else
+					prop.AcceptSingleListDictionary(dictionary,context);
+
+				prop.SaveDirect(context);
+			}
 			return true;
 		}
-
-		#endregion
-
-		#region 子函数
-		/// <summary>
-		/// 检查某一列是否属于合法的扩展属性列
-		/// </summary>
-		/// <param name="item_name">字段名称</param>
-		/// <returns></returns>
+		
 		private bool IsValidExtColumn(string item_name)
 		{
 			for(int i=0;i<table.Fields.Count;i++)
-			{
-				if (table.Fields[i].Desc==item_name)
-				{
+				if(table.Fields[i].Desc==item_name)
 					return true;
-				}
-			}
 			return false;
-		}
+		}	
 
-		#endregion
-
-		public ICommandCallerStyle CallerStyle
+		#region ICommandCaller 成员
+		public Salary.DataAccess.ICommandCallerStyle CallerStyle 
 		{
 			get
 			{
-				return ICommandCallerStyle.提供利用输出内容来改变数据;
+				return Salary.DataAccess.ICommandCallerStyle.Low;
 			}
 		}
-
+    
 		public string CallerDescription
 		{
 			get
@@ -1054,15 +795,15 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 				return "批量修改";
 			}
 		}
-
-		[NonSerialized]
-		private XmlElement exeInfoContainer = null;
-
+    
 		public XmlElement ExeInfoContainer
 		{
 			get { return exeInfoContainer; }
 			set { exeInfoContainer = value; }
 		}
+
+		[NonSerialized()]
+		private XmlElement exeInfoContainer = null;		
+		#endregion
 	}
-	#endregion
 }

@@ -1,133 +1,101 @@
-/*
- * Fetches the current values of a form's columns for the target IDs and period, then writes the
- * edited data back and records how many values changed. _PrepareData builds one query from the
- * form's item fields, the key fields of its target category and the ID subquery from RuntimeInfo.
- * _AcceptData turns the edited table into a matrix for MatrixCommand and uses the items as column
- * descriptions. GetExeInfo creates the FormExeInfo that the exeInfo cast relies on.
- */
 using System.Data;
 using System.Text;
 using System.Xml;
-
-using Salary.Common;
-using Salary.Common.Field;
-using Salary.Common.Context;
-using Salary.Common.Time;
 using Salary.DataAccess;
-using Salary.Common.ExecuteInfo;
-using Fetch.Common;
 using Salary.DataConfig.Field;
-
-
-
+using Salary.Common;
+using Salary.Common.Time;
+using Salary.Common.Field;
+using Salary.Common.Expression;
+using Salary.Common.Context;
+using Salary.Common.ExecuteInfo;
+using DataTable = Salary.Common.Field.DataTable;
+using Salary.Rule;
+using Fetch.Common;
+using Fetch.DatabaseAccess;
 
 namespace Salary.DataModi.Form
 {
 	/// <summary>
-	/// FormNormalExecutor 的摘要说明。
+	/// Loads the rows a form edits for the working period and hands them to a matrix command that
+	/// applies the entered changes.
 	/// </summary>
-	/// 
-
-	public class FormNormalExecutor : FormExecutorBase
+	public class FormNormalExecutor:FormExecutorBase
 	{
-		public FormNormalExecutor(Salary.DataModi.Form.Form form,
-			Salary.DataAccess.RuntimeInfo info,
-			TimeScope workingDate,
-			Context context) : base(form,info,workingDate,context){}
-
+		public FormNormalExecutor(Form form,RuntimeInfo info,TimeScope workingDate,Context context):base(form,info,workingDate,context)
+		{
+		}
 		protected override DataSet _PrepareData()
 		{
-			DataField[] keyFields = Salary.Common.Field.DataTable.GetKeyFieldsByCategroy(_Form.Target);
-			StringBuilder sql = new StringBuilder("Select distinct " );
-
-			// 构造选择项
-			int i;
-			for(i=0;i<_Form.Items.Count;i++)
+			DataField[] flds = DataTable.GetKeyFieldsByCategroy(_Form.Target);
+			StringBuilder bufIds = new StringBuilder("Select distinct ");
+			for(int i=0;i<_Form.Items.Count;i++)
 			{
 				if(i>0)
-					sql.Append(",");
-				sql.Append(_Form.Items[i].ItemField.FieldName);
+					bufIds.Append(",");
+				bufIds.Append(_Form.Items[i].ItemField.FieldName);
 			}
-
-			// 表之间的关系逻辑式.
-			WhereBuilder where = new WhereBuilder();
-			StringBuilder buf = new StringBuilder();
-			int j;
-			// Each key field of the target category is tied to the same column of the ID subquery
-			// aliased p. For example, keys A and B give "A=p.A AND B=p.B".
-			for(j=0;j<keyFields.Length;j++)
+			WhereBuilder wb = new WhereBuilder();
+			#region 构造连接条件
+			StringBuilder connectBuf = new StringBuilder();
+			// Joins each of the target table's key fields to the same field of the ID subquery
+			// aliased p, which limits the rows to those IDs.
+			for(int i=0;i<flds.Length;i++)
 			{
-				if(j>0)
-					buf.Append(" AND ");
-
-				buf.Append(keyFields[j].FieldName);
-				buf.Append("=p.");
-				buf.Append(keyFields[j].FieldName);
+				if(i>0)
+					connectBuf.Append(" AND ");
+				connectBuf.Append(flds[i].FieldName);
+				connectBuf.Append("=p.");
+				connectBuf.Append(flds[i].FieldName);
 			}
-			where.AddAnd(buf.ToString());
+			wb.AddAnd(connectBuf.ToString());
+			#endregion
+			Salary.Common.DataSqlHelper.TableClause tc = new Salary.Common.DataSqlHelper.TableClause();
+			// The table clause takes both the select list and the join text, so it can pick out
+			// which tables and field prefixes the query needs.
+			tc.AddTable(bufIds.ToString());
+			tc.AddTable(connectBuf.ToString());
 
-			// 表子句处理.
-			Salary.Common.DataSqlHelper.TableClause table = new Salary.Common.DataSqlHelper.TableClause();
-			// Both the column list and the key condition go to the table clause, which then yields
-			// the FROM tables and the relation, time and version conditions.
-			table.AddTable(sql.ToString());
-			table.AddTable(buf.ToString());
+			bufIds.Append(" FROM ").Append(tc.FromTableString(_WorkingDate,_context));
+			bufIds.Append(",(").Append(_Info.QuickIDsSQL(DataTable.GetFixTableByCategory(_Form.Target),_context,false)).Append(") as p ");
 
-			sql.Append(" FROM ").Append(table.FromTableString(this._WorkingDate,this._context) );
-			sql.Append(",(").Append(this._Info.QuickIDsSQL(Salary.Common.Field.DataTable.GetFixTableByCategory(_Form.Target),this._context,false)).Append(") as p ");
+			wb.AddAnd(tc.BuildRelationSql());
+			wb.AddAnd(tc.BuildTimeSql(_WorkingDate,_context));
+			wb.AddAnd(tc.BuildVersionSql(_WorkingDate,_context));
+			
+			bufIds.Append(wb.EndString());
 
-			where.AddAnd(table.BuildRelationSql());
-			where.AddAnd(table.BuildTimeSql(_WorkingDate,_context));
-			where.AddAnd(table.BuildVersionSql(_WorkingDate,_context));
+			IDbCommand cmd = _context.GetCommand();
+			cmd.CommandText = tc.AttechFieldPrefix(bufIds.ToString());
+			DataSet dsss = new DataSet();
+			int rs = _context.db.Fill(cmd,dsss);
 
-			sql.Append(where.EndString());
-
-
-			IDbCommand cmd = this._context.GetCommand();
-			// AttechFieldPrefix is applied to the finished statement, after all clauses are
-			// joined.
-			cmd.CommandText = table.AttechFieldPrefix(sql.ToString());
-
-			DataSet res = new DataSet();
-			int success = _context.db.Fill(cmd,res);
-			// Returns null when Fill reports zero rows, so callers get either no data set or one
-			// with rows.
-			if(success == 0)
+			// Returns null when no rows match, rather than an empty set.
+			if(rs==0)
+			{
 				return null;
-			else
-				return res;
+			}
+			return dsss;
 		}
-
 		protected override bool _AcceptData(DataSet ds,Update update)
 		{
-			DataTableToIMatrix transFormer = new DataTableToIMatrix(ds.Tables[0]);
-			MatrixCommand cmd = new MatrixCommand(transFormer, 
-				this._Form.Items.ToArray(), 
-				this._Info, 
-				this, 
-				update, 
-				(CommandExeInformation)(object)this._ExeInfo);
-			// The affected count from MatrixCommand becomes the run message through Normal. The
-			// method returns true whatever the count is.
-			long res = cmd.Execute();
-
-			this.exeInfo.Normal(res);
-
+			DataTableToIMatrix ds2ms = new DataTableToIMatrix(ds.Tables[0]);
+			MatrixCommand commander = new MatrixCommand(ds2ms,_Form.Items.ToArray(),_Info,this,update,_ExeInfo);
+			long cnt = commander.Execute();
+			// Logs how many items the command changed.
+			exeInfo.Normal(cnt);
 			return true;
 		}
-
 		private FormExeInfo exeInfo
 		{
 			get
 			{
-				return (FormExeInfo)(object)this._ExeInfo;
+				return (FormExeInfo)_ExeInfo;
 			}
 		}
-
-		protected override Salary.Common.ExecuteInfo.ExecuteInfoBase 
-			GetExeInfo(XmlElement exeInfoContainer)
+		protected override ExecuteInfoBase GetExeInfo(XmlElement exeInfoContainer)
 		{
-			return new FormExeInfo(exeInfoContainer,this._Form,this._WorkingDate);
+			return new FormExeInfo(exeInfoContainer,_Form,_WorkingDate);
 		}
 	}
 }
