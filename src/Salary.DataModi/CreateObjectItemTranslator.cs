@@ -85,7 +85,7 @@ namespace Salary.DataModi
 			where.AddAnd(table.BuildRelationSql());
 			sb.Append(where.EndString());
 			
-			string sqlString = table.AttechFieldPrefix(sb.ToString());
+			string sqlString = table.AttachFieldPrefix(sb.ToString());
 			context.ExecuteReader(sqlString);
 			// Only the first row is read. With no row the caption is not set, but the reader is
 			// still closed and base.Translate still runs.

@@ -54,7 +54,7 @@ namespace Salary.DataModi
 			}
 		}
 
-		DataTableCategoryEnum _Target=DataTableCategoryEnum.ityEmployee;
+		DataTableCategoryEnum _Target=DataTableCategoryEnum.Employee;
 
 	}
 }

@@ -165,7 +165,7 @@ namespace Salary.DataModi
 			where.AddAnd( tc.BuildRelationSql() );
 			sql.Append( where.EndString() );
 			
-			context.ExecuteReader( tc.AttechFieldPrefix( sql.ToString() ) );
+			context.ExecuteReader( tc.AttachFieldPrefix( sql.ToString() ) );
 			// If no record matches, sb still holds only the initial "Select " text; it is not
 			// cleared, and that text is what gets stored.
 			if( context.Reader.Read() )

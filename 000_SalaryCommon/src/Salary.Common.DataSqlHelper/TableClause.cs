@@ -122,7 +122,7 @@ namespace Salary.Common.DataSqlHelper
 		/// 给未限定表名的数据字典字段加上它所在的表名；字典中的表不在语句中而语句中的表以它为主键时，
 		/// 加上语句中那个表的表名
 		/// </summary>
-		public string AttechFieldPrefix(string sql)
+		public string AttachFieldPrefix(string sql)
 		{
 			ArrayList named = new ArrayList();
 			foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(sql, @"\w+"))

@@ -14,7 +14,6 @@ namespace Salary.Common.Field
 		Default = 0,
 		Employee = 1,
 		EmployeeUnFix = 1,
-		ityEmployee = 1,
 		Department = 2,
 		DepartmentUnFix = 2,
 		DeptTurn_Tab = 2,
@@ -90,7 +89,7 @@ namespace Salary.Common.Field
 			return category == DataTableCategoryEnum.Section ? Section : null;
 		}
 
-		public static DataField[] GetKeyFieldsByCategroy(DataTableCategoryEnum category)
+		public static DataField[] GetKeyFieldsByCategory(DataTableCategoryEnum category)
 		{
 			DataTable table = GetFixTableByCategory(category);
 			return table == null ? new DataField[0] : table.KeyFields;

@@ -63,7 +63,7 @@ namespace Salary.DataAccess
 			where.AddAnd(tc.BuildRelationSql());
 			where.AddAnd(tc.BuildTimeSql(_Info.Time, context));
 			where.AddAnd(tc.BuildVersionSql(_Info.Time, context));
-			return Convert.ToInt64(context.ExecuteScalar(tc.AttechFieldPrefix("select count(*) from " + tc.FromTableString() + where.EndString())));
+			return Convert.ToInt64(context.ExecuteScalar(tc.AttachFieldPrefix("select count(*) from " + tc.FromTableString() + where.EndString())));
 		}
 
 		// 满足条件的行，从 0 开始编号

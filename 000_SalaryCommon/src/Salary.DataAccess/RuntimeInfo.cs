@@ -77,7 +77,7 @@ namespace Salary.DataAccess
 			where.AddAnd(tc.BuildRelationSql());
 			where.AddAnd(tc.BuildTimeSql(Time, context));
 			where.AddAnd(tc.BuildVersionSql(Time, context));
-			return tc.AttechFieldPrefix(tc.FromTableString() + where.EndString());
+			return tc.AttachFieldPrefix(tc.FromTableString() + where.EndString());
 		}
 	}
 }

@@ -71,7 +71,7 @@ namespace Salary.DataAccess
 			{
 				string value = ((Salary.Common.Expression.Expression)_Values[i]).ToSql(context);
 				tc.AddTable(value);
-				sets += (i > 0 ? "," : "") + ((DataField)_Fields[i]).FieldName + "=(" + tc.AttechFieldPrefix(value) + ")";
+				sets += (i > 0 ? "," : "") + ((DataField)_Fields[i]).FieldName + "=(" + tc.AttachFieldPrefix(value) + ")";
 			}
 			tc.AddTable(where.ToString());
 			where.AddAnd(tc.BuildRelationSql());
@@ -80,7 +80,7 @@ namespace Salary.DataAccess
 			string from = tc.FromTableString(target);
 			foreach (string t in _ExtTables)
 				from += (from != "" ? "," : "") + t;
-			string sql = "update " + target.TableName + " set " + sets + (from != "" ? " from " + from : "") + tc.AttechFieldPrefix(where.EndString());
+			string sql = "update " + target.TableName + " set " + sets + (from != "" ? " from " + from : "") + tc.AttachFieldPrefix(where.EndString());
 			long count = context.ExecuteNonQuery(sql);
 			if (_Caller != null && _Caller.ExeInfoContainer != null)
 			{

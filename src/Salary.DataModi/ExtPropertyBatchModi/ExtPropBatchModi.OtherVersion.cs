@@ -851,7 +851,7 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 					wb.AddAnd(tc.BuildRelationSql());
 					wb.AddAnd(tc.BuildTimeSql(ci.Time,context));
 					wb.AddAnd(tc.BuildVersionSql(ci.Time,context));
-					string sql=tc.AttechFieldPrefix("select "+tp+" from "+tc.FromTableString(ci.Time,context)+wb.EndString());			
+					string sql=tc.AttachFieldPrefix("select "+tp+" from "+tc.FromTableString(ci.Time,context)+wb.EndString());			
 					context.ExecuteReader(sql);
 					while(context.Reader.Read())
 					{
@@ -931,7 +931,7 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 						wb.AddAnd(tc.BuildRelationSql());
 						wb.AddAnd(tc.BuildTimeSql(ci.Time,context));
 						wb.AddAnd(tc.BuildVersionSql(ci.Time,context));
-						string sql=tc.AttechFieldPrefix("select "+tp+" from "+tc.FromTableString(ci.Time,context)+","+paramins.TblName+wb.EndString());			
+						string sql=tc.AttachFieldPrefix("select "+tp+" from "+tc.FromTableString(ci.Time,context)+","+paramins.TblName+wb.EndString());			
 						context.ExecuteReader(sql);
 						while(context.Reader.Read())
 						{
@@ -962,7 +962,7 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 				wb.AddAnd(tc.BuildRelationSql());
 				wb.AddAnd(tc.BuildTimeSql(ci.Time,context));
 				wb.AddAnd(tc.BuildVersionSql(ci.Time,context));
-				string sql=tc.AttechFieldPrefix("select "+tp+" from "+tc.FromTableString(ci.Time,context)+wb.EndString());			
+				string sql=tc.AttachFieldPrefix("select "+tp+" from "+tc.FromTableString(ci.Time,context)+wb.EndString());			
 				context.ExecuteReader(sql);
 				while(context.Reader.Read())
 				{

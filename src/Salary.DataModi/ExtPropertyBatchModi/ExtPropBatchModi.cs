@@ -614,7 +614,7 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 					wb.AddAnd(tc.BuildTimeSql(info.Time,context));
 					wb.AddAnd(tc.BuildVersionSql(info.Time,context));
 
-					string sql=tc.AttechFieldPrefix("select "+select_sql1+" from "+tc.FromTableString(info.Time,context)+wb.EndString());
+					string sql=tc.AttachFieldPrefix("select "+select_sql1+" from "+tc.FromTableString(info.Time,context)+wb.EndString());
 
 					context.ExecuteReader(sql);
 					while(context.Reader.Read())
@@ -694,7 +694,7 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 					wb.AddAnd(tc.BuildTimeSql(info.Time,context));
 					wb.AddAnd(tc.BuildVersionSql(info.Time,context));
 
-					string sql=tc.AttechFieldPrefix("select "+select_sql1+" from "+tc.FromTableString(info.Time,context)+","+param_ins.TblName+wb.EndString());
+					string sql=tc.AttachFieldPrefix("select "+select_sql1+" from "+tc.FromTableString(info.Time,context)+","+param_ins.TblName+wb.EndString());
 
 					context.ExecuteReader(sql);
 					while(context.Reader.Read())
@@ -723,7 +723,7 @@ namespace Salary.DataModi.ExtPropertyBatchModi
 				wb.AddAnd(tc.BuildTimeSql(info.Time,context));
 				wb.AddAnd(tc.BuildVersionSql(info.Time,context));
 
-				string sql=tc.AttechFieldPrefix("select "+select_sql1+" from "+tc.FromTableString(info.Time,context)+wb.EndString());
+				string sql=tc.AttachFieldPrefix("select "+select_sql1+" from "+tc.FromTableString(info.Time,context)+wb.EndString());
 
 				context.ExecuteReader(sql);
 				while(context.Reader.Read())

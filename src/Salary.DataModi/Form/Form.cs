@@ -424,16 +424,16 @@ namespace Salary.DataModi.Form
 			EtypeSelection etypes = new EtypeSelection(this, context);
             // When ec is null, the form's own employee types are used on their own. When the
             // intersection is empty, items stay unresolved and the method returns quietly.
-            EtypeCollection avaiableEtype=null;
+            EtypeCollection availableEtype=null;
             if (ec != null)
-                avaiableEtype = etypes.AllEtypes.And(ec);
+                availableEtype = etypes.AllEtypes.And(ec);
             else
-                avaiableEtype = etypes.AllEtypes;
-			if (avaiableEtype == null || avaiableEtype.Count == 0)
+                availableEtype = etypes.AllEtypes;
+			if (availableEtype == null || availableEtype.Count == 0)
 				return;
 			// Fields are resolved against the first available employee type only. An item whose
 			// field does not exist for that type throws instead of being skipped.
-			EtypeData defaultEtypeData = avaiableEtype[0];
+			EtypeData defaultEtypeData = availableEtype[0];
 	
 			for (int i=0;i<items.Count;i++)
 			{

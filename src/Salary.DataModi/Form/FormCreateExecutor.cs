@@ -46,8 +46,8 @@ namespace Salary.DataModi.Form
 			{
 				// Columns are added in the same order as _Form.Items, and _AcceptData relies on
 				// that by reading row values by position j.
-				dataColumn = new DataColumn(((DataField)_Form.Items[i].ItemField).FieldName,
-					((DataField)_Form.Items[i].ItemField).DataType.Type);
+				dataColumn = new DataColumn(_Form.Items[i].ItemField.FieldName,
+					_Form.Items[i].ItemField.DataType.Type);
 				dataColumn.Caption = this._Form.Items[i].ItemTitle;
 
 				dt.Columns.Add(dataColumn);
@@ -348,7 +348,7 @@ namespace Salary.DataModi.Form
 				{
 					// Row values are taken by column index, which matches _Form.Items order only
 					// because _PrepareData built the columns that way.
-					o[(DataField)_Form.Items[j].ItemField] = ds.Tables[0].Rows[i][j];
+					o[_Form.Items[j].ItemField] = ds.Tables[0].Rows[i][j];
 				}
 				o.EndUpdate();
 

@@ -88,7 +88,7 @@ namespace Salary.DataModi.Form
 			else
 				form.Desc = idr.GetString(3).Trim();
 			if(idr.IsDBNull(4))
-				form.Target = (DataTableCategoryEnum)0;
+				form.Target = DataTableCategoryEnum.None;
 			else
 				form.Target = (DataTableCategoryEnum)idr.GetInt32(4);
 			// A missing begin or implement date becomes the context's current date, and a missing

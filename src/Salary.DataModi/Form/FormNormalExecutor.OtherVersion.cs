@@ -37,7 +37,7 @@ namespace Salary.DataModi.Form
 
 		protected override DataSet _PrepareData()
 		{
-			DataField[] keyFields = Salary.Common.Field.DataTable.GetKeyFieldsByCategroy(_Form.Target);
+			DataField[] keyFields = Salary.Common.Field.DataTable.GetKeyFieldsByCategory(_Form.Target);
 			StringBuilder sql = new StringBuilder("Select distinct " );
 
 			// 构造选择项
@@ -84,9 +84,9 @@ namespace Salary.DataModi.Form
 
 
 			IDbCommand cmd = this._context.GetCommand();
-			// AttechFieldPrefix is applied to the finished statement, after all clauses are
+			// AttachFieldPrefix is applied to the finished statement, after all clauses are
 			// joined.
-			cmd.CommandText = table.AttechFieldPrefix(sql.ToString());
+			cmd.CommandText = table.AttachFieldPrefix(sql.ToString());
 
 			DataSet res = new DataSet();
 			int success = _context.db.Fill(cmd,res);

@@ -27,7 +27,7 @@ namespace Salary.DataModi.Form
 		}
 		protected override DataSet _PrepareData()
 		{
-			DataField[] flds = DataTable.GetKeyFieldsByCategroy(_Form.Target);
+			DataField[] flds = DataTable.GetKeyFieldsByCategory(_Form.Target);
 			StringBuilder bufIds = new StringBuilder("Select distinct ");
 			for(int i=0;i<_Form.Items.Count;i++)
 			{
@@ -66,16 +66,16 @@ namespace Salary.DataModi.Form
 			bufIds.Append(wb.EndString());
 
 			IDbCommand cmd = _context.GetCommand();
-			cmd.CommandText = tc.AttechFieldPrefix(bufIds.ToString());
-			DataSet dsss = new DataSet();
-			int rs = _context.db.Fill(cmd,dsss);
+			cmd.CommandText = tc.AttachFieldPrefix(bufIds.ToString());
+			DataSet ds = new DataSet();
+			int rs = _context.db.Fill(cmd,ds);
 
 			// Returns null when no rows match, rather than an empty set.
 			if(rs==0)
 			{
 				return null;
 			}
-			return dsss;
+			return ds;
 		}
 		protected override bool _AcceptData(DataSet ds,Update update)
 		{

@@ -98,7 +98,7 @@ namespace Salary.DataModi.Import
 			ImportItem[] ImportItemArray;
             ImportItemArray = this._Import.Items.ToArray();
 			MatrixCommand mc;
-            mc = new MatrixCommand(_Matrix, ImportItemArray, _Info, (ICommandCaller)this, _Update, null);
+            mc = new MatrixCommand(_Matrix, ImportItemArray, _Info, this, _Update, null);
 	
 			
 			
@@ -177,7 +177,7 @@ namespace Salary.DataModi.Import
 		public override bool Execute()
 		{
 			// TickCount is in milliseconds; the difference at the end is stored as SpentTime.
-			long spentTime = (long)Environment.TickCount;
+			long spentTime = Environment.TickCount;
 
 			try //先进行检查
 			{
@@ -220,7 +220,7 @@ namespace Salary.DataModi.Import
 						newObject .BeginUpdate();
 						for (int j=0;j<this._Import.Items.Count;j++)
 						{
-							newObject [(DataField)this._Import.Items[j].Target] = _Matrix[i+1,this._Import.Items[j].ColumnName];
+							newObject [this._Import.Items[j].Target] = _Matrix[i+1,this._Import.Items[j].ColumnName];
 						}	
 						newObject .EndUpdate();
 
@@ -231,19 +231,19 @@ namespace Salary.DataModi.Import
 							// or SecID) is overwritten with IDS[0], so the caller's matrix shows
 							// the ID each row received.
 							if (this._Import.Target==Salary.Common.Field.DataTableCategoryEnum.Employee &&
-								((DataField)this._Import.Items[j].Target).FieldName == DataField.EmpID.FieldName)
+								this._Import.Items[j].Target.FieldName == DataField.EmpID.FieldName)
 							{
 								this._Matrix[i+1,this._Import.Items[j].ColumnName] = newObject.IDS[0];
 							}
 
 							if (this._Import.Target==Salary.Common.Field.DataTableCategoryEnum.Department &&
-								((DataField)this._Import.Items[j].Target).FieldName == DataField.DeptID.FieldName)
+								this._Import.Items[j].Target.FieldName == DataField.DeptID.FieldName)
 							{
 								this._Matrix[i+1,this._Import.Items[j].ColumnName] = newObject.IDS[0];
 							}
 
 							if (this._Import.Target==Salary.Common.Field.DataTableCategoryEnum.Section &&
-								((DataField)this._Import.Items[j].Target).FieldName == DataField.SecID.FieldName)
+								this._Import.Items[j].Target.FieldName == DataField.SecID.FieldName)
 							{
 								this._Matrix[i+1,this._Import.Items[j].ColumnName] = newObject.IDS[0];
 							}
@@ -273,7 +273,7 @@ namespace Salary.DataModi.Import
 					// Affected records the full row count, since each row produced one object.
 					this.exeInfo.Affected(this._Matrix.RowCount);
 
-					this._ExeInfo.SpentTime = (long)Environment.TickCount - spentTime;
+					this._ExeInfo.SpentTime = Environment.TickCount - spentTime;
 					return true;
 				
 				}

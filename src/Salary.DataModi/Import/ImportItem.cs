@@ -79,7 +79,7 @@ namespace Salary.DataModi.Import
 		public override string ToString()
 		{
 			// For column Col1 mapped to key field FieldA, this gives "Col1=FieldA(k)".
-			String retValue = ColName+ "=" + ((DataField)target).FieldName ;
+			String retValue = ColName+ "=" + target.FieldName ;
 			if (iskey)
 				retValue += "(k)";
 			return retValue;

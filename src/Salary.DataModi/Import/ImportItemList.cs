@@ -172,7 +172,7 @@ namespace Salary.DataModi.Import
 							oo.IsKey  = true;
 							s[1] = s[1].Replace("(k)","");
 						}
-						((DataField)oo.Target).FieldName = s[1];
+						oo.Target.FieldName = s[1];
 						
 						//添加
 						this.Add(oo);
@@ -194,7 +194,7 @@ namespace Salary.DataModi.Import
 
 			for (int i =0;i<rt.Length;i++)
 			{
-				rt[i] = (ImportItem)this[i];
+				rt[i] = this[i];
 			}
 			return rt;
 		}
@@ -209,7 +209,7 @@ namespace Salary.DataModi.Import
 
 			for ( int i = 0; i < this.List.Count; i++ )
 			{
-				if (((ImportItem)this[i]).IsKey)
+				if (this[i].IsKey)
 				{
 					rt.Add(this.List[i]);
 				}

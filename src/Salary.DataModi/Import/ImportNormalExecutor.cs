@@ -113,7 +113,7 @@ namespace Salary.DataModi.Import
         {
             // Unlike Execute, this method makes no row checks and sends no progress messages.
             if (this.ErrorMessages.Length>0) return false;
-            long spentTime = (long)Environment.TickCount;
+            long spentTime = Environment.TickCount;
 
             //执行导入，有可能错误
 
@@ -141,7 +141,7 @@ namespace Salary.DataModi.Import
             finally
             {
                 // The elapsed milliseconds are stored on success and on failure alike.
-                this.ExeInfo.SpentTime = (long)Environment.TickCount - spentTime;
+                this.ExeInfo.SpentTime = Environment.TickCount - spentTime;
             }
 
             return true;
@@ -157,7 +157,7 @@ namespace Salary.DataModi.Import
 			// Errors from Init stop the run before anything is checked or written.
 			if (this.ErrorMessages.Length>0) return false;
 
-			long spentTime=(long)Environment.TickCount;
+			long spentTime=Environment.TickCount;
 
             //对数据进行确认，在正式更新之前
             if ((this.NeedCheck))
@@ -216,7 +216,7 @@ namespace Salary.DataModi.Import
 			}
 			finally
 			{
-				this.ExeInfo.SpentTime = (long)Environment.TickCount - spentTime;
+				this.ExeInfo.SpentTime = Environment.TickCount - spentTime;
 			}
 			return true;
 		}

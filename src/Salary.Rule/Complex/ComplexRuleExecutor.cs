@@ -172,7 +172,7 @@ namespace Salary.Rule.Complex
                         selectExp += targetTable.KeyFields[i].FieldName;
                     }
                 }
-                selectExp = tableClause.AttechFieldPrefix(selectExp);
+                selectExp = tableClause.AttachFieldPrefix(selectExp);
 
                 UpdateCommand uc = new UpdateCommand(this, this._CR.Rule.RuleName, this._workingDate, this._Update);
                 // The select becomes a derived table ext_table, joined to the target table on

@@ -123,7 +123,7 @@ namespace Salary.Rule.ExtProperty
 					// Restricts the clear to employees with no qualifying extension row, so the
 					// following update step does not first clear values it is about to set.
 					clearWhere = "emp_id not in ("+ clearWhere +")";
-					clearWhere = tc.AttechFieldPrefix(clearWhere);
+					clearWhere = tc.AttachFieldPrefix(clearWhere);
 					
 					if(whereCondition!="")
 						clearWhere = clearWhere + " and ( " +whereCondition+" )";
@@ -169,7 +169,7 @@ namespace Salary.Rule.ExtProperty
 						_EP.ExtProperty.PhyTableName + ","+ tc2.FromTableString() +
 						" where " + whereStr2+
 						" group by " + _EP.ExtProperty.PhyTableName+".emp_id";
-					fromClause = tc2.AttechFieldPrefix(fromClause);
+					fromClause = tc2.AttachFieldPrefix(fromClause);
 				}
 
 				// Modes 2 and 3 choose, for each employee, the row whose KeyField equals the
@@ -214,7 +214,7 @@ namespace Salary.Rule.ExtProperty
 						" where " + _EP.ExtProperty.PhyTableName+".emp_id="+AliasName+".emp_id and " +
 						_EP.ExtProperty.PhyTableName + "." + _EP.ExtProperty.KeyField + "="+AliasName+".keyvalue";
 					
-					fromClause = tc3.AttechFieldPrefix(fromClause);
+					fromClause = tc3.AttachFieldPrefix(fromClause);
 				}
 
 

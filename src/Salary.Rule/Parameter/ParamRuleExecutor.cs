@@ -312,7 +312,7 @@ namespace Salary.Rule.Parameter
                 + " group by emp_id";
             // Field prefixes are added after the whole statement is built, so they also reach the
             // value sums and the group by.
-            s = tables.AttechFieldPrefix(s);
+            s = tables.AttachFieldPrefix(s);
             
             #endregion
 
